@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Realms;
+using quaveTix.Core;
+using quaveTix.Core.Messages;
+
+namespace quaveTix.Manager.Api.Response
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public abstract class AttachmentDeleteResponse
+    {
+    }
+}

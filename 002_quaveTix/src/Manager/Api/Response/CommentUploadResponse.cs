@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+using Realms;
+using quaveTix.Core;
+using quaveTix.Core.Messages;
+using quaveTix.Models;
+
+namespace quaveTix.Manager.Api.Response
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public abstract class CommentUploadResponse
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using Realms;
+using quaveTix.Core.Messages;
+
+namespace quaveTix.Manager.Api.Response
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public abstract class DefaultUploadResponse
+    {
+    }
+}

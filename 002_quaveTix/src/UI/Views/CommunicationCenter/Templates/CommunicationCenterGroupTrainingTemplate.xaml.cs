@@ -1,0 +1,19 @@
+using quaveTix.Helper;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ZXing.Mobile;
+
+namespace quaveTix.UI.Views.CommunicationCenter.Templates
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CommunicationCenterGroupTrainingTemplate : ViewCell
+    {
+
+        public CommunicationCenterGroupTrainingTemplate ()
+        {
+            // Builds the cell's XAML layout; its bindings read the list item set as
+            // BindingContext.
+            InitializeComponent ();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace quaveTix.UI.Views.Training.v2
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CommentPage : ContentPage
+    {
+        public CommentPage()
+        {
+            // Creates CommentView from the XAML; use it only after this call.
+            InitializeComponent();
+        }
+    }
+}
