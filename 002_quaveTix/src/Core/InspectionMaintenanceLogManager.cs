@@ -9,7 +9,6 @@ using quaveTix.Manager.data;
 using quaveTix.Models;
 using quaveTix.Models.Inspection;
 using quaveTix.Models.Labels;
-using quaveTix.Models.Queue;
 using quaveTix.UI.Helper;
 using LocalizationPortableLib;
 using Newtonsoft.Json;

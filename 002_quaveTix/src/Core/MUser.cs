@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Realms;
 using System;
-using quaveTix.Core.Sync;
 
 namespace quaveTix.Core
 {

@@ -11,7 +11,6 @@ using quaveTix.Manager.Api.Response;
 using quaveTix.Models;
 using quaveTix.Models.Place;
 using quaveTix.UI.Helper;
-using quaveTix.ViewModel.Cockpit;
 
 namespace quaveTix.Core
 {

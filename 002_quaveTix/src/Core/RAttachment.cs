@@ -5,7 +5,6 @@ using Realms.Weaving;
 using quaveTix.Helper;
 using System.Security.Cryptography;
 using System.IO;
-using quaveTix.Services;
 using quaveTix.UI.Helper;
 using LocalizationPortableLib;
 

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using Realms;
 using System;
 using Newtonsoft.Json;
-using quaveTix.Core.Model;
 
 namespace quaveTix.Core
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Realms;
-using quaveTix.Core.Sync;
 using System;
 
 namespace quaveTix.Core

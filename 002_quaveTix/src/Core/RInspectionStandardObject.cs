@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Realms;
-using quaveTix.Core.Bluetooth;
 using System;
 
 namespace quaveTix.Core

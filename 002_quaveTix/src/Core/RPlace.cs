@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Contracts;
 using LocalizationPortableLib;
 using Realms;
 using quaveTix.UI.Helper;

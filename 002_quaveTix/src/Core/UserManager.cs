@@ -13,11 +13,10 @@ using quaveTix.Helper;
 using Xamarin.Forms.Internals;
 using System.Net.Http.Headers;
 using quaveTix.Models;
-using quaveTix.Manager.api;
+using quaveTix.Manager.Api;
 using quaveTix.Manager;
 using quaveTix.Manager.data;
 using quaveTix.iOS.Models.Users;
-using quaveTix.Core.Service;
 
 namespace quaveTix.Core
 {

@@ -1,7 +1,5 @@
 using Realms;
 using Realms.Schema;
-using quaveTix.DAL;
-using quaveTix.Managers;
 
 namespace quaveTix.Models
 {

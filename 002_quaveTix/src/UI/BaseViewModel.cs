@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using quaveTix.Interface;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

@@ -17,7 +17,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace quaveTix.UI {
-	[XamlFilePath("UI/Views/IncidentManagement/IncidentManagementQuickEntryPage.xaml")]
 	public partial class IncidentManagementQuickEntryPage : SEContentPage {
 		readonly IncidentManagementQuickEntryViewModel viewModel;
 		readonly PlaceSelectionOverlayContentView placeSelectionOverlayContentView;

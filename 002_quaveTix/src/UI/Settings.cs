@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using quaveTix.Core;
-using quaveTix.Core.PlaceManager;
+using static quaveTix.Core.PlaceManager;
 using quaveTix.Manager.data;
 using quaveTix.UI.Views.CustomViews;
 using quaveTix.UI.Views.CustomViews.Lists;

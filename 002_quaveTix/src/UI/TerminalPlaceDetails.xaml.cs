@@ -12,7 +12,6 @@ using quaveTix.Core;
 
 namespace quaveTix.UI
 {
-	[XamlFilePathAttribute( "UI/Views/TerminalMode/TerminalPlaceDetails.xaml")]
 
 
 	public partial class TerminalPlaceDetails : SEContentPage

@@ -1,7 +1,7 @@
 using LocalizationPortableLib;
 using Realms;
 using quaveTix.Core;
-using quaveTix.Core.PlaceManager;
+using static quaveTix.Core.PlaceManager;
 using quaveTix.Manager.Api.Response;
 using quaveTix.Manager.data;
 using quaveTix.Models.suggestion;

@@ -7,7 +7,6 @@ using LocalizationPortableLib;
 using Newtonsoft.Json;
 using quaveTix.Core;
 using quaveTix.Manager.Api.Response;
-using quaveTix.Manager.Net;
 using quaveTix.Manager.Api.Request;
 using Realms;
 using quaveTix.UI.Helper;

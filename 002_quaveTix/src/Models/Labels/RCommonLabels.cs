@@ -2,8 +2,6 @@ using System;
 using Newtonsoft.Json;
 using Realms;
 using quaveTix.Helper;
-using quaveTix.Data.DatabaseConnection;
-using quaveTix.Data.LocalDb.Models.Users;
 
 namespace quaveTix.Models.Labels
 {

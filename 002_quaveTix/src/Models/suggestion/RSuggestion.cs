@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LocalizationPortableLib;
 using Newtonsoft.Json;
 using Realms;
-using quaveTix.Constants;
 
 namespace quaveTix.Models.suggestion
 {

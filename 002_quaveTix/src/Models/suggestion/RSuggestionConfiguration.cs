@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Realms;
 using Newtonsoft.Json;
-using quaveTix.Constants;
 
 namespace quaveTix.Models.suggestion
 {

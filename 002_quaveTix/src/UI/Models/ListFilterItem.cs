@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 using Newtonsoft.Json;
 
-using quaveTix.Core.PlaceManager;
+using static quaveTix.Core.PlaceManager;
 using quaveTix.UI.Helper;
 using quaveTix.UI.Views.CustomViews;
 

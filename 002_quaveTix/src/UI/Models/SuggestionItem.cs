@@ -3,10 +3,8 @@ using System;
 using Xamarin.Forms;
 
 using quaveTix.Core;
-using quaveTix.Core.KeyValue;
 using quaveTix.Helper;
 using quaveTix.UI.Helper;
-using quaveTix.UI.Controls.BusyView;
 
 namespace quaveTix.UI.Models
 {

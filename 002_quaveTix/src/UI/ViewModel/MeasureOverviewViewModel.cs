@@ -4,7 +4,6 @@ using System.Linq;
 using quaveTix.Core;
 using quaveTix.Helper;
 using quaveTix.UI.Models;
-using quaveTix.UI.View.Shared.Base;
 using LocalizationPortableLib;
 
 namespace quaveTix.UI.ViewModel

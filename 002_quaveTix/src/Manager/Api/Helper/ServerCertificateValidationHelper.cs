@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using quaveTix.Core;
-using quaveTix.Manager.Api.Filter;
 using Xamarin.Forms;
 
 namespace quaveTix.Manager.Api.Helper {

@@ -6,13 +6,11 @@ using System.Threading.Tasks;
 using Realms;
 using quaveTix.Core;
 using quaveTix.Helper;
-using quaveTix.Manager.api.Builder;
 using quaveTix.Manager.Api.Response;
 using quaveTix.Manager.data;
 using quaveTix.Manager.data.RiskAssessment;
 using quaveTix.Manager.data.survey;
 using quaveTix.Models.Inspection;
-using quaveTix.Views.Measure;
 using Xamarin.Essentials;
 
 namespace quaveTix.Manager.Api.OfflineData {

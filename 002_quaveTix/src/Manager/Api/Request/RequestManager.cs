@@ -154,7 +154,7 @@ namespace quaveTix.Manager.Api.Request
         /// Every request built here is a POST to the same auth.php resource. The caller's
         /// parameters are added in the order given, and duplicate keys are added twice.
         /// </summary>
-        public static RestRequest CreateRestRequest(IReadOnlyCollection<KeyValuePair<string, string>>? parameter)
+        public static RestRequest CreateRestRequest(IReadOnlyCollection<KeyValuePair<string, string>>? parameter = null)
         {
             var request = new RestRequest { Method = Method.POST, Resource = "libs/sam/mobile/auth.php" };
 
@@ -355,7 +355,7 @@ namespace quaveTix.Manager.Api.Request
         /// <param name="apiIdent">The sam api request identifier</param>
         /// <param name="parameter"></param>
         /// <returns></returns>
-        public virtual Task<SamResponse> Download<T>(string apiIdent, List<KeyValuePair<string, string>>? parameter) where T : RealmObject
+        public virtual Task<SamResponse> Download<T>(string apiIdent, List<KeyValuePair<string, string>>? parameter = null) where T : RealmObject
         {
             return Task.FromResult(new SamResponse());
         }
@@ -366,7 +366,7 @@ namespace quaveTix.Manager.Api.Request
         /// <param name="apiIdent">The sam api request identifier</param>
         /// <param name="parameter"></param>
         /// <returns>Indicates success/fail</returns>
-        public virtual Task<SamResponse> Upload(string apiIdent, List<KeyValuePair<string, string>>? parameter)
+        public virtual Task<SamResponse> Upload(string apiIdent, List<KeyValuePair<string, string>>? parameter = null)
         {
             return Task.FromResult(new SamResponse());
         }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Realms;
-using quaveTix.Core.Messages;
 
 namespace quaveTix.Manager.Api.Response
 {

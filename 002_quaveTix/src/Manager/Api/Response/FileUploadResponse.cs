@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Realms;
 using quaveTix.Core;
-using quaveTix.Core.Messages;
 
 namespace quaveTix.Manager.Api.Response
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Realms;
 using quaveTix.Core;
-using quaveTix.Core.Messages;
 using quaveTix.Models.Measures;
 
 namespace quaveTix.Manager.Api.Response

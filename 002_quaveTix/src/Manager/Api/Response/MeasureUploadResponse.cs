@@ -1,10 +1,7 @@
 using Newtonsoft.Json;
 using Realms;
 using quaveTix.Core;
-using quaveTix.Core.Messages;
 using quaveTix.Manager.Api;
-using quaveTix.Manager.Authentication;
-using quaveTix.Manager.Communication;
 using quaveTix.Models.Measures;
 
 namespace quaveTix.Manager.Api.Response

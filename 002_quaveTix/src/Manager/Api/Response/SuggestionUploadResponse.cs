@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
-using LocalizationPortable;
 using Realms;
 using quaveTix.Core;
-using quaveTix.Core.Messages;
 using quaveTix.Models;
 
 namespace quaveTix.Manager.Api.Response

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Realms;
 using Realms.Exceptions;
 using quaveTix.Core;
-using quaveTix.Core.Messages;
 using quaveTix.Models.survey;
 
 namespace quaveTix.Manager.Api.Response

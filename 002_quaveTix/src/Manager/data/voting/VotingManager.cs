@@ -1,7 +1,6 @@
 using quaveTix.Core;
 using quaveTix.Models.Voting;
 using quaveTix.UI.Helper;
-using Xamarin.CommunityToolkit.Helpers;
 using System;
 using System.Collections.Specialized;
 using System.Net;

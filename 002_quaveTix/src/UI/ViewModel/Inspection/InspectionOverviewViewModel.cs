@@ -8,7 +8,6 @@ using quaveTix.Core;
 using quaveTix.Helper;
 using quaveTix.Manager;
 using quaveTix.UI.Helper;
-using quaveTix.UI.Manager;
 using quaveTix.UI.Views.Inspection.Objects;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -4,8 +4,6 @@ using System.Linq;
 using LocalizationPortableLib;
 using Newtonsoft.Json.Linq;
 using quaveTix.Core;
-using quaveTix.Core.Synchronization.Mobile;
-using quaveTix.Core.Synchronization.Mobile.Serialization;
 using quaveTix.Helper;
 using quaveTix.Manager.data;
 using quaveTix.Manager.data.RiskAssessment;

@@ -1,6 +1,5 @@
 using System;
 using quaveTix.UI.Views.Attachments.AttachmentsOverviewList;
-using quaveTix.UI.Views.DropDownList;
 using quaveTix.UI.ViewModel;
 using Xamarin.Forms;
 

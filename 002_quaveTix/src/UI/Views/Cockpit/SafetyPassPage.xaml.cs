@@ -10,7 +10,6 @@ using quaveTix.Manager.Api.Response;
 using quaveTix.Manager.data.SafetyPass;
 using quaveTix.Models.SafetyPass;
 using quaveTix.Models.Users;
-using quaveTix.UI.Attachments;
 using quaveTix.UI.Helper.Pdf;
 using quaveTix.UI.ViewModel;
 using quaveTix.UI.Views.CustomViews.CollectionViews;

@@ -1,4 +1,3 @@
-using quaveTix.UI.ViewModels.Comment;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

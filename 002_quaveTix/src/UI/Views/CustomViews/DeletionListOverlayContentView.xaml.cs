@@ -1,7 +1,6 @@
 using Realms;
 using quaveTix.Core;
 using quaveTix.Helper;
-using quaveTix.Services.Api.apiV3.DTOs.NavigationList.Company.Monitoring;
 using quaveTix.UI.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using quaveTix.Helper;
 using quaveTix.Interfaces;
-using quaveTix.UI.Main;
 using quaveTix.UI.Helper;
 using System.Reflection;
 using LocalizationPortableLib;

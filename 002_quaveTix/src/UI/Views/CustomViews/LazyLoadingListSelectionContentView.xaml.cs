@@ -1,5 +1,5 @@
 using quaveTix.Core;
-using quaveTix.Core.PlaceManager;
+using static quaveTix.Core.PlaceManager;
 using quaveTix.Helper;
 using quaveTix.UI.Helper;
 using quaveTix.UI.Models;

@@ -1,11 +1,10 @@
 using Realms;
 using quaveTix.Core;
-using quaveTix.Core.PlaceManager;
+using static quaveTix.Core.PlaceManager;
 using quaveTix.Helper;
 using quaveTix.Interfaces;
 using quaveTix.UI.Helper;
 using quaveTix.UI.Models;
-using quaveTix.UI.Views.CustomViews.EntryViews;
 using quaveTix.UI.Views.CustomViews.Lists;
 using System;
 using System.Collections.Generic;

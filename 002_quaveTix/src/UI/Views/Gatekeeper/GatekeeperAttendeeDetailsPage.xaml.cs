@@ -4,7 +4,6 @@ using quaveTix.Core;
 using quaveTix.Helper;
 using quaveTix.Models.Gatekeeper;
 using quaveTix.UI.ViewModel.Gatekeeper;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

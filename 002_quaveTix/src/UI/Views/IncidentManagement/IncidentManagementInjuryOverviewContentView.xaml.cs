@@ -1,6 +1,5 @@
 using System;
 using quaveTix.Manager;
-using quaveTix.Model.IncidentManagement;
 using quaveTix.UI.ViewModel.IncidentManagement;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

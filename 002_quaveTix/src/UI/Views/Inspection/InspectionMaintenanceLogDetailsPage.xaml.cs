@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using quaveTix.Core;
-using quaveTix.Core.Api.Response;
 using quaveTix.Manager.Api.Response;
 using quaveTix.UI.ViewModel.Inspection;
 using quaveTix.UI.Views.Attachments.AttachmentsOverviewList;

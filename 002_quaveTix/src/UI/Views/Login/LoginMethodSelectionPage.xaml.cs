@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using quaveTix.Core;
 using quaveTix.Interfaces;
 using quaveTix.Manager;
-using quaveTix.Manager.Api.Core;
 using quaveTix.Manager.Api.Helper;
 using quaveTix.Manager.Api.Request;
 using quaveTix.Manager.Api.Response;

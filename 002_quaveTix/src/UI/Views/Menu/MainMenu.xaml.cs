@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using quaveTix.ViewModel;
 using System.Linq;
 using quaveTix.UI.ViewModel;
 using quaveTix.Core;

@@ -1,7 +1,6 @@
 using quaveTix.Core;
 using quaveTix.Helper;
 using quaveTix.Models.RiskAssessment;
-using quaveTix.UI.Base.ViewModel;
 using quaveTix.UI.Helper;
 using quaveTix.UI.ViewModel.RiskAssessment;
 using quaveTix.UI.Views.CustomViews;

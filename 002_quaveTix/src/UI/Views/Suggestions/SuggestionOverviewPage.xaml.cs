@@ -1,14 +1,11 @@
 using System;
 using System.Threading.Tasks;
-using quaveTix.Api;
 using quaveTix.Helper;
 using quaveTix.Models;
 using quaveTix.UI.Models;
 using quaveTix.UI.ViewModel;
 using quaveTix.UI.ViewModel.TerminalMode;
-using quaveTix.UI.Views.CellTemplates;
 using quaveTix.UI.Views.CustomViews;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

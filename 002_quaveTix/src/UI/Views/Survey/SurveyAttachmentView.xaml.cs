@@ -6,7 +6,6 @@ using LocalizationPortableLib;
 using quaveTix.Core;
 using quaveTix.UI.Helper;
 using quaveTix.UI.Views.Attachments.AttachmentsOverviewList;
-using quaveTix.UI.Views.Basic;
 using quaveTix.UI.ViewModel.Survey;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,9 +1,7 @@
 using quaveTix.Manager.data.survey;
 using quaveTix.Models.survey;
 using quaveTix.UI.Helper;
-using quaveTix.UI.Interfaces;
 using quaveTix.UI.Views.CustomViews;
-using quaveTix.UI.Views.CustomViews.MultiLineEntryWithStickyLabel;
 using quaveTix.UI.ViewModel.Survey;
 using System;
 using System.Collections.Generic;

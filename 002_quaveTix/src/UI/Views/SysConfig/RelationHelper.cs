@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using quaveTix.Core;
-using quaveTix.Core.PlaceManager;
+using static quaveTix.Core.PlaceManager;
 using quaveTix.UI.Views.CustomViews;
 using quaveTix.UI.Views.CustomViews.Lists;
 using Xamarin.Forms;

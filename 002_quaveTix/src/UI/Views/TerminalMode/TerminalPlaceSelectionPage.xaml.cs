@@ -1,6 +1,6 @@
 using System;
 using quaveTix.Core;
-using quaveTix.Core.PlaceManager;
+using static quaveTix.Core.PlaceManager;
 using quaveTix.Manager.data;
 using quaveTix.UI.Helper;
 using quaveTix.UI.ViewModel.TerminalMode;
@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace quaveTix.UI.Views.TerminalMode;
 
-[XamlFilePath("UI/Views/TerminalMode/TerminalPlaceSelectionPage.xaml")]
 public partial class TerminalPlaceSelectionPage : ContentPage
 {
     private TerminalPlaceSelectionViewModel viewModel;

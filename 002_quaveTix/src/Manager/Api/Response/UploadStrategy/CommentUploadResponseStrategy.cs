@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Realms;
 using quaveTix.Core;
-using quaveTix.Core.Messages;
 using quaveTix.Models;
 using quaveTix.UI.Helper;
 

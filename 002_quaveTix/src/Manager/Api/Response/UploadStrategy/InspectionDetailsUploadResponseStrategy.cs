@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using quaveTix.Core;
-using quaveTix.Core.Messages;
 using quaveTix.UI.Helper;
 
 namespace quaveTix.Manager.Api.Response.UploadStrategy

@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Realms;
 using quaveTix.Core;
-using quaveTix.Core.Messages;
-using quaveTix.Manager.Authentication;
 using quaveTix.Models.IncidentManagement;
 
 namespace quaveTix.Manager.Api.Response.UploadStrategy

@@ -1,5 +1,4 @@
 using quaveTix.Core;
-using quaveTix.Core.Sync;
 using quaveTix.HelperModel;
 using quaveTix.Manager;
 using quaveTix.Manager.data;
@@ -9,7 +8,6 @@ using quaveTix.UI.ViewModel;
 using quaveTix.UI.ViewModel.TerminalMode;
 using quaveTix.UI.Views.CustomViews;
 using quaveTix.UI.Views.Measures;
-using quaveTix.UI.Views.PopupPages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;

@@ -1,7 +1,6 @@
 using quaveTix.Helper;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZXing.Mobile;
 
 namespace quaveTix.UI.Views.CommunicationCenter.Templates
 {

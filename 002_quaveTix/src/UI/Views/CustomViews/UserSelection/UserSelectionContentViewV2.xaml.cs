@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using LocalizationPortableLib;
 using Realms;
 using quaveTix.Core;
-using quaveTix.Formatter;
 using quaveTix.Helper;
 using quaveTix.Interfaces;
 using quaveTix.Models;

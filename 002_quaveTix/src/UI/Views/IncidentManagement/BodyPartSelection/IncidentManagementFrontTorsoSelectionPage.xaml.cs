@@ -2,7 +2,6 @@ using quaveTix.Helper;
 using quaveTix.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Const=quaveTix.Helper.Constants;
 using quaveTix.UI.Views.IncidentManagement.Main;
 using quaveTix.Manager;
 using quaveTix.Models.IncidentManagement;

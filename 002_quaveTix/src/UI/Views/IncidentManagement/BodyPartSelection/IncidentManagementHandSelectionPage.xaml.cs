@@ -11,7 +11,6 @@ using quaveTix.ViewModel.IncidentManagement;
 
 namespace quaveTix.UI.Views.IncidentManagement.BodyPartSelection
 {
-    [XamlFilePath("UI/Views/IncidentManagement/BodyPartSelection/IncidentManagementHandSelectionPage.xaml")]
     public partial class IncidentManagementHandSelectionPage : IncidentManagementBodyPartSelectionPage
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace quaveTix.UI.Views.IncidentManagement.BodyPartSelection
 {
-    [XamlFilePath("UI/Views/IncidentManagement/BodyPartSelection/IncidentManagementLeftHandSelectionPage.xaml")]
     public partial class IncidentManagementLeftHandSelectionPage : IncidentManagementBodyPartSelectionPage
     {
         public IncidentManagementLeftHandSelectionPage()

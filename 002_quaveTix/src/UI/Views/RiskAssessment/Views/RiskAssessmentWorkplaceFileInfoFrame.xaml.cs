@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Language = quaveTix.Helper.Localization.Language;
 
 namespace quaveTix.UI.Views.RiskAssessment.Views
 {

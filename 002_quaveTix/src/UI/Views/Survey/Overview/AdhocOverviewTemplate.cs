@@ -1,4 +1,3 @@
-using quaveTix.UI.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,7 +2,6 @@ using Xamarin.Forms.Xaml;
 
 namespace quaveTix.UI.Views.Survey.Templates
 {
-    [XamlFilePath("UI/Views/Survey/Templates/SurveyExecutionMultiSelectionTemplate.xaml")]
     public partial class SurveyExecutionMultiSelectionTemplate
     {
         public SurveyExecutionMultiSelectionTemplate()

@@ -5,9 +5,9 @@ using Xamarin.Forms.Xaml;
 namespace quaveTix.UI.Views.Training.v2
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class CommentPage : ContentPage
+    public partial class InstructionCommentPage : ContentPage
     {
-        public CommentPage()
+        public InstructionCommentPage()
         {
             // Creates CommentView from the XAML; use it only after this call.
             InitializeComponent();

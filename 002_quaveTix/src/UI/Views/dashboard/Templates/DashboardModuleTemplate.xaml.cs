@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using quaveTix.Helpers;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 

@@ -11,7 +11,7 @@ namespace quaveTix.UI.Models
 	/// One step in the login download list. The call is either DownloadFunction without arguments,
 	/// or DownloadFunctionWithParameters together with DownloadFunctionParameters.
 	/// </summary>
-	public class LoginDownloadItem : INotifyPropertyChanged
+	public class DownloadItem : INotifyPropertyChanged
 	{
 		#region PropertyChanged stuff
 
@@ -62,6 +62,17 @@ namespace quaveTix.UI.Models
 			{
 				isComplete = value;
 				OnPropertyChanged(nameof(IsComplete));
+			}
+		}
+
+		private bool isSuccess;
+		public bool IsSuccess
+		{
+			get => isSuccess;
+			set
+			{
+				isSuccess = value;
+				OnPropertyChanged(nameof(IsSuccess));
 			}
 		}
 

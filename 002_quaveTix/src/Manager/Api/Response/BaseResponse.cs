@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Realms;
+using quaveTix.Core;
+using quaveTix.Manager.Api.Response.DownloadStrategy;
+using quaveTix.Models.Measures;
+using quaveTix.Models.survey;
+
+namespace quaveTix.Manager.Api.Response
+{
+    /// <summary>
+    /// The reply to a download: {"success": true, "msg": "", "data": [..] or {..}}. It picks the
+    /// strategy that stores the data as records of T: a type with a strategy of its own gets that
+    /// one, any other type the common list strategy when data is an array and the common object
+    /// strategy when it is an object.
+    /// </summary>
+    public class BaseResponse<T> where T : RealmObject
+    {
+        private static readonly Dictionary<Type, Func<ResponseStrategy>> Strategies = new Dictionary<Type, Func<ResponseStrategy>>
+        {
+            { typeof(RBeacon), () => new BeaconResponseStrategy() },
+            { typeof(RDashboard), () => new DashboardResponseStrategy() },
+            { typeof(RMobileRelation), () => new MobileRelationObjectResponseStrategy() },
+            { typeof(RMeasureDetail), () => new MeasureArrayResponseStrategy() },
+            { typeof(RSurveyAdhocRoot), () => new SurveyAdhocRootResponseStrategy() },
+        };
+
+        private bool removeEntriesBeforeWrite = true;
+        private string singleObjectIdToDelete;
+        private bool shouldSaveSamIds;
+        private bool shouldOverrideEntries;
+        private ResponseStrategy realmHandleStrategy;
+
+        [JsonProperty("success")]
+        public bool Success { get; set; }
+
+        [JsonProperty("msg")]
+        public string Message { get; set; }
+
+        [JsonProperty("data")]
+        [JsonConverter(typeof(ResponseDataConverter))]
+        public JToken Data { get; set; }
+
+        /// <summary>
+        /// Built on first read, with the settings made before.
+        /// </summary>
+        [JsonIgnore]
+        public ResponseStrategy RealmHandleStrategy
+        {
+            get
+            {
+                if (realmHandleStrategy != null)
+                {
+                    return realmHandleStrategy;
+                }
+
+                var strategy = Strategies.TryGetValue(typeof(T), out var create)
+                    ? create()
+                    : Data is JArray
+                        ? new CommonResponseArrayStrategy<T>()
+                        : (ResponseStrategy)new CommonResponseObjectStrategy<T>();
+
+                strategy.RemoveAllEntriesBeforeWrite = removeEntriesBeforeWrite;
+                strategy.SingleObjectIdToDelete = singleObjectIdToDelete;
+                strategy.ShouldSaveSamIds = shouldSaveSamIds;
+                strategy.ShouldOverrideEntries = shouldOverrideEntries;
+                realmHandleStrategy = strategy.SetResponse(Success, Message, Data);
+                return realmHandleStrategy;
+            }
+        }
+
+        public BaseResponse<T> SetShouldRemoveEntriesBeforeWrite(bool remove)
+        {
+            removeEntriesBeforeWrite = remove;
+            return this;
+        }
+
+        public BaseResponse<T> SetShouldRemoveSingleObjectBeforeWrite(string objectId)
+        {
+            singleObjectIdToDelete = objectId;
+            return this;
+        }
+
+        public BaseResponse<T> SetShouldSaveSamIds(bool save)
+        {
+            shouldSaveSamIds = save;
+            return this;
+        }
+
+        public BaseResponse<T> SetShouldOverrideEntries(bool shouldOverride)
+        {
+            shouldOverrideEntries = shouldOverride;
+            return this;
+        }
+    }
+
+    /// <summary>
+    /// Reads "data" as it stands: with the default settings Json.NET would turn date-like strings
+    /// into dates, and the strategies would get them back in another format.
+    /// </summary>
+    internal class ResponseDataConverter : JsonConverter
+    {
+        public override bool CanWrite => false;
+
+        public override bool CanConvert(Type objectType)
+        {
+            return objectType == typeof(JToken);
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            var dateParseHandling = reader.DateParseHandling;
+            reader.DateParseHandling = DateParseHandling.None;
+            try
+            {
+                return JToken.ReadFrom(reader);
+            }
+            finally
+            {
+                reader.DateParseHandling = dateParseHandling;
+            }
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace quaveTix.Models.Enums
+{
+    /// <summary>
+    /// The kind of object attachments belong to, as the repository-based piece
+    /// RiskAssessmentPage.4 counts them.
+    /// </summary>
+    public enum AttachmentObjectType
+    {
+        RiskAssessment
+    }
+}

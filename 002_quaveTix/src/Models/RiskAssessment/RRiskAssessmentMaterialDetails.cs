@@ -1,0 +1,18 @@
+using System;
+using Newtonsoft.Json;
+using Realms;
+
+namespace quaveTix.Models.RiskAssessment
+{
+    /// <summary>
+    /// Details of a hazardous material. The code only clears this table, so it holds only its key.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    [Preserve(AllMembers = true)]
+    public class RRiskAssessmentMaterialDetails : RealmObject
+    {
+        [PrimaryKey]
+        [JsonProperty]
+        public string objectId { get; set; } = Guid.NewGuid().ToString();
+    }
+}
