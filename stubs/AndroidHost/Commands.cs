@@ -1,0 +1,261 @@
+// Stand-in for the user's touches on Android: the typed commands of the console host.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace quaveTix.AndroidHost
+{
+    /// <summary>
+    /// An open alert, action sheet or prompt; it stays until a button is answered.
+    /// </summary>
+    public class Dialog
+    {
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public List<string> Buttons { get; set; } = new List<string>();
+        public Action<string> OnAnswer { get; set; }
+        public string Input { get; set; }
+    }
+
+    public static class Dialogs
+    {
+        private static readonly List<Dialog> _open = new List<Dialog>();
+
+        public static IReadOnlyList<Dialog> Open
+        {
+            get { lock (_open) return _open.ToList(); }
+        }
+
+        public static void Show(Dialog dialog)
+        {
+            lock (_open) _open.Add(dialog);
+        }
+
+        public static void Close(Dialog dialog)
+        {
+            lock (_open) _open.Remove(dialog);
+        }
+
+        public static bool Answer(string button)
+        {
+            Dialog dialog;
+            lock (_open) dialog = _open.LastOrDefault();
+            if (dialog == null)
+                return false;
+            var chosen = dialog.Buttons.FirstOrDefault(b => string.Equals(b, button, StringComparison.OrdinalIgnoreCase));
+            if (chosen == null && int.TryParse(button, out var index) && index >= 0 && index < dialog.Buttons.Count)
+                chosen = dialog.Buttons[index];
+            if (chosen == null && dialog.Buttons.Count > 0)
+                return false;
+            Close(dialog);
+            dialog.OnAnswer?.Invoke(chosen ?? button);
+            return true;
+        }
+
+        /// <summary>
+        /// Page.DisplayAlert, DisplayActionSheet and DisplayPromptAsync, as the Android platform
+        /// receives them.
+        /// </summary>
+        public static void SubscribePageDialogs()
+        {
+            var sender = new object();
+            MessagingCenter.Subscribe<Page, AlertArguments>(sender, Page.AlertSignalName, (page, args) =>
+                Show(new Dialog
+                {
+                    Title = args.Title,
+                    Message = args.Message,
+                    Buttons = new[] { args.Accept, args.Cancel }.Where(b => b != null).ToList(),
+                    OnAnswer = b => args.SetResult(b == args.Accept)
+                }));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(sender, Page.ActionSheetSignalName, (page, args) =>
+                Show(new Dialog
+                {
+                    Title = args.Title,
+                    Buttons = (args.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { args.Destruction, args.Cancel }).Where(b => b != null).ToList(),
+                    OnAnswer = b => args.SetResult(b)
+                }));
+            MessagingCenter.Subscribe<Page, PromptArguments>(sender, Page.PromptSignalName, (page, args) =>
+                Show(new Dialog
+                {
+                    Title = args.Title,
+                    Message = args.Message,
+                    Buttons = new List<string>(),
+                    OnAnswer = text => args.SetResult(text)
+                }));
+        }
+
+        public static string Render()
+        {
+            var dialog = Open.LastOrDefault();
+            if (dialog == null)
+                return "";
+            return "+-- " + dialog.Title + "\n| " + dialog.Message + "\n| " +
+                   (dialog.Buttons.Count == 0 ? "(answer <text>)" : string.Join("  ", dialog.Buttons.Select(b => "[" + b + "]"))) + "\n+--\n";
+        }
+    }
+
+    public static class Commands
+    {
+        /// <summary>
+        /// Appearing and disappearing, which the Android platform sends when the visible page
+        /// changes.
+        /// </summary>
+        private static Page _shown;
+
+        public static void UpdateLifecycle()
+        {
+            var app = Application.Current;
+            var top = app?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app?.MainPage;
+            if (top == _shown)
+                return;
+            _shown?.SendDisappearing();
+            _shown = top;
+            _shown?.SendAppearing();
+        }
+
+        public static async Task<string> Run(string line)
+        {
+            var parts = (line ?? "").Trim().Split(new[] { ' ' }, 2);
+            var command = parts[0].ToLowerInvariant();
+            var argument = parts.Length > 1 ? parts[1].Trim() : "";
+            var page = Screen.CurrentPage;
+            switch (command)
+            {
+                case "":
+                case "show":
+                    return null;
+                case "tap":
+                    return Tap(page, argument);
+                case "type":
+                    var split = argument.Split(new[] { ' ' }, 2);
+                    return Type(page, split[0], split.Length > 1 ? split[1] : "");
+                case "answer":
+                    return Dialogs.Answer(argument) ? null : "no such button";
+                case "input":
+                    var open = Dialogs.Open.LastOrDefault();
+                    if (open == null)
+                        return "no dialog";
+                    open.Input = argument;
+                    return null;
+                case "back":
+                    if (page != null && !page.SendBackButtonPressed())
+                        await Back(page);
+                    return null;
+                case "sleep":
+                    Application.Current?.SendSleep();
+                    return null;
+                case "resume":
+                    Application.Current?.SendResume();
+                    return null;
+                default:
+                    return "unknown command: " + command;
+            }
+        }
+
+        private static async Task Back(Page page)
+        {
+            var navigation = page.Navigation;
+            if (navigation.NavigationStack.Count > 1)
+                await navigation.PopAsync();
+            else if (navigation.ModalStack.Count > 0)
+                await navigation.PopModalAsync();
+        }
+
+        private static string Tap(Page page, string key)
+        {
+            if (page == null)
+                return "no page";
+            var toolbarItem = page.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) ||
+                                                                     string.Equals(t.AutomationId, key, StringComparison.OrdinalIgnoreCase));
+            if (toolbarItem != null)
+            {
+                ((IMenuItemController)toolbarItem).Activate();
+                return null;
+            }
+            if (int.TryParse(key, out var row))
+                return TapRow(page, row);
+            var element = Screen.All(page).FirstOrDefault(e => Screen.Matches(e, key));
+            if (element == null)
+                return "nothing to tap: " + key;
+            return TapElement(element) ? null : "not tappable: " + key;
+        }
+
+        public static bool TapElement(Element element)
+        {
+            for (var current = element; current != null; current = current.Parent)
+            {
+                switch (current)
+                {
+                    case Button button:
+                        button.SendClicked();
+                        return true;
+                    case Switch toggle:
+                        toggle.IsToggled = !toggle.IsToggled;
+                        return true;
+                    case CheckBox check:
+                        check.IsChecked = !check.IsChecked;
+                        return true;
+                    case View view:
+                        var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                        if (tap != null)
+                        {
+                            tap.SendTapped(view);
+                            return true;
+                        }
+                        break;
+                }
+                if (current is Page)
+                    break;
+            }
+            return false;
+        }
+
+        private static string TapRow(Page page, int index)
+        {
+            var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
+            if (list == null)
+                return "no list";
+            var rows = Screen.RowViews(list).ToList();
+            if (index < 0 || index >= rows.Count)
+                return "no row " + index;
+            var (item, content) = rows[index];
+            switch (list)
+            {
+                case ListView listView:
+                    listView.NotifyRowTapped(index, content as Cell);
+                    return null;
+                case SelectableItemsView selectable when selectable.SelectionMode != SelectionMode.None:
+                    selectable.SelectedItem = item;
+                    return null;
+                default:
+                    var view = content is ViewCell cell ? cell.View : content;
+                    return view != null && Screen.All(view).Any(TapElement) ? null : "row not tappable";
+            }
+        }
+
+        private static string Type(Page page, string key, string text)
+        {
+            var element = Screen.All(page).FirstOrDefault(e => (e is InputView || e is SearchBar) && Screen.Matches(e, key));
+            switch (element)
+            {
+                case Entry entry:
+                    entry.Text = text;
+                    entry.SendCompleted();
+                    return null;
+                case Editor editor:
+                    editor.Text = text;
+                    editor.SendCompleted();
+                    return null;
+                case SearchBar search:
+                    search.Text = text;
+                    search.OnSearchButtonPressed();
+                    return null;
+                default:
+                    return "no field: " + key;
+            }
+        }
+    }
+}

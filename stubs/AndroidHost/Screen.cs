@@ -1,0 +1,249 @@
+// Stand-in for the Android renderers: prints the current page as text and finds its controls
+// for the typed commands. Nothing is drawn.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Xamarin.Forms;
+
+namespace quaveTix.AndroidHost
+{
+    public static class Screen
+    {
+        /// <summary>
+        /// The page the user sees: the top modal page, else the main page's current page.
+        /// </summary>
+        public static Page CurrentPage
+        {
+            get
+            {
+                var app = Application.Current;
+                if (app == null)
+                    return null;
+                var modal = app.MainPage?.Navigation.ModalStack.LastOrDefault();
+                return Innermost(modal ?? app.MainPage);
+            }
+        }
+
+        public static Page Innermost(Page page)
+        {
+            while (true)
+            {
+                switch (page)
+                {
+                    case NavigationPage navigation when navigation.CurrentPage != null:
+                        page = navigation.CurrentPage;
+                        continue;
+                    case FlyoutPage flyout when flyout.IsPresented:
+                        page = flyout.Flyout;
+                        continue;
+                    case FlyoutPage flyout when flyout.Detail != null:
+                        page = flyout.Detail;
+                        continue;
+                    case TabbedPage tabbed when tabbed.CurrentPage != null:
+                        page = tabbed.CurrentPage;
+                        continue;
+                    default:
+                        return page;
+                }
+            }
+        }
+
+        public static string Render(Page page)
+        {
+            var text = new StringBuilder();
+            if (page == null)
+                return "(no page)";
+            text.AppendLine("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title) + " ==");
+            foreach (var item in page.ToolbarItems)
+                text.AppendLine("[toolbar] " + (item.Text ?? item.IconImageSource?.ToString() ?? item.AutomationId));
+            Walk(page, 0, text);
+            return text.ToString();
+        }
+
+        private static void Walk(Element element, int depth, StringBuilder text)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            var line = Describe(element);
+            if (line != null)
+                text.AppendLine(new string(' ', Math.Min(depth, 12)) + line);
+            if (element is ItemsView || element is ListView)
+            {
+                var index = 0;
+                foreach (var row in Rows(element))
+                    text.AppendLine(new string(' ', Math.Min(depth, 12)) + "  [" + index++ + "] " + row);
+                return;
+            }
+            foreach (var child in Children(element))
+                Walk(child, depth + 1, text);
+        }
+
+        public static IEnumerable<Element> Children(Element element)
+        {
+            if (element is Page page && !(element is ContentPage))
+            {
+                if (element is NavigationPage || element is FlyoutPage || element is TabbedPage)
+                    return Enumerable.Empty<Element>();
+            }
+            return ((IElementController)element).LogicalChildren;
+        }
+
+        private static string Name(Element element)
+        {
+            var name = !string.IsNullOrEmpty(element.AutomationId) ? element.AutomationId : element.StyleId;
+            return string.IsNullOrEmpty(name) ? "" : " #" + name;
+        }
+
+        private static string Describe(Element element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    var labelText = label.FormattedText?.ToString() ?? label.Text;
+                    return string.IsNullOrWhiteSpace(labelText) ? null : labelText.Trim();
+                case Button button:
+                    return "[button] " + button.Text + Name(element);
+                case Entry entry:
+                    return "[entry" + Name(element) + "] " + (entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text) +
+                           (string.IsNullOrEmpty(entry.Placeholder) ? "" : " (" + entry.Placeholder + ")");
+                case Editor editor:
+                    return "[editor" + Name(element) + "] " + editor.Text + (string.IsNullOrEmpty(editor.Placeholder) ? "" : " (" + editor.Placeholder + ")");
+                case SearchBar search:
+                    return "[search" + Name(element) + "] " + search.Text;
+                case Switch toggle:
+                    return "[switch" + Name(element) + "] " + (toggle.IsToggled ? "on" : "off");
+                case CheckBox check:
+                    return "[check" + Name(element) + "] " + (check.IsChecked ? "x" : " ");
+                case Picker picker:
+                    return "[picker" + Name(element) + "] " + picker.SelectedItem;
+                case DatePicker date:
+                    return "[date" + Name(element) + "] " + date.Date.ToString("yyyy-MM-dd");
+                case TimePicker time:
+                    return "[time" + Name(element) + "] " + time.Time;
+                case ActivityIndicator busy:
+                    return busy.IsRunning ? "[busy]" : null;
+                case ProgressBar progress:
+                    return "[progress] " + (int)(progress.Progress * 100) + "%";
+                case WebView web:
+                    return "[web] " + (web.Source as UrlWebViewSource)?.Url;
+                case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                    return "[tap" + Name(element) + "]";
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The rows of a list: each row's texts, from the item template built for the item.
+        /// </summary>
+        public static IEnumerable<string> Rows(Element list)
+        {
+            foreach (var (item, content) in RowViews(list))
+            {
+                var texts = new List<string>();
+                if (content != null)
+                    Collect(content, texts);
+                yield return texts.Count > 0 ? string.Join(" | ", texts) : item?.ToString();
+            }
+        }
+
+        public static IEnumerable<(object Item, Element Content)> RowViews(Element list)
+        {
+            IEnumerable source;
+            DataTemplate template;
+            switch (list)
+            {
+                case ListView listView:
+                    source = listView.ItemsSource;
+                    template = listView.ItemTemplate;
+                    break;
+                case ItemsView itemsView:
+                    source = itemsView.ItemsSource;
+                    template = itemsView.ItemTemplate;
+                    break;
+                default:
+                    yield break;
+            }
+            if (source == null)
+                yield break;
+            foreach (var item in source.Cast<object>().ToList())
+            {
+                if (item is IEnumerable group && !(item is string))
+                {
+                    foreach (var inner in group.Cast<object>())
+                        yield return (inner, Build(template, inner, list));
+                    continue;
+                }
+                yield return (item, Build(template, item, list));
+            }
+        }
+
+        private static Element Build(DataTemplate template, object item, Element list)
+        {
+            try
+            {
+                if (template is DataTemplateSelector selector)
+                    template = selector.SelectTemplate(item, list);
+                if (template == null)
+                    return null;
+                var content = template.CreateContent();
+                var element = content is ViewCell cell ? cell.View : content as Element;
+                if (content is BindableObject bindable)
+                    bindable.BindingContext = item;
+                if (element != null)
+                    element.Parent = list;
+                return content as Element ?? element;
+            }
+            catch (Exception e)
+            {
+                return new Label { Text = "(row: " + e.Message + ")" };
+            }
+        }
+
+        private static void Collect(Element element, List<string> texts)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            if (element is TextCell textCell)
+                texts.Add(textCell.Text);
+            var line = Describe(element);
+            if (line != null && !line.StartsWith("[tap"))
+                texts.Add(line);
+            var children = element is ViewCell viewCell ? new Element[] { viewCell.View } : Children(element);
+            foreach (var child in children.Where(c => c != null))
+                Collect(child, texts);
+        }
+
+        /// <summary>
+        /// All elements of the page, depth first, the visible ones only.
+        /// </summary>
+        public static IEnumerable<Element> All(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                yield break;
+            yield return element;
+            foreach (var child in Children(element))
+                foreach (var inner in All(child))
+                    yield return inner;
+        }
+
+        public static bool Matches(Element element, string key)
+        {
+            if (string.Equals(element.AutomationId, key, StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(element.StyleId, key, StringComparison.OrdinalIgnoreCase))
+                return true;
+            string text = null;
+            switch (element)
+            {
+                case Button button: text = button.Text; break;
+                case Label label: text = label.FormattedText?.ToString() ?? label.Text; break;
+                case Entry entry: text = entry.Placeholder; break;
+                case Editor editor: text = editor.Placeholder; break;
+                case SearchBar search: text = search.Placeholder; break;
+            }
+            return text != null && string.Equals(text.Trim(), key, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}
