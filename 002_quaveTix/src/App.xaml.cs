@@ -50,9 +50,8 @@ namespace quaveTix
             GlobalSettings.CurrentMode = GlobalSettings.MODE_PROD;
             var localSettingMgr = new LocalSettingManager();
             // "0" means no version was remembered yet, which is the first launch. On any later
-            // launch with a different app version the database is reset. The remembered version is
-            // not updated in that branch, so the reset repeats on every start until the value is
-            // rewritten.
+            // launch with a different app version the database is reset once and the new version
+            // is remembered.
             var rememberedVersion = localSettingMgr.GetLocalValue("version", "0");
             if (rememberedVersion == "0")
             {
@@ -61,6 +60,7 @@ namespace quaveTix
             else if (!CrossVersion.Current.Version.Equals(rememberedVersion))
             {
                 DBManager.Reset();
+                localSettingMgr.SetLocalValue("version", CrossVersion.Current.Version);
             }
 
             Logger.WriteLine($"OSVersion {Environment.OSVersion}");

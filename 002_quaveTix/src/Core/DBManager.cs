@@ -59,11 +59,12 @@ namespace quaveTix.Core
         {
             try
             {
-                if (Realm.GetInstance(GetConfig()).IsClosed)
+                var realm = Realm.GetInstance(GetConfig());
+                realm.Dispose();
+                if (realm.IsClosed)
                 {
                     Logger.WriteLine("--> realm reset! <--");
-                    // The file is deleted only when the freshly opened instance reports closed; an
-                    // open instance leaves the file in place.
+                    // The instance is closed first, so that the file can be deleted.
                     Realm.DeleteRealm(GetConfig());
                 }
 

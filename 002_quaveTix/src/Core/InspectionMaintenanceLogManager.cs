@@ -67,7 +67,7 @@ namespace quaveTix.Core
         /// <param name="objectId">Specifies for which object the logs should be queried. Ignored if parameter is 0.</param>
         /// <param name="categoryId">Specifies for which category the logs should be queried. Ignored if parameter is 0.</param>
         /// <param name="placeId">Specifies for which place the logs should be queried. Ignored if parameter is 0.</param> 
-        public async Task<SamResponse> GetCount(int objectId, int categoryId, int placeId)
+        public async Task<SamResponse> GetCount(int objectId = 0, int categoryId = 0, int placeId = 0)
         {
             var samResponse = new SamResponse();
 
@@ -114,7 +114,7 @@ namespace quaveTix.Core
         ///     new entries are written to the realm database.
         /// </param>
         /// <returns>A SamResponse containing the requested page of inspection maintenance log entries.</returns>
-        public async Task<SamResponse> LoadPaged(int start, int count, int objectId, int categoryId, int placeId, bool removeDataBeforeWrite = false)
+        public async Task<SamResponse> LoadPaged(int start, int count, int objectId = 0, int categoryId = 0, int placeId = 0, bool removeDataBeforeWrite = false)
         {
             var samResponse = new SamResponse();
 

@@ -127,7 +127,7 @@ namespace quaveTix.Helper
         public const int DT_TO_STRING_SHORT = 0;
         public const int DT_TO_STRING_FULL = 1;
 
-        public static string ParseDateTimeToString(DateTime dt, int mode)
+        public static string ParseDateTimeToString(DateTime dt, int mode = DT_TO_STRING_SHORT)
         {
             // A mode other than the two constants below returns this placeholder.
             string result = "0000-00-00";

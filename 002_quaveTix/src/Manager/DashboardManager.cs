@@ -208,7 +208,7 @@ namespace quaveTix.Manager
         {
             // All queries are built first and every removal runs in one write transaction, so
             // either everything is removed or nothing is.
-            UI.Helper.Logger.WriteLine("...Deleting dashboard data...");
+            quaveTix.UI.Helper.Logger.WriteLine("...Deleting dashboard data...");
             Stopwatch stopWatch = new Stopwatch();
             stopWatch.Start();
 
@@ -297,18 +297,18 @@ namespace quaveTix.Manager
 
                     // Elapsed time is logged only after a successful commit.
                     stopWatch.Stop();
-                    UI.Helper.Logger.WriteLine("Finished deleting dashboard data ... " + stopWatch.Elapsed);
+                    quaveTix.UI.Helper.Logger.WriteLine("Finished deleting dashboard data ... " + stopWatch.Elapsed);
 
                 }
             }
             catch (RealmInvalidTransactionException ite)
             {
-                UI.Helper.Logger.WriteLine($"{ite.Message}");
+                quaveTix.UI.Helper.Logger.WriteLine($"{ite.Message}");
                 return false;
             }
             catch (ArgumentException ae)
             {
-                UI.Helper.Logger.WriteLine($"{ae.Message}");
+                quaveTix.UI.Helper.Logger.WriteLine($"{ae.Message}");
                 return false;
             }
 

@@ -183,7 +183,7 @@ namespace quaveTix.Manager {
 			var torchButton = new ButtonContentView {
 				VerticalOptions = LayoutOptions.EndAndExpand,
 				Text = Localize.GetString("qr_code_scanner_torch_button"),
-				Padding = DeviceInfoManager.IsIphoneX() ? (Thickness)new ThicknessConverter().ConvertFromInvariantString("0,0,0,15") : (Thickness)new ThicknessConverter().ConvertFromInvariantString("0,0,0,10")
+				Padding = DeviceInfoManager.IsIphoneX() ? (Thickness)new ThicknessTypeConverter().ConvertFromInvariantString("0,0,0,15") : (Thickness)new ThicknessTypeConverter().ConvertFromInvariantString("0,0,0,10")
 			};
 			torchButton.Tapped += (a, b) => {
 				scanPage.ToggleTorch();

@@ -2,40 +2,21 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using quaveTix.Cells.ViewCells;
 using quaveTix.Core;
-using quaveTix.Core.DataManager;
-using quaveTix.Core.Enums;
-using quaveTix.Core.IModel;
-using quaveTix.Core.Manager;
-using quaveTix.Dtos.Request;
 using quaveTix.Manager;
 using quaveTix.Manager.data;
-using quaveTix.Manager.event_arguments;
-using quaveTix.Manager.web_api.IncidentManagement;
-using quaveTix.Manager.Web_API.IncidentManagement;
 using quaveTix.Models;
 using quaveTix.Models.IncidentManagement;
 using quaveTix.UI.Helper;
 using quaveTix.UI.ViewModel;
-using samWeb;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static quaveTix.UI.Helper.LocalizationTable;
-using quaveTix.Presenter.DataPresenter;
-using quaveTix.Core.Model;
 using System.ComponentModel;
-using quaveTix.UI.Controller;
 using System.Runtime.CompilerServices;
 
-using quaveTix.Core.Enum.IncidentManagement;
-using quaveTix.Models.IncidentManagement.data;
-using quaveTix.Manager.data.IncidentManagement;
 using quaveTix.UI.Views.CustomViews;
-using quaveTix.UI.Views.CustomViews.ExpandableGroupListView;
 using quaveTix.UI.Models;
-using quaveTix.UI.Models.IncidentManagement;
 
 namespace quaveTix.UI
 {
@@ -43,6 +24,11 @@ namespace quaveTix.UI
     [QueryProperty(nameof(MenuItemID), nameof(MenuItemID))]
     public partial class IncidentManagementQuickEntryPage : SEContentPage
     {
+        /// <summary>
+        /// Menu item the page was opened from, set through the query property above.
+        /// </summary>
+        public string MenuItemID { get; set; }
+
         #region Events
 
         void OnEntryPotentialSelectionTapped(object sender, EventArgs eventArgs)
@@ -78,7 +64,7 @@ namespace quaveTix.UI
             // the existing overlay with a swapped item template that must be reset on select or
             // cancel.
             listSelectionOverlay = new ListSelectionOverlayContentView(gridOverlay);
-            listSelectionOverlay.InitializeAndShow(viewModel.ClassificationLabel, viewModel.Classifications, OnClassificationSelected, enableSearchBar: true);
+            listSelectionOverlay.InitializeAndShow(viewModel.ClassificationLabel, viewModel.Classifications, OnClassificationSelected);
         }
 
         void OnClassificationSelected(object sender, SelectedItemChangedEventArgs eventArgs)
@@ -98,7 +84,7 @@ namespace quaveTix.UI
         void OnEntryCategorySelectionTapped(object sender, EventArgs eventArgs)
         {
             listSelectionOverlay = new ListSelectionOverlayContentView(gridOverlay);
-            listSelectionOverlay.InitializeAndShow(viewModel.CategoryLabel, viewModel.Categories, OnCategorySelected, enableSearchBar: true);
+            listSelectionOverlay.InitializeAndShow(viewModel.CategoryLabel, viewModel.Categories, OnCategorySelected);
         }
 
         void OnCategorySelected(object sender, SelectedItemChangedEventArgs eventArgs)
@@ -115,7 +101,7 @@ namespace quaveTix.UI
 
         void OnEntryRecordedUserTapped(object sender, EventArgs eventArgs)
         {
-            personSelectionContentView.Show(OnRecordedUserSelected, UserSelectionContentView.SelectionFilter.Restricted, UserManager.UserType.Internal, preventSelection: true);
+            personSelectionContentView.Show(OnRecordedUserSelected, UserSelectionContentView.SelectionFilter.Restricted, UserManager.UserType.Internal);
         }
 
         void OnRecordedUserSelected(object sender, SelectedItemChangedEventArgs eventArgs)
@@ -176,7 +162,7 @@ namespace quaveTix.UI
 
         void OnButtonAddAdditionalUserTapped(object sender, EventArgs eventArgs)
         {
-            personSelectionContentView.Show(OnAdditionalUserSelected, viewModel.ShowAllAdditionalUsers ? UserSelectionContentView.SelectionFilter.None : UserSelectionContentView.SelectionFilter.Present, UserManager.UserType.Internal, preventSelection: false);
+            personSelectionContentView.Show(OnAdditionalUserSelected, viewModel.ShowAllAdditionalUsers ? UserSelectionContentView.SelectionFilter.None : UserSelectionContentView.SelectionFilter.AccidentAdditionalUser, UserManager.UserType.Internal);
         }
 
         void OnButtonEditAdditionalUsersTapped(object sender, EventArgs eventArgs)
@@ -259,7 +245,7 @@ namespace quaveTix.UI
         {
             if (value)
             {
-                personSelectionContentView.Show(OnWitnessSelected, viewModel.ShowAllWitnessUsers ? UserSelectionContentView.SelectionFilter.None : UserSelectionContentView.SelectionFilter.Witness, UserManager.UserType.Internal, preventSelection: false);
+                personSelectionContentView.Show(OnWitnessSelected, viewModel.ShowAllWitnessUsers ? UserSelectionContentView.SelectionFilter.None : UserSelectionContentView.SelectionFilter.AccidentWitness, UserManager.UserType.Internal);
             }
             else
             {
@@ -422,7 +408,7 @@ namespace quaveTix.UI
             {
                 // The option label picks the type passed on: first aiders are 1, and "other" at
                 // 398 is 3 while using the same person filter as first aiders.
-                personSelectionContentView.Show((sender, eventArgs) => OnFirstAidUserSelected(eventArgs, 1), viewModel.ShowAllFirstAidUsers ? UserSelectionContentView.SelectionFilter.None : UserSelectionContentView.SelectionFilter.PresentFirstAider, UserManager.UserType.Internal, preventSelection: false);
+                personSelectionContentView.Show((sender, eventArgs) => OnFirstAidUserSelected(eventArgs, 1), viewModel.ShowAllFirstAidUsers ? UserSelectionContentView.SelectionFilter.None : UserSelectionContentView.SelectionFilter.AccidentFirstAider, UserManager.UserType.Internal);
             }
             else if (option == viewModel.MedicHospitalLabel)
             {
@@ -433,7 +419,7 @@ namespace quaveTix.UI
             }
             else if (option == viewModel.OtherLabel)
             {
-                personSelectionContentView.Show((s, a) => OnFirstAidUserSelected(a, 3), viewModel.ShowAllFirstAidUsers ? UserSelectionContentView.SelectionFilter.None : UserSelectionContentView.SelectionFilter.PresentFirstAider, UserManager.UserType.Internal, preventSelection: false);
+                personSelectionContentView.Show((s, a) => OnFirstAidUserSelected(a, 3), viewModel.ShowAllFirstAidUsers ? UserSelectionContentView.SelectionFilter.None : UserSelectionContentView.SelectionFilter.AccidentFirstAider, UserManager.UserType.Internal);
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using quaveTix.UI.ViewModel;
-using quaveTix.UI.UI.Base;
 using quaveTix.UI.Views.CustomViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -168,7 +167,7 @@ namespace quaveTix.UI
                 viewModel.SelectBodyPart,
                 result,
                 OnBodyPartSelected,
-                canCreateItem: false,
+                isDeselectionButtonVisible: false,
                 OnBodyPartCanceled
             );
         }
@@ -180,7 +179,7 @@ namespace quaveTix.UI
                 viewModel.SelectBodyPart,
                 result,
                 OnBodyPartSelected,
-                canCreateItem: false,
+                isDeselectionButtonVisible: false,
                 OnBodyPartCanceled
             );
         }

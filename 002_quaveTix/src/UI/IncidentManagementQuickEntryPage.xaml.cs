@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using quaveTix.Core;
 using quaveTix.Manager;
-using quaveTix.UI.Util;
 using quaveTix.UI.ViewModel;
 using quaveTix.UI.Views.CustomViews;
 using quaveTix.UI.Views.CustomViews.Lists;

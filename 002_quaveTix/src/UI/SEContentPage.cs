@@ -22,7 +22,11 @@ namespace quaveTix.UI
         private readonly ToolbarItem toolbarItemConnectivityStatus;
         private readonly bool handleMandatoryFields;
         private List<EntryContentView> mandatoryFields;
-        private ScrollView scrollView;
+        /// <summary>
+        /// The first ScrollView of the content, found with the mandatory fields after the first
+        /// size allocation; null before that or without one.
+        /// </summary>
+        protected ScrollView scrollView;
         private string customInvalidEntryMessage;
 
         private BottomBarContentView bottomBar;
@@ -58,19 +62,65 @@ namespace quaveTix.UI
         private bool showQueueMessage = true;
         private bool isToolbarEnabled = true;
 
+        /// <summary>
+        /// Constructor options this page has no behaviour for; subclasses can read them.
+        /// </summary>
+        protected bool IsLogoutButtonHidden { get; }
+        protected bool HasScanButton { get; }
+        protected bool HasUserAndPlace { get; }
+        protected bool ShowsActivityIndicator { get; }
+        protected bool NeedsToBeReloaded { get; }
+        protected bool HasCustomNavigationBar { get; }
+        protected bool IsShakeSensorRequested { get; }
+
         public event EventHandler<bool> BeforeForceOfflineInfoDialog;
         /// <summary>
         /// Creates an instance of the SEContentPage
         /// </summary>
         /// <param name="useDefaultToolbarItems">Registers whether or not the connectivity button should be included in the toolbarItems</param>
         /// <param name="handleMandatoryFields">Allows for setting whether or not mandatory fields should be handled by the content page</param>
-        public SEContentPage(bool useDefaultToolbarItems = true, bool handleMandatoryFields = true)
+        /// <param name="initToolbarItems">Also asks for the default toolbar items, the connectivity button.</param>
+        /// <param name="showConnectivityStatus">Asks for the connectivity button.</param>
+        /// <param name="showConectivityStatus">Same as showConnectivityStatus.</param>
+        /// <param name="showConnectionStatus">Same as showConnectivityStatus.</param>
+        /// <param name="addToolbarConnectivityStatus">Same as showConnectivityStatus.</param>
+        /// <param name="addCloseConnectionToolbarItem">Asks for the connectivity button, whose dialog offers to close the connection (forced offline mode).</param>
+        /// <param name="hideConnectivity">Leaves out the connectivity button and its connectivity handling, whatever the other flags ask for.</param>
+        /// <param name="hideLogoutButton">Stored in IsLogoutButtonHidden; this page builds no logout button.</param>
+        /// <param name="withScanButton">Stored in HasScanButton.</param>
+        /// <param name="withUserAndPlace">Stored in HasUserAndPlace.</param>
+        /// <param name="showActivityIndicator">Stored in ShowsActivityIndicator.</param>
+        /// <param name="needToBeReloaded">Stored in NeedsToBeReloaded.</param>
+        /// <param name="showCustomNavigationBar">Stored in HasCustomNavigationBar.</param>
+        /// <param name="registerShakeSensor">Stored in IsShakeSensorRequested; there is no shake sensor here.</param>
+        /// <param name="useSafeArea">Sets the iOS safe-area setting of the page.</param>
+        public SEContentPage(bool useDefaultToolbarItems = true, bool handleMandatoryFields = true,
+            bool initToolbarItems = false, bool showConnectivityStatus = false, bool showConectivityStatus = false,
+            bool showConnectionStatus = false, bool addToolbarConnectivityStatus = false,
+            bool addCloseConnectionToolbarItem = false, bool hideConnectivity = false, bool hideLogoutButton = false,
+            bool withScanButton = false, bool withUserAndPlace = false, bool showActivityIndicator = false,
+            bool needToBeReloaded = false, bool showCustomNavigationBar = false, bool registerShakeSensor = false,
+            bool useSafeArea = true)
         {
             this.handleMandatoryFields = handleMandatoryFields;
 
+            IsLogoutButtonHidden = hideLogoutButton;
+            HasScanButton = withScanButton;
+            HasUserAndPlace = withUserAndPlace;
+            ShowsActivityIndicator = showActivityIndicator;
+            NeedsToBeReloaded = needToBeReloaded;
+            HasCustomNavigationBar = showCustomNavigationBar;
+            IsShakeSensorRequested = registerShakeSensor;
 
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(this, useSafeArea);
 
-            if (useDefaultToolbarItems)
+            // Every flag that asks for the connectivity status leads to the same button; hiding
+            // the connectivity wins over all of them.
+            var addConnectivityStatus = useDefaultToolbarItems || initToolbarItems || showConnectivityStatus ||
+                                        showConectivityStatus || showConnectionStatus ||
+                                        addToolbarConnectivityStatus || addCloseConnectionToolbarItem;
+
+            if (addConnectivityStatus && !hideConnectivity)
             {
 
                 // This handler is added to a static event for every page built with default

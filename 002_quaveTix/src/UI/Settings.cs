@@ -38,7 +38,7 @@ namespace quaveTix.UI
                 tableView.Root.Remove (sectionPassword);
             }
 
-            placeSelectionOverlayContentView = new PlaceSelectionOverlayContentView (PlaceModule.Instance, gridOverlay);
+            placeSelectionOverlayContentView = new PlaceSelectionOverlayContentView (PlaceModule.none, gridOverlay);
             placeSelectionOverlayContentView.EnableMultiSelection (true);
         }
 

@@ -132,7 +132,7 @@ namespace quaveTix.UI
 					{
 						// This page takes the place's pId, not its object id, and gets null when
 						// no place is found.
-						var objectsOverview = new Views.Inspection.Objects.InspectionObjectOverviewPage(placeObjectId: DBManager.GetInstance().Find<RPlace>(placeObjectId)?.pId);
+						var objectsOverview = new Views.Inspection.Objects.InspectionObjectOverviewPage(placeId: DBManager.GetInstance().Find<RPlace>(placeObjectId)?.pId.ToString());
 						await Navigation.PushAsync(objectsOverview);
 					}
 					else if(module.Title == viewModel.LabelNewSuggestion)
@@ -144,9 +144,9 @@ namespace quaveTix.UI
 					}
 					else if(module.Title == viewModel.LabelIncidentQuickEntry)
 					{
-						// Forces a fresh incident load with events suppressed before the quick
+						// Forces a fresh incident load before the quick
 						// entry page opens.
-						await IncidentManagementManager.Instance.Load(pForceRefresh: true, fireEvents: false);
+						await IncidentManagementManager.Instance.Load(loadRemote: true);
 						var quickEntryPage = new IncidentManagementQuickEntryPage();
 						await Navigation.PushAsync(quickEntryPage);
 					}

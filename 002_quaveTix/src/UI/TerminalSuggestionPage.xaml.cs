@@ -45,7 +45,7 @@ namespace quaveTix.UI
             BindingContext = viewModel;
 
             // Set title
-            Title = string.IsNullOrWhiteSpace(suggestionObjectId) ? Manager.data.LabelManager.Instance.GetLabel<Models.Labels.RSuggestionLabels>("UserCenterQSNewSuggestion") : Localize.GetString("terminal_mode_edit_suggestion_title");
+            Title = string.IsNullOrWhiteSpace(suggestionObjectId) ? Manager.data.LabelManager.Instance.GetLabel<quaveTix.Models.Labels.RSuggestionLabels>("UserCenterQSNewSuggestion") : Localize.GetString("terminal_mode_edit_suggestion_title");
 
             // Initialize listSelection control
             listSelectionOverlay = new ListSelectionOverlayContentView(gridOverlay);
@@ -56,7 +56,7 @@ namespace quaveTix.UI
             #region Place selection
 
             // Place selection overlay
-            PlaceModule placeSelectionModule = GlobalSettings.Instance.IsNotTerminalModeOn ? PlaceModule.UserCenter : PlaceModule.TerminalMode;
+            PlaceModule placeSelectionModule = GlobalSettings.Instance.IsNotTerminalModeOn ? PlaceModule.kvp : PlaceModule.kvp_admin;
             placeSelectionOverlayContentView = new PlaceSelectionOverlayContentView(placeSelectionModule, gridOverlay);
 
             #endregion

@@ -78,11 +78,9 @@ namespace quaveTix.Manager.UI
                             var measureModel = DBManager.GetInstance()?.Find<quaveTix.Models.Measures.RMeasureDetail>(objectId);
                             await modulePage.Navigation.PushAsync(
                                 new MeasurePage(
-                                    measureId: objectId,
-                                    areaRealmObject: null,
+                                    measureObjectId: objectId,
                                     area: measureModel?.area,
-                                    areaId: measureModel?.areaId??1,
-                                    editMode: false
+                                    areaId: measureModel?.areaId??1
                                     )
                                 );
                             await modulePage.EnableLoadingState(false);

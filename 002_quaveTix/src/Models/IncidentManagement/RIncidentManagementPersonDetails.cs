@@ -6,8 +6,7 @@ using Newtonsoft.Json;
 namespace quaveTix.Models.IncidentManagement
 {
     /// <summary>
-    /// Details of the affected person, linked from the quick entry as personDetails. No code in
-    /// the tree reads or fills a member yet, so it holds only its key.
+    /// Details of the affected person, linked from the quick entry as personDetails.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
     public class RIncidentManagementPersonDetails : RealmObject
@@ -15,5 +14,11 @@ namespace quaveTix.Models.IncidentManagement
         [PrimaryKey]
         [JsonProperty]
         public string ObjectId { get; set; } = Guid.NewGuid().ToString();
+
+        [JsonProperty("birthday")]
+        public string birthday { get; set; }
+
+        [JsonProperty("employedAsDate")]
+        public string employedAsDate { get; set; }
     }
 }

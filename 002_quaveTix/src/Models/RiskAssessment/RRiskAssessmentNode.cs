@@ -58,6 +58,9 @@ namespace quaveTix.Models.RiskAssessment
         [JsonProperty("text")]
         public string text { get; set; }
 
+        [JsonProperty("description")]
+        public string description { get; set; }
+
         /// <summary>
         /// Number of the assessment shown in front of the node text, e.g. "3.2".
         /// </summary>

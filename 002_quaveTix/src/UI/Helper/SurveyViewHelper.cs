@@ -529,7 +529,7 @@ namespace quaveTix.UI.Helper
 
         private bool ValidateEntryContentView(EntryContentView entryContentView)
         {
-            if (entryContentView.IsRequired)
+            if (entryContentView.IsRequired is true)
             {
                 return entryContentView.ValidateEntry();
             }

@@ -21,6 +21,12 @@ namespace quaveTix.UI.Models
 
         public bool IsRoot { get; set; }
 
+        public HazardItem ParentItem { get; set; }
+
+        public bool HasParentItem => ParentItem != null;
+
+        public string ParentId => Hazard?.parentId;
+
 		public int ListIndex { get; set; }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace quaveTix.UI.ViewModel
         /// <param name="id">id of photo from database.</param>
         /// <param name="objectId">objectId</param>
         /// <param name="isSelected">Add new entry as selected or deselected.</param>
-        public void AddItemFromFolder(string path, string title, int id, string objectId, bool isSelected)
+        public void AddItemFromFolder(string path, string title, int id, string objectId, bool isSelected = false)
         {
             if (AttachmentListItems == null)
             {

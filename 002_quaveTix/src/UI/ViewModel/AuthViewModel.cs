@@ -89,7 +89,7 @@ namespace quaveTix.UI.ViewModel
                     // When the server certificate has expired, the retry handler is cleared and
                     // the whole sign-in runs again. This needs the same user and goes through the
                     // network check again.
-                    LoginManager.AuthStatus status = await LoginManager.Instance.AuthByToken(user.Token, new Uri(user.Url), onCertificateExpired: () =>
+                    LoginManager.AuthStatus status = await LoginManager.Instance.AuthByToken(user.Token, new Uri(user.Url), repeatLogin: () =>
                     {
                         ServerCertificateValidationHelper.Instance.RetryLogin = null;
                         return Task.Run(async () => await AuthenticateByUser(user));
@@ -431,7 +431,7 @@ namespace quaveTix.UI.ViewModel
                                 // If no matching place is stored, placeName is null and the label
                                 // shows empty parentheses.
                                 string placeName = DBManager.GetInstance().All<RPlace>().FirstOrDefault(p => p.pId == placeId)?.pName;
-                                OfflineModeTaskContainer.AddTask(new Tuple<Task<SamResponse>, DownloadItem>(OfflineDataDownloadManager.Instance.DownloadRiskAssessmentAssessments(placeId), new DownloadItem
+                                OfflineModeTaskContainer.AddTask(new Tuple<Task<SamResponse>, DownloadItem>(OfflineDataDownloadManager.Instance.DownloadRiskAssessmentAssessments(new object[] { placeId }), new DownloadItem
                                 {
                                     Description = $"{LabelRiskAssessmentAssessments} ({placeName})"
                                 }), i == placeIds.Count - 1 ? OnAddRiskAssessmentMeasureDownloadItems : (Action) null);
@@ -513,7 +513,7 @@ namespace quaveTix.UI.ViewModel
                 int downloadStartIndex = (itemIndex * 50) + 1;
                 int downloadEndIndex = Math.Min((itemIndex + 1) * 50, measureIds.Count);
 
-                DownloadTasks.Add(new Tuple<Task<SamResponse>, DownloadItem>(OfflineDataDownloadManager.Instance.DownloadRiskAssessmentMeasures(idsAtIndex), new DownloadItem
+                DownloadTasks.Add(new Tuple<Task<SamResponse>, DownloadItem>(OfflineDataDownloadManager.Instance.DownloadRiskAssessmentMeasures(new object[] { idsAtIndex }), new DownloadItem
                 {
                     Description = $"{LabelMeasures} ({downloadStartIndex}-{downloadEndIndex})"
                 }));

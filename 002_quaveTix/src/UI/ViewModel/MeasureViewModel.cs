@@ -37,13 +37,13 @@ namespace quaveTix.UI.ViewModel
         private bool isTagReadOnly;
         private string instructions;
         private bool isInstructionsReadOnly;
-        private Models.RUsers personInitiator;
+        private quaveTix.Models.RUsers personInitiator;
         private bool isPersonInitiatorReadOnly;
-        private Models.RUsers personResponsible;
+        private quaveTix.Models.RUsers personResponsible;
         private bool isPersonResponsibleReadOnly;
-        private Models.RUsers personExecutive;
+        private quaveTix.Models.RUsers personExecutive;
         private bool isPersonExecutiveReadOnly;
-        private Models.RUsers personControl;
+        private quaveTix.Models.RUsers personControl;
         private bool isPersonControlReadOnly;
         private string intervalType;
         private bool isIntervalTypeReadOnly;
@@ -115,10 +115,10 @@ namespace quaveTix.UI.ViewModel
             // Empty placeholders let bindings and SaveMeasure read Id, Name and Type without null
             // checks. The property setters keep this by turning null into a new empty object.
             Place = new RPlace();
-            PersonInitiator = new Models.RUsers();
-            PersonResponsible = new Models.RUsers();
-            PersonExecutive = new Models.RUsers();
-            PersonControl = new Models.RUsers();
+            PersonInitiator = new quaveTix.Models.RUsers();
+            PersonResponsible = new quaveTix.Models.RUsers();
+            PersonExecutive = new quaveTix.Models.RUsers();
+            PersonControl = new quaveTix.Models.RUsers();
 
             SetupUserSelectionProperties(MeasureArea);
         }
@@ -295,7 +295,7 @@ namespace quaveTix.UI.ViewModel
         private void SetupUserSelectionProperties(string area)
         {
             // Only the "gbu" area allows roles as well as users and external people.
-            UserFilter = area == "gbu" ? UserSelectionContentView.SelectionFilter.AllUsersAndExternalAndRoles : UserSelectionContentView.SelectionFilter.AllUsersAndExternal;
+            UserFilter = area == "gbu" ? UserSelectionContentView.SelectionFilter.MeasureRiskAssessment : UserSelectionContentView.SelectionFilter.Measure;
             AllowRoleSelection = area == "gbu";
         }
 
@@ -324,7 +324,7 @@ namespace quaveTix.UI.ViewModel
 
         private void SetDefaultUser()
         {
-            IQueryable<Models.RUsers> users = DBManager.GetInstance().All<Models.RUsers>();
+            IQueryable<quaveTix.Models.RUsers> users = DBManager.GetInstance().All<quaveTix.Models.RUsers>();
 
             var userManager = new UserManager();
             RUser currentUser = userManager.GetUser();
@@ -333,7 +333,7 @@ namespace quaveTix.UI.ViewModel
             {
                 // The initiator defaults to the logged-in user's row in the user table. If no row
                 // matches, the empty placeholder stays.
-                Models.RUsers user = users.FirstOrDefault(u => u.Id == currentUser.Id);
+                quaveTix.Models.RUsers user = users.FirstOrDefault(u => u.Id == currentUser.Id);
                 if (user != null)
                 {
                     PersonInitiator = user;
@@ -419,7 +419,7 @@ namespace quaveTix.UI.ViewModel
             // used directly instead of a lookup.
             if (measure.userExecutionExternal == "y")
             {
-                PersonExecutive = new Models.RUsers()
+                PersonExecutive = new quaveTix.Models.RUsers()
                 {
                     Id = measure.userExecution,
                     Name = measure.userExecutionName
@@ -792,10 +792,10 @@ namespace quaveTix.UI.ViewModel
             set { isInstructionsReadOnly = value; RaisePropertyChanged(nameof(IsInstructionsReadOnly)); }
         }
 
-        public Models.RUsers PersonInitiator
+        public quaveTix.Models.RUsers PersonInitiator
         {
             get { return personInitiator; }
-            set { personInitiator = value ?? new Models.RUsers(); RaisePropertyChanged(nameof(PersonInitiator)); }
+            set { personInitiator = value ?? new quaveTix.Models.RUsers(); RaisePropertyChanged(nameof(PersonInitiator)); }
         }
 
         public bool IsPersonInitiatorReadOnly
@@ -804,10 +804,10 @@ namespace quaveTix.UI.ViewModel
             set { isPersonInitiatorReadOnly = value; RaisePropertyChanged(nameof(IsPersonInitiatorReadOnly)); }
         }
 
-        public Models.RUsers PersonResponsible
+        public quaveTix.Models.RUsers PersonResponsible
         {
             get { return personResponsible; }
-            set { personResponsible = value ?? new Models.RUsers(); RaisePropertyChanged(nameof(PersonResponsible)); }
+            set { personResponsible = value ?? new quaveTix.Models.RUsers(); RaisePropertyChanged(nameof(PersonResponsible)); }
         }
 
         public bool IsPersonResponsibleReadOnly
@@ -816,10 +816,10 @@ namespace quaveTix.UI.ViewModel
             set { isPersonResponsibleReadOnly = value; RaisePropertyChanged(nameof(IsPersonResponsibleReadOnly)); }
         }
 
-        public Models.RUsers PersonExecutive
+        public quaveTix.Models.RUsers PersonExecutive
         {
             get { return personExecutive; }
-            set { personExecutive = value ?? new Models.RUsers(); RaisePropertyChanged(nameof(PersonExecutive)); }
+            set { personExecutive = value ?? new quaveTix.Models.RUsers(); RaisePropertyChanged(nameof(PersonExecutive)); }
         }
 
         public bool IsPersonExecutiveReadOnly
@@ -828,10 +828,10 @@ namespace quaveTix.UI.ViewModel
             set { isPersonExecutiveReadOnly = value; RaisePropertyChanged(nameof(IsPersonExecutiveReadOnly)); }
         }
 
-        public Models.RUsers PersonControl
+        public quaveTix.Models.RUsers PersonControl
         {
             get { return personControl; }
-            set { personControl = value ?? new Models.RUsers(); RaisePropertyChanged(nameof(PersonControl)); }
+            set { personControl = value ?? new quaveTix.Models.RUsers(); RaisePropertyChanged(nameof(PersonControl)); }
         }
 
         public bool IsPersonControlReadOnly

@@ -96,7 +96,7 @@ namespace quaveTix.Manager.data.RiskAssessment
             return response;
         }
 
-        public async Task<SamResponse> LoadNodes(string placeId, Action<List<string>> onObjectIdsLoaded)
+        public async Task<SamResponse> LoadNodes(string placeId, Action<List<string>> onObjectIdsLoaded = null)
         {
             return await RiskAssessmentNodeManager.Instance.LoadNodes(RRiskAssessmentNode.TYPE_ALL, placeId, null,
                 onObjectIdsLoaded);

@@ -74,7 +74,7 @@ namespace quaveTix.Manager.data.survey
         }
 
         public async Task<(Page page, string errorMessage)> InitSurveyStart<T>(int surveyId,
-            string surveyObjectId, Action<bool> reloadAction, Action<bool> adhocReloadAction) where T : RealmObject
+            string surveyObjectId, Action<bool> reloadAction = null, Action<bool> adhocReloadAction = null) where T : RealmObject
         {
             var realm = DBManager.GetInstance();
             var survey = realm.Find<T>(surveyObjectId);

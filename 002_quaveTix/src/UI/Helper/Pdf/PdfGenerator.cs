@@ -198,7 +198,7 @@ namespace quaveTix.UI.Helper.Pdf
         /// In Spanish, the value column is moved right (800 instead of 700) and the table header is
         /// widened, so the longer labels fit.
         /// </summary>
-        private bool spanish => Locale.RequestLanguageCode() == "es" ? true : false;
+        private bool spanish => quaveTix.Helper.Locale.RequestLanguageCode() == "es" ? true : false;
 
         public async Task<Tuple<bool, RSafetyIdCard>> GenerateSafetyIdCard(string safetyIdCardObjectId)
         {

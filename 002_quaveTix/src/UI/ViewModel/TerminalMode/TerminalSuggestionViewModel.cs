@@ -170,7 +170,7 @@ namespace quaveTix.UI.ViewModel.TerminalMode {
         /// ids rather than failing on null. SetPlace runs after the defaults so a found place
         /// overrides the empty one.
         /// </summary>
-        public TerminalSuggestionViewModel(string placeObjectId) {
+        public TerminalSuggestionViewModel(string placeObjectId = null) {
             Place = new RPlace();
             Category = new RSuggestionCategory();
 

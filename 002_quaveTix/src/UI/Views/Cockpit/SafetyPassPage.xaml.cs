@@ -33,7 +33,7 @@ namespace quaveTix.UI.Views.Cockpit
 		public SafetyPassPage()
 		{
 			InitializeComponent();
-			On<iOS>().SetUseSafeArea(true);
+			On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
 			Title = Localize.GetString("safety_pass_page_title");
 
 			selectedData = new List<RSafetyPassListData>();

@@ -424,7 +424,7 @@ namespace quaveTix.UI.Views.CustomViews
                 if (viewModel.ListItems.Any())
                 {
                     slActivityIndicator.VerticalOptions = LayoutOptions.End;
-                    slActivityIndicator.BackgroundColor = Colors.MITARIX_CDC;
+                    slActivityIndicator.BackgroundColor = Colors.SAM_CDC;
                     activityIndicator.Color = Color.White;
                     lblLoadingData.IsVisible = true;
                 }
@@ -432,7 +432,7 @@ namespace quaveTix.UI.Views.CustomViews
                 {
                     slActivityIndicator.VerticalOptions = LayoutOptions.Center;
                     slActivityIndicator.BackgroundColor = Color.Transparent;
-                    activityIndicator.Color = Colors.MITARIX_CDC;
+                    activityIndicator.Color = Colors.SAM_CDC;
                     lblLoadingData.IsVisible = false;
                 }
                 viewModel.LoadItems();
@@ -477,7 +477,7 @@ namespace quaveTix.UI.Views.CustomViews
             // Reset view
             slActivityIndicator.VerticalOptions = LayoutOptions.Center;
             slActivityIndicator.BackgroundColor = Color.Transparent;
-            activityIndicator.Color = Colors.MITARIX_CDC;
+            activityIndicator.Color = Colors.SAM_CDC;
             lblLoadingData.IsVisible = false;
             viewModel.ItemsLoadedCount = 0;
             viewModel.ListItems = new ObservableCollection<object>();

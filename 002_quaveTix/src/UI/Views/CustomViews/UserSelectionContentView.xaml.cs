@@ -66,7 +66,7 @@ namespace quaveTix.UI.Views.CustomViews
             // clears it.
             if (viewModel.IsBusy == false && eventArgs.SelectedItem != null)
             {
-                viewModel.RegisterMostSearchedUser(eventArgs.SelectedItem as Models.RUsers);
+                viewModel.RegisterMostSearchedUser(eventArgs.SelectedItem as quaveTix.Models.RUsers);
 
                 Hide();
 

@@ -283,7 +283,7 @@ namespace quaveTix.UI.Views.Inspection
             await RefreshList();
 
             var orderItem = selectedFilter.FirstOrDefault(f => f.Type == "order");
-            var filteredList = viewModel.AllMaintenanceLogItems;
+            IEnumerable<RInspectionMaintenanceLogDetails> filteredList = viewModel.AllMaintenanceLogItems;
 
             if(orderItem != null)
             {

@@ -7,6 +7,14 @@ namespace quaveTix.UI.Views.Login
 {
     public partial class LoginMethodSelectionPage : ContentPage
     {
+        private Grid gridRoot;
+        private Grid gridSammy;
+        private Switch swFixedUrl;
+        private Entry entryFixedUrl;
+        private Entry entryTimeout;
+        private StackLayout slTerminalMode;
+        private Entry entryPin;
+
         /// <summary>
         /// Builds the page in code; binding paths must match the view model's property names.
         /// </summary>

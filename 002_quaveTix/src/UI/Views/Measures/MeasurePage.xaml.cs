@@ -194,7 +194,7 @@ namespace quaveTix.UI.Views.Measures
             }
             else
             {
-                viewModel.SaveMeasure();
+                viewModel.SaveMeasure(false);
                 viewModel.UpdateDashboardItem();
                 Upload();
             }

@@ -64,7 +64,7 @@ namespace quaveTix.UI.Views.RiskAssessment
             ToolbarItem toolbarItem = new ToolbarItem
             {
                 IconImageSource = "ic_sort_white",
-                Command = new Command(delegate
+                Command = new Command(() =>
                 {
                     OnShowSortingTypeSelection();
                 })
@@ -75,7 +75,7 @@ namespace quaveTix.UI.Views.RiskAssessment
             toolbarItem = new ToolbarItem
             {
                 IconImageSource = "ic_filter_list_white",
-                Command = new Command(delegate
+                Command = new Command(() =>
                 {
                     OnShowFilterSelection();
                 })

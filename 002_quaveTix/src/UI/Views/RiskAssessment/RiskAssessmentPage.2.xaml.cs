@@ -105,9 +105,9 @@ namespace quaveTix.UI.Views.RiskAssessment
                 listSelectionOverlayContentView.InitializeAndShow(
                     title: viewModel.NodeType,
                     listItems: viewModel.CurrentNodes,
-                    itemSelectedCallbackRaw: OnNodeSelected,
-                    showCancelButton: false,
-                    itemCanceledCallback: OnNodeCanceled);
+                    onItemSelected: OnNodeSelected,
+                    isDeselectionButtonVisible: false,
+                    onCancel: OnNodeCanceled);
 
                 viewModel.IsBusy = false;
             });
@@ -508,7 +508,7 @@ namespace quaveTix.UI.Views.RiskAssessment
                 RiskAssessmentDirectiveManager.Instance.DownloadAndShow(
                     node: viewModel.Node,
                     page: this,
-                    gridRoot: gridRoot);
+                    gridOverlay: gridRoot);
             }
         }
 
@@ -520,9 +520,9 @@ namespace quaveTix.UI.Views.RiskAssessment
                 listSelectionOverlayContentView.InitializeAndShow(
                     title: viewModel.LabelSafetyDataSheets,
                     listItems: viewModel.Node.safetyDataSheets.OrderBy(s => s.filename),
-                    itemSelectedCallbackRaw: OnNodeSafetyDataSheetSelected,
-                    showCancelButton: false,
-                    itemCanceledCallback: OnNodeSafetyDataSheetCanceled);
+                    onItemSelected: OnNodeSafetyDataSheetSelected,
+                    isDeselectionButtonVisible: false,
+                    onCancel: OnNodeSafetyDataSheetCanceled);
             }
         }
 
@@ -532,9 +532,9 @@ namespace quaveTix.UI.Views.RiskAssessment
             if (safetyDataSheet != null)
             {
                 RiskAssessmentSafetyDataSheetManager.Instance.DownloadAndShow(
-                    node: safetyDataSheet,
+                    safetyDataSheet: safetyDataSheet,
                     page: this,
-                    gridRoot: gridRoot);
+                    gridOverlay: gridRoot);
             }
 
             listSelectionOverlayContentView.EnableCloseButton(false);
@@ -609,14 +609,12 @@ namespace quaveTix.UI.Views.RiskAssessment
                 // A non-numeric id leaves returnId at 0.
                 int.TryParse(node.id, out int returnId);
                 var page = new AttachmentOverviewListPage(
-                    attachmentList: AttachmentManager.Instance.GetAttachmentsFromRelatedObjectId(id).ToList(),
-                    parentViewEntity: typeof(RAttachment),
-                    parentViewEntityId: returnId,
+                    attachments: AttachmentManager.Instance.GetAttachmentsFromRelatedObjectId(id).ToList(),
+                    type: typeof(RAttachment),
+                    id: returnId,
                     relatedType: "gbu_hazardreview_detail",
                     typeof(RRiskAssessmentNode),
-                    id,
-                    isFileBrowserEnabled: false,
-                    isPartOfucs: false);
+                    id);
 
                 // The node is remembered so that on return the upload prompt can find the temp
                 // attachments added for it.

@@ -1,8 +1,5 @@
 using quaveTix.Core;
-using quaveTix.Translations;
-using quaveTix.UI.Component;
 using quaveTix.UI.Models;
-using quaveTix.UI.Tools.Axis.UserInput;
 using quaveTix.UI.ViewModel.RiskAssessment;
 using System;
 using System.Linq;

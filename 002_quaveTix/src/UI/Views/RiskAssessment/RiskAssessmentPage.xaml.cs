@@ -4,21 +4,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
-using Helpers;
 using quaveTix.Core;
-using quaveTix.Helpers;
 using quaveTix.UI.Models;
 using quaveTix.Models.RiskAssessment;
-using quaveTix.Models.POCO.RiskAssessment;
 using quaveTix.Manager.data.RiskAssessment;
 using quaveTix.UI.ViewModel.RiskAssessment;
 using quaveTix.UI.Views.CustomViews;
-using quaveTix.UI.Views.CustomViews.Cells;
 using quaveTix.UI.Views.RiskAssessment.Templates;
 using quaveTix.UI.Views.RiskAssessment;
 using quaveTix.UI.Views.CustomViews.Lists;
-using quaveTix.UI.Views.CustomViews.Buttons;
-using LocalizationResources;
 using quaveTix.UI.Helper;
 using Xamarin.Essentials;
 
@@ -26,6 +20,12 @@ namespace quaveTix.UI.Views.RiskAssessment
 {
     public partial class RiskAssessmentPage : SEContentPage, ICustomSearchBar
     {
+        private static readonly double MARGIN_IPHONEX = 40;
+        private static readonly double HORIZONTAL_MODE_MIN_WIDTH_PERCENTAGE = 80;
+
+        private static readonly string IMG_EXPAND_LESS = "ic_expand_less";
+        private static readonly string IMG_EXPAND_MORE = "ic_expand_more";
+
         RiskAssessmentViewModel viewModel;
 
         PlaceSelectionOverlayContentView placeSelectionOverlayContentView;
@@ -224,7 +224,7 @@ namespace quaveTix.UI.Views.RiskAssessment
                         placeSelectionOverlayContentView.EnableCloseButton(false);
                         placeSelectionOverlayContentView.EnableAutoHide(false);
 
-                        bool isDownloadPermitted = await (new Manager()).IsDownloadPermitted();
+                        bool isDownloadPermitted = await (new quaveTix.Core.Manager()).IsDownloadPermitted();
                         // Without download permission the overlay lists only the places already
                         // selected.
                         bool showSelectedPlacesOnly = !isDownloadPermitted;

@@ -71,7 +71,7 @@ namespace quaveTix.UI.Views.Suggestions
 				// can render before the push; the push is not awaited by the tap handler.
 				await Task.Delay(100);
 
-				await Navigation.PushAsync(new TerminalSuggestionPage(new TerminalSuggestionViewModel(), objectId: suggestionItem.ObjectId));
+				await Navigation.PushAsync(new TerminalSuggestionPage(new TerminalSuggestionViewModel(), suggestionObjectId: suggestionItem.ObjectId));
 			});
 		}
 	}

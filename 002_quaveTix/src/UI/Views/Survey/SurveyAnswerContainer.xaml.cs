@@ -225,7 +225,7 @@ namespace quaveTix.UI.Views.Survey
 			var answer = ViewModel.Answers.FirstOrDefault(arg => arg.id == answerIdInt && arg.sqId == questionId);
 			if (answer != null)
 			{
-				SurveyManagementManager.Instance.UpdateAnswer(answer, result, updateScreen: true, SurveyExecutionPage.SUAGID);
+				SurveyManagementManager.Instance.UpdateAnswer(answer, result, answerSelected: true, SurveyExecutionPage.SUAGID);
 			}
 		}
 

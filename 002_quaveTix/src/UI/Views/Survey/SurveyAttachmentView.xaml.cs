@@ -78,7 +78,7 @@ namespace quaveTix.UI.Views.Survey
                 return;
             }
 
-            AttachmentOverviewListPage attachmentOverview = new AttachmentOverviewListPage(viewModel.Attachments, typeof(Models.survey.RSurveyUserResponse), AttachmentManager.GetAttachmentSurveyTempAreaId(), "tmpSurvey", isReadonly)
+            AttachmentOverviewListPage attachmentOverview = new AttachmentOverviewListPage(viewModel.Attachments, typeof(quaveTix.Models.survey.RSurveyUserResponse), AttachmentManager.GetAttachmentSurveyTempAreaId(), "tmpSurvey", isReadonly)
             {
                 AttachmentChangedCallback = AttachmentsChanged
             };

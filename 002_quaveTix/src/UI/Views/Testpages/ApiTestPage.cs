@@ -13,6 +13,14 @@ namespace quaveTix.UI.Views.Testpages;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ApiTestPage : ContentPage
 {
+    /// <summary>
+    /// The test cases the request layer asks for; DataOK passes the server's real reply on.
+    /// </summary>
+    public static class TestTypes
+    {
+        public const SamRequest.TestType DataOK = SamRequest.TestType.Standard;
+    }
+
     readonly ApiTestViewModel viewModel;
     public static string UserToken;
     private Func<Task> selectedTest;

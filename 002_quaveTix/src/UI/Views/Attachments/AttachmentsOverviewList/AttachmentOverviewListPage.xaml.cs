@@ -760,14 +760,14 @@ namespace quaveTix.UI.Views.Attachments.AttachmentsOverviewList
                             // The ??= assignment creates the callback once and stores it in the
                             // local variable. It swaps the list entry for one built from the
                             // downloaded local path.
-                            AttachmentManager.Instance.DownloadAttachments(new[] { item.ObjectId }, gridOverlay, onDownloadedAction ??= (localPaths) =>
+                            AttachmentManager.Instance.DownloadAttachments(new[] { item.ObjectId }, gridOverlay, onDownloadedAction ??= new Action<Dictionary<string, string>>((localPaths) =>
                             {
                                 if (localPaths.ContainsKey(item.ObjectId))
                                 {
                                     viewModel.AttachmentListItems.Remove(item);
                                     viewModel.AddItemFromFolder(localPaths[item.ObjectId], item.FileNameLabel, item.Id, item.ObjectId);
                                 }
-                            });
+                            }));
                         }
                         else if (actionSheetSelection.Equals(Localize.GetString("attachments_overview_page_action_sheet_open_file")))
                         {

@@ -1,7 +1,5 @@
-using quaveTix.DataAccess;
 using quaveTix.Helper;
 using quaveTix.Manager;
-using quaveTix.Models.JsonObject.IncidentManagement;
 using quaveTix.UI.Views.CustomViews;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -7,7 +7,7 @@ namespace quaveTix.UI.Views.IncidentManagement.BodyPartSelection
   using System.Linq;
   using System.Threading.Tasks;
   using Manager;
-  using Models.IncidentManagement;
+  using quaveTix.Models.IncidentManagement;
   using ViewModel.IncidentManagement.BodyPartSelection;
   using Xamarin.Forms;
   using DeviceInfoManager = Core.DeviceInfoManager;

@@ -1,4 +1,3 @@
-using quaveTix.ViewModel.IncidentManagement.BodyPartSelection;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using quaveTix.Manager;

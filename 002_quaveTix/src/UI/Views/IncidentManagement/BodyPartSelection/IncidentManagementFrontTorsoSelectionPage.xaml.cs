@@ -1,11 +1,8 @@
 using quaveTix.Helper;
-using quaveTix.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using quaveTix.UI.Views.IncidentManagement.Main;
 using quaveTix.Manager;
 using quaveTix.Models.IncidentManagement;
-using quaveTix.UI.ViewModel.Settings;
 
 namespace quaveTix.UI.Views.IncidentManagement.BodyPartSelection
 {

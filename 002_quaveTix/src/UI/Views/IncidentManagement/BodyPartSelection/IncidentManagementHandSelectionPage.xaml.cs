@@ -1,12 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using quaveTix.Manager;
-using quaveTix.Manager.SharedFileManagement.Base;
-using quaveTix.Plugins;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using quaveTix.UI.Views.CustomViews;
-using quaveTix.ViewModel.IncidentManagement;
 
 
 namespace quaveTix.UI.Views.IncidentManagement.BodyPartSelection

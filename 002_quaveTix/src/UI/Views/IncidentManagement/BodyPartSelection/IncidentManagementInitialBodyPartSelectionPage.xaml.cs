@@ -67,7 +67,7 @@ namespace quaveTix.UI.Views.IncidentManagement.BodyPartSelection
         {
             var headerStackLayout = new StackLayout
             {
-                BackgroundColor = Colors.MITARIX_CDC,
+                BackgroundColor = Colors.SAM_CDC,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Orientation = StackOrientation.Horizontal,

@@ -8,6 +8,7 @@ using quaveTix.Helper;
 using quaveTix.Manager.data.survey;
 using quaveTix.Models.survey;
 using quaveTix.UI.Helper;
+using LocalizationPortableLib;
 using quaveTix.UI.Views.CustomViews;
 using quaveTix.UI.Views.CustomViews.CollectionViews;
 using Xamarin.Essentials;

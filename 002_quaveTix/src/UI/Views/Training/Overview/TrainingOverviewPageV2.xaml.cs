@@ -124,7 +124,7 @@ namespace quaveTix.UI.Views.Training.Overview {
             // The objectIds callback can run off the UI thread, so all Realm access and view
             // updates are marshalled to the main thread, where the Realm instance is obtained.
             await InstructionManager.Instance.LoadForUI(
-                objectIds: objectIds => {
+                objectIdsLoaded: objectIds => {
                     MainThread.BeginInvokeOnMainThread(()=>{
                         // create a realm instance and search for the instruction objects with the given ids
                         Realm realm = DBManager.GetInstance();
@@ -162,11 +162,11 @@ namespace quaveTix.UI.Views.Training.Overview {
                         PageLoaded = null;
                     });
                 }, 
-                housekeepingNotStarted: error => {
+                errorOccured: error => {
                     MainThread.BeginInvokeOnMainThread(()=>{
                         DependencyService.Get<IMessageHelper>().DisplayAlert(Localize.GetString("Error"), error, "Ok");
                     });
-                }, syncMetaData:true);
+                }, loadRemote:true);
 
             // if a error happened while loading the instructions we can't reload if he is offline, therefore we need to call this:
             MainThread.BeginInvokeOnMainThread(()=>{
@@ -184,7 +184,7 @@ namespace quaveTix.UI.Views.Training.Overview {
             if (instruction != null){
                 instruction.IsSelected = true;
                 var targetItem = instructions.IndexOf(instruction);
-                DefaultCollectionViewContainer.ScrollToItem(targetItem, position: 0, animated: false);
+                DefaultCollectionViewContainer.ScrollToItem(targetItem, groupIndex: 0, animated: false);
             }
             else{
                 DependencyService.Get<IMessageHelper>().DisplayAlert(Localize.GetString("Error"), Localize.GetString("instruction_error_or_no_permission"), Localize.GetString("Ok"));
@@ -327,13 +327,13 @@ namespace quaveTix.UI.Views.Training.Overview {
             var (success, iUrl) = InstructionManager.Instance.GenerateInstructionUrl(instruction, lastPageExists, groupInstruction);
             
             if (success){
-                var instructionExecutionPage = new InstructionExecutionPageV2(iUrl, instructionType: instruction.tType == "document", groupInstruction: groupInstruction, utTid: instruction.utTid, utRevisiondate:instruction.utRevisiondate);
+                var instructionExecutionPage = new InstructionExecutionPageV2(iUrl, documentInstruction: instruction.tType == "document", groupInstruction: groupInstruction, tId: instruction.utTid, revisionDate:instruction.utRevisiondate);
                 if (groupInstruction){
                     // For group sessions the confirmation page is pushed without animation once
                     // execution reports back, and the pending flag is then cleared.
                     instructionExecutionPage.SetGroupInstructionCallback(async utTid => {
                         await MainThread.InvokeOnMainThreadAsync(async () => {
-                            await Navigation.PushModalAsync(new InstructionGroupConfirmationPage(utTid, pageOpenedFromTimeline: false), false);
+                            await Navigation.PushModalAsync(new InstructionGroupConfirmationPage(utTid, previousTopicSelection: false), false);
                             GroupConfirmationPageHasToBePushed = false;
                         });
                         await Task.FromResult(true);

@@ -84,8 +84,8 @@ namespace quaveTix.UI.Views.dashboard.Templates
 
 			try
             {
-                String startDate = Helper.DateFormatter.Format(DateTime.Parse(surveyAssignment.start));
-                String endDate = Helper.DateFormatter.Format(DateTime.Parse(surveyAssignment.end));
+                String startDate = quaveTix.Helper.DateFormatter.Format(DateTime.Parse(surveyAssignment.start));
+                String endDate = quaveTix.Helper.DateFormatter.Format(DateTime.Parse(surveyAssignment.end));
                 label_date.Text = startDate + " - " + endDate;
             }
             catch (FormatException)
