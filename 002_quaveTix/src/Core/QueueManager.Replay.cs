@@ -45,6 +45,10 @@ namespace quaveTix.Core
             ReplayHandlers[nameof(RRiskAssessmentNode)] = ReplayRiskAssessmentNodeAsync;
             ReplayHandlers[nameof(RCommunicationCenterTask)] = ReplayCommunicationCenterTaskAsync;
             ReplayHandlers[nameof(RAttachment)] = ReplayAttachmentAsync;
+            ReplayHandlers[nameof(RInspectionChecklistDetail)] = ReplayInspectionChecklistAsync;
+            ReplayHandlers[nameof(RInspectionDetails)] = ReplayInspectionAsync;
+            ReplayHandlers[nameof(RInspectionObject)] = ReplayInspectionObjectAsync;
+            ReplayHandlers[nameof(RInspectionObjectImage)] = ReplayInspectionObjectImageAsync;
 
             _uploadRelatedAttachments = UploadRelatedAttachmentsAsync;
             _uploadAttachments = UploadAttachmentsAsync;
@@ -342,6 +346,59 @@ namespace quaveTix.Core
                     realm.Remove(queueItem);
                 }
             });
+        }
+
+        /// <summary>
+        /// InspectionChecklistsManager.Upload with the one queued task.
+        /// </summary>
+        private static async Task<SamResponse> ReplayInspectionChecklistAsync(RQueueItem item)
+        {
+            if (FindQueuedObject<RInspectionChecklistDetail>(item) == null)
+            {
+                return ObjectMissing(item);
+            }
+
+            return await InspectionChecklistsManager.Instance.Upload(item.RealmObjectObjectId, true);
+        }
+
+        /// <summary>
+        /// InspectionManager.Upload; queued after the checklist tasks of the inspection, so it is
+        /// sent after them.
+        /// </summary>
+        private static async Task<SamResponse> ReplayInspectionAsync(RQueueItem item)
+        {
+            if (FindQueuedObject<RInspectionDetails>(item) == null)
+            {
+                return ObjectMissing(item);
+            }
+
+            return await InspectionManager.Instance.Upload(item.RealmObjectObjectId, true);
+        }
+
+        /// <summary>
+        /// InspectionObjectManager.Upload of the edited object.
+        /// </summary>
+        private static async Task<SamResponse> ReplayInspectionObjectAsync(RQueueItem item)
+        {
+            if (FindQueuedObject<RInspectionObject>(item) == null)
+            {
+                return ObjectMissing(item);
+            }
+
+            return await InspectionObjectManager.Instance.Upload(item.RealmObjectObjectId, true);
+        }
+
+        /// <summary>
+        /// InspectionObjectManager.UploadQueuedImage; the stored photo entry is removed once sent.
+        /// </summary>
+        private static async Task<SamResponse> ReplayInspectionObjectImageAsync(RQueueItem item)
+        {
+            if (FindQueuedObject<RInspectionObjectImage>(item) == null)
+            {
+                return ObjectMissing(item);
+            }
+
+            return await InspectionObjectManager.Instance.UploadQueuedImage(item.RealmObjectObjectId, true);
         }
 
         #endregion

@@ -80,6 +80,27 @@ namespace quaveTix.Core
         public string Result { get; set; }
 
         /// <summary>
+        /// Id of the inspector (RUsers.Id); 0 while none is set.
+        /// </summary>
+        [JsonProperty("checkUserId")]
+        public int CheckUserId { get; set; }
+
+        /// <summary>
+        /// "yyyy-MM-dd" of the object's next inspection; empty when none is set.
+        /// </summary>
+        [JsonProperty("nextDate")]
+        public string NextDate { get; set; }
+
+        /// <summary>
+        /// The inspector's description of the result.
+        /// </summary>
+        [JsonProperty("resultText")]
+        public string ResultText { get; set; }
+
+        [JsonProperty("comment")]
+        public string Comment { get; set; }
+
+        /// <summary>
         /// Set on the device while a change waits in the upload queue; such rows cannot be opened.
         /// </summary>
         public bool IsQueued { get; set; }
@@ -120,6 +141,12 @@ namespace quaveTix.Core
 
         [Ignored]
         public bool IsChecked => Result == RESULT_DONE;
+
+        [Ignored]
+        public string QueueItemTitle => InventoryName;
+
+        [Ignored]
+        public string QueueItemType => Localize.GetString("dashboard_item_type_inspection");
 
         [Ignored]
         public bool HasInventoryNumber => !string.IsNullOrWhiteSpace(InventarNr);

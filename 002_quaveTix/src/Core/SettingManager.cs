@@ -27,7 +27,7 @@ namespace quaveTix.Core
         /**
          * Query user settings value by a given key
          */
-        public static string GetValue(string key, string defaultValue)
+        public static string GetValue(string key, string defaultValue = "false")
         {
             try
             {

@@ -589,7 +589,7 @@ namespace quaveTix.UI
                 }
                 else if (selection == LabelManager.Instance.GetLabel<RIncidentLabels>("accFastEntryWindowTitle"))
                 {
-                    await IncidentManagementManager.Instance.Load(isQuickEntryAvailable: true);
+                    await IncidentManagementManager.Instance.Load();
                     var quickEntryPage = new IncidentManagementQuickEntryPage();
 
                     await Navigation.PushAsync(quickEntryPage);
@@ -739,7 +739,7 @@ namespace quaveTix.UI
             }
             else if (actionSheetSelection == LabelManager.Instance.GetLabel<RIncidentLabels>("accFastEntryWindowTitle"))
             {
-                await IncidentManagementManager.Instance.Load(isQuickEntryAvailable: true);
+                await IncidentManagementManager.Instance.Load();
 
                 await Navigation.PushAsync(new IncidentManagementQuickEntryPage());
             }
@@ -1209,7 +1209,7 @@ namespace quaveTix.UI
             {
                 await EnableLoadingState(true);
 
-                await Navigation.PushAsync(new MeasurePage(measureDetail.ObjectId, passedArea: measureDetail.area, passedAreaId: measureDetail.areaId));
+                await Navigation.PushAsync(new MeasurePage(measureDetail.ObjectId, area: measureDetail.area, areaId: measureDetail.areaId));
 
                 await EnableLoadingState(false);
             }

@@ -17,7 +17,7 @@ namespace quaveTix.UI.Views.Measures {
         /// </summary>
         readonly MeasureStatisticsViewModel viewModel;
 
-        public MeasureStatisticsPage(string placeObjectId) : base(true, true) {
+        public MeasureStatisticsPage(string placeObjectId = null) : base(true, true) {
             InitializeComponent();
 
             HideConnectivityStatusToolbarItem();

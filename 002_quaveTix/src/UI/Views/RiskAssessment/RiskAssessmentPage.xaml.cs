@@ -41,9 +41,10 @@ namespace quaveTix.UI.Views.RiskAssessment
         Dictionary<HazardItem, bool> hazardItemVisibilityStates;
         int numRunningAnimations;
 
-        public RiskAssessmentPage(string placeObjectId = null, bool isPlaceSelectionEnabled = true) : base(initToolbarItems: true, showConnectivityStatus: true)
+        public RiskAssessmentPage(string placeObjectId = null, bool isPlaceSelectionEnabled = true, bool shouldOverrideBackButton = false) : base(initToolbarItems: true, showConnectivityStatus: true)
         {
             InitializeComponent();
+            EnableBackButtonOverride = shouldOverrideBackButton;
             EnableQueueMessage(false);
             HideConnectivityStatusToolbarItem();
 

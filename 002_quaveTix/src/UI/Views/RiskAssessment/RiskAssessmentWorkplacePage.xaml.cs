@@ -31,9 +31,10 @@ namespace quaveTix.UI.Views.RiskAssessment
         private ToolbarItem toolbarItemOrderBy;
         private ToolbarItem toolbarItemFilterBy;
 
-        public RiskAssessmentWorkplacePage(string placeObjectId = null, bool isPlaceSelectionEnabled = true) : base(true, true)
+        public RiskAssessmentWorkplacePage(string placeObjectId = null, bool isPlaceSelectionEnabled = true, bool shouldOverrideBackButton = false) : base(true, true)
         {
             InitializeComponent();
+            EnableBackButtonOverride = shouldOverrideBackButton;
             HideConnectivityStatusToolbarItem();
 
             viewModel = new RiskAssessmentWorkplaceViewModel(placeObjectId, isPlaceSelectionEnabled);

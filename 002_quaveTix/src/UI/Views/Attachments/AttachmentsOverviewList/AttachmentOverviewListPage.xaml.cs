@@ -54,6 +54,12 @@ namespace quaveTix.UI.Views.Attachments.AttachmentsOverviewList
         private readonly int idOfParentObject;
 
         private bool isReadOnlyModeEnabled;
+
+        public bool IsReadOnly
+        {
+            get => isReadOnlyModeEnabled;
+            set => isReadOnlyModeEnabled = value;
+        }
         private bool wasPhotoAccepted;
 
         private int fileSelectionBottomBarIndex;
