@@ -103,17 +103,51 @@ namespace quaveTix.AndroidHost
         /// Appearing and disappearing, which the Android platform sends when the visible page
         /// changes.
         /// </summary>
-        private static Page _shown;
+        private static List<Page> _shown = new List<Page>();
+
+        /// <summary>
+        /// The pages on screen, from the root to the page the user sees.
+        /// </summary>
+        private static List<Page> Visible()
+        {
+            var app = Application.Current;
+            var pages = new List<Page>();
+            var page = app?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app?.MainPage;
+            while (page != null)
+            {
+                pages.Add(page);
+                switch (page)
+                {
+                    case NavigationPage navigation:
+                        page = navigation.CurrentPage;
+                        break;
+                    case FlyoutPage flyout:
+                        // An open flyout covers the detail page, which stays appeared.
+                        if (flyout.IsPresented)
+                            pages.Add(flyout.Flyout);
+                        page = flyout.Detail;
+                        break;
+                    case TabbedPage tabbed:
+                        page = tabbed.CurrentPage;
+                        break;
+                    default:
+                        page = null;
+                        break;
+                }
+            }
+            return pages;
+        }
 
         public static void UpdateLifecycle()
         {
-            var app = Application.Current;
-            var top = app?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app?.MainPage;
-            if (top == _shown)
-                return;
-            _shown?.SendDisappearing();
-            _shown = top;
-            _shown?.SendAppearing();
+            var visible = Visible();
+            var gone = _shown.Where(p => !visible.Contains(p)).Reverse().ToList();
+            var added = visible.Where(p => !_shown.Contains(p)).ToList();
+            _shown = visible;
+            foreach (var page in gone)
+                page.SendDisappearing();
+            foreach (var page in added)
+                page.SendAppearing();
         }
 
         public static async Task<string> Run(string line)
@@ -143,6 +177,9 @@ namespace quaveTix.AndroidHost
                 case "back":
                     if (page != null && !page.SendBackButtonPressed())
                         await Back(page);
+                    return null;
+                case "wait":
+                    await Task.Delay(TimeSpan.FromSeconds(double.TryParse(argument, out var seconds) ? seconds : 1));
                     return null;
                 case "sleep":
                     Application.Current?.SendSleep();
@@ -178,8 +215,21 @@ namespace quaveTix.AndroidHost
             if (int.TryParse(key, out var row))
                 return TapRow(page, row);
             var element = Screen.All(page).FirstOrDefault(e => Screen.Matches(e, key));
+            if (element == null && key == "menu" && Application.Current?.MainPage is FlyoutPage flyout)
+            {
+                // The navigation bar's menu button.
+                flyout.IsPresented = !flyout.IsPresented;
+                return null;
+            }
             if (element == null)
-                return "nothing to tap: " + key;
+            {
+                // A list row, by one of its texts.
+                var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
+                var rows = list == null ? new List<string>() : Screen.Rows(list).ToList();
+                var index = rows.FindIndex(r => r != null && r.Split(new[] { " | " }, StringSplitOptions.None)
+                    .Any(t => string.Equals(t.Trim(), key, StringComparison.OrdinalIgnoreCase)));
+                return index >= 0 ? TapRow(page, index) : "nothing to tap: " + key;
+            }
             return TapElement(element) ? null : "not tappable: " + key;
         }
 

@@ -80,6 +80,8 @@ namespace quaveTix.AndroidHost
 
         public void SetBadgeText(Page page, ToolbarItem item, string value, Color backgroundColor, Color textColor)
         {
+            if (item == null)
+                return;
             lock (Badges)
                 Badges[item] = value;
         }

@@ -1,4 +1,5 @@
-// Stand-in for the missing Android MainActivity: starts the shared app in a console.
+// Stand-in for the missing Android MainActivity: starts the shared app in a console and reads
+// the user's commands from standard input.
 using System;
 
 namespace quaveTix.AndroidHost
@@ -7,11 +8,19 @@ namespace quaveTix.AndroidHost
     {
         public static int Main(string[] args)
         {
-            HostPlatform.Init();
-            // App.xaml (quaveTix.SAM) is still left out of the core's build (see README), so there
-            // is no app to start yet.
-            Console.Error.WriteLine("quaveTix.SAM is not in the build yet: nothing to start.");
-            return 1;
+            Host.Start();
+            Console.WriteLine(Host.Show());
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (line.Trim() == "quit")
+                    break;
+                Console.WriteLine(Host.Run(line));
+            }
+
+            // Leaving the app: Android pauses it, which saves the application properties.
+            Host.Run("sleep");
+            return 0;
         }
     }
 }

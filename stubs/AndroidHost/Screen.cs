@@ -189,12 +189,11 @@ namespace quaveTix.AndroidHost
                 if (template == null)
                     return null;
                 var content = template.CreateContent();
-                var element = content is ViewCell cell ? cell.View : content as Element;
+                if (content is Element element)
+                    element.Parent = list;
                 if (content is BindableObject bindable)
                     bindable.BindingContext = item;
-                if (element != null)
-                    element.Parent = list;
-                return content as Element ?? element;
+                return content as Element;
             }
             catch (Exception e)
             {

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using quaveTix.AndroidHost;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    /// <summary>
+    /// The app started once in the console host, against the server stand-in that .ci/run starts
+    /// (QUAVETIX_SERVER, default http://127.0.0.1). Tests of this collection run one after the
+    /// other and drive it with the host's typed commands.
+    /// </summary>
+    public class AppFixture
+    {
+        public static string ServerUrl => Environment.GetEnvironmentVariable("QUAVETIX_SERVER") ?? "http://127.0.0.1";
+
+        public AppFixture()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "quaveTix-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("QUAVETIX_DATA", data);
+            Host.Start();
+        }
+
+        public string Run(string line) => Host.Run(line);
+
+        /// <summary>Waits until the screen shows the text, and returns the screen.</summary>
+        public string WaitFor(string text, int seconds = 20)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            string screen;
+            do
+            {
+                screen = Host.Show();
+                if (screen.Contains(text))
+                    return screen;
+                Thread.Sleep(200);
+            }
+            while (DateTime.Now < end);
+            throw new Xunit.Sdk.XunitException("'" + text + "' did not appear on:\n" + screen);
+        }
+
+        /// <summary>From the login method page: the manual login with URL, user and password.</summary>
+        public string Login(string user, string password)
+        {
+            Run("tap uiTestLoginFrameManualLogin");
+            Run("type uiTestUrlEntry " + ServerUrl);
+            Run("tap uiTestCheckUrlBtn");
+            WaitFor("uiTestUserNameEntry");
+            Run("type uiTestUserNameEntry " + user);
+            return Run("type uiTestPasswordEntry " + password);
+        }
+
+        /// <summary>Answers every open dialog with its first button, then logs out from the menu.</summary>
+        public void Logout()
+        {
+            while (Dialogs.Open.Any())
+                Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
+            Run("tap menu");
+            Run("tap Log out");
+            Run("answer " + Dialogs.Open.Last().Buttons.First());
+            WaitFor("LoginMethodSelectionPage");
+        }
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+}

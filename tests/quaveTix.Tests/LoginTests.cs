@@ -1,0 +1,37 @@
+using quaveTix.AndroidHost;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    [Collection("app")]
+    public class LoginTests
+    {
+        private readonly AppFixture _app;
+
+        public LoginTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        [Fact]
+        public void J02_LoginDownloadsAndShowsTheUsersDashboard()
+        {
+            _app.Login("jdoe", "Welcome1!");
+            var screen = _app.WaitFor("ModulePage");
+            screen = _app.WaitFor("Jane Doe");
+            Assert.Contains("501", _app.WaitFor("501"));
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J02_WrongPasswordShowsTheServersError()
+        {
+            _app.Login("admin", "wrong");
+            _app.WaitFor("You do not have access to this system.");
+            _app.Run("answer OK");
+            _app.WaitFor("LoginPage");
+            _app.Run("back");
+            _app.WaitFor("LoginMethodSelectionPage");
+        }
+    }
+}
