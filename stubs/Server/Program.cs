@@ -95,12 +95,36 @@ namespace SamServer
 
         private static Route User(Func<Call, Reply> handler) => new(handler, false);
 
+        /// <summary>Adds a row to the routing table; module files call it from their RegisterRoutes().</summary>
+        public static void Add(string key, Func<Call, Reply> handler, bool open = false) => Routes[key] = new Route(handler, open);
+
         public static void Load()
         {
             var projectDir = typeof(Sam).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
                 .First(a => a.Key == "ProjectDir").Value;
             DataFile = Path.Combine(projectDir, "data.json");
             Data = JsonNode.Parse(File.ReadAllText(DataFile)).AsObject();
+            // Each module's data file (data/*.json) adds its own sections.
+            var moduleData = Path.Combine(projectDir, "data");
+            if (Directory.Exists(moduleData))
+            {
+                foreach (var file in Directory.GetFiles(moduleData, "*.json").OrderBy(f => f))
+                {
+                    foreach (var (key, value) in JsonNode.Parse(File.ReadAllText(file)).AsObject().ToList())
+                    {
+                        Data[key] = value?.DeepClone();
+                    }
+                }
+            }
+
+            // Each module class adds its rows to the routing table.
+            foreach (var register in typeof(Sam).Assembly.GetTypes()
+                         .Select(t => t.GetMethod("RegisterRoutes", BindingFlags.Public | BindingFlags.Static))
+                         .Where(m => m != null && m.GetParameters().Length == 0))
+            {
+                register.Invoke(null, null);
+            }
+
             DataDate = Date(File.GetLastWriteTime(DataFile));
             var dataFolder = Environment.GetEnvironmentVariable("QUAVETIX_SERVER_DATA");
             State = new Store(string.IsNullOrWhiteSpace(dataFolder) ? Path.Combine(projectDir, ".state") : dataFolder);
