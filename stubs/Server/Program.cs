@@ -112,6 +112,18 @@ namespace SamServer
                 {
                     foreach (var (key, value) in JsonNode.Parse(File.ReadAllText(file)).AsObject().ToList())
                     {
+                        if (key == "systemLicenses")
+                        {
+                            // Module licences switched on for the system that serves every host.
+                            var licenses = Objects(Data["systems"]).First(s => Strings(s["hosts"]).Contains("*"))["licenses"].AsArray();
+                            foreach (var license in Strings(value).Where(l => !Strings(licenses).Contains(l)))
+                            {
+                                licenses.Add(license);
+                            }
+
+                            continue;
+                        }
+
                         Data[key] = value?.DeepClone();
                     }
                 }
