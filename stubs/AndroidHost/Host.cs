@@ -63,6 +63,24 @@ namespace quaveTix.AndroidHost
         }
 
         /// <summary>
+        /// Closes the app as Android does (sleep) and starts a new one on the same data.
+        /// </summary>
+        public static SAM Restart()
+        {
+            Run("sleep");
+            HostPlatform.MainLoop.InvokeAsync(() =>
+            {
+                App = new SAM();
+                HostNavigation.Attach(App);
+                App.SendStart();
+                Commands.UpdateLifecycle();
+                return Task.CompletedTask;
+            }).Wait();
+            HostPlatform.MainLoop.WaitIdle();
+            return App;
+        }
+
+        /// <summary>
         /// Runs a typed command on the main thread, waits until the app is idle and returns what
         /// the screen shows.
         /// </summary>

@@ -24,6 +24,17 @@ namespace quaveTix.Tests
         }
 
         [Fact]
+        public void J04_RestartWithTheUserLoggedInLogsInAgainByToken()
+        {
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor("501");
+            Host.Restart();
+            _app.WaitFor("ModulePage");
+            _app.WaitFor("501");
+            _app.Logout();
+        }
+
+        [Fact]
         public void J02_WrongPasswordShowsTheServersError()
         {
             _app.Login("admin", "wrong");
