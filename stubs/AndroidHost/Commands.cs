@@ -164,7 +164,11 @@ namespace quaveTix.AndroidHost
                 case "tap":
                     return Tap(page, argument);
                 case "type":
-                    var split = argument.Split(new[] { ' ' }, 2);
+                    // A field name with spaces is written in quotes: type "User name" jdoe
+                    var quoted = argument.StartsWith("\"") ? argument.IndexOf('"', 1) : -1;
+                    var split = quoted > 0
+                        ? new[] { argument.Substring(1, quoted - 1), argument.Substring(quoted + 1).TrimStart() }
+                        : argument.Split(new[] { ' ' }, 2);
                     return Type(page, split[0], split.Length > 1 ? split[1] : "");
                 case "answer":
                     return Dialogs.Answer(argument) ? null : "no such button";
@@ -293,11 +297,9 @@ namespace quaveTix.AndroidHost
             {
                 case Entry entry:
                     entry.Text = text;
-                    entry.SendCompleted();
                     return null;
                 case Editor editor:
                     editor.Text = text;
-                    editor.SendCompleted();
                     return null;
                 case SearchBar search:
                     search.Text = text;

@@ -93,7 +93,23 @@ namespace quaveTix.AndroidHost
         private static string Name(Element element)
         {
             var name = !string.IsNullOrEmpty(element.AutomationId) ? element.AutomationId : element.StyleId;
+            if (string.IsNullOrEmpty(name))
+                name = ImageName(element);
             return string.IsNullOrEmpty(name) ? "" : " #" + name;
+        }
+
+        /// <summary>The name of the image an image view shows; no image is drawn here.</summary>
+        private static string ImageName(Element element)
+        {
+            switch (element)
+            {
+                case quaveTix.UI.Views.CustomViews.ColorImageView colorImage:
+                    return colorImage.Source;
+                case Image image when image.Source is FileImageSource file:
+                    return file.File;
+                default:
+                    return null;
+            }
         }
 
         private static string Describe(Element element)
@@ -127,12 +143,62 @@ namespace quaveTix.AndroidHost
                 case ProgressBar progress:
                     return "[progress] " + (int)(progress.Progress * 100) + "%";
                 case WebView web:
-                    return "[web] " + (web.Source as UrlWebViewSource)?.Url;
+                    return "[web] " + WebText(web.Source);
                 case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     return "[tap" + Name(element) + "]";
                 default:
                     return null;
             }
+        }
+
+        private static readonly Dictionary<string, string> _pages = new Dictionary<string, string>();
+
+        /// <summary>
+        /// What a web view shows: its address and the text the server returns for it, or the text
+        /// of the HTML it was given.
+        /// </summary>
+        private static string WebText(WebViewSource source)
+        {
+            switch (source)
+            {
+                case HtmlWebViewSource html:
+                    return PlainText(html.Html);
+                case UrlWebViewSource url when !string.IsNullOrEmpty(url.Url):
+                    // Only the server stand-in on this machine is asked; other addresses are
+                    // shown as they are.
+                    if (!Uri.TryCreate(url.Url, UriKind.Absolute, out var address) || !address.IsLoopback)
+                        return url.Url;
+                    lock (_pages)
+                    {
+                        if (!_pages.TryGetValue(url.Url, out var text))
+                        {
+                            try
+                            {
+                                using (var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(5) })
+                                    text = PlainText(client.GetStringAsync(url.Url).Result);
+                            }
+                            catch (Exception e)
+                            {
+                                text = "(" + (e.InnerException ?? e).Message + ")";
+                            }
+                            _pages[url.Url] = text;
+                        }
+                        return url.Url + "\n" + text;
+                    }
+                default:
+                    return "";
+            }
+        }
+
+        private static string PlainText(string html)
+        {
+            if (string.IsNullOrEmpty(html))
+                return "";
+            var text = System.Text.RegularExpressions.Regex.Replace(html, "<(script|style)[^>]*>.*?</\\1>", " ",
+                System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            text = System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", " ");
+            text = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(text, "\\s+", " ")).Trim();
+            return text.Length > 400 ? text.Substring(0, 400) + "..." : text;
         }
 
         /// <summary>
@@ -231,7 +297,8 @@ namespace quaveTix.AndroidHost
         public static bool Matches(Element element, string key)
         {
             if (string.Equals(element.AutomationId, key, StringComparison.OrdinalIgnoreCase) ||
-                string.Equals(element.StyleId, key, StringComparison.OrdinalIgnoreCase))
+                string.Equals(element.StyleId, key, StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(ImageName(element), key, StringComparison.OrdinalIgnoreCase))
                 return true;
             string text = null;
             switch (element)

@@ -50,7 +50,8 @@ namespace quaveTix.Tests
             Run("tap uiTestCheckUrlBtn");
             WaitFor("uiTestUserNameEntry");
             Run("type uiTestUserNameEntry " + user);
-            return Run("type uiTestPasswordEntry " + password);
+            Run("type uiTestPasswordEntry " + password);
+            return Run("tap uiTestPerformLoginBtn");
         }
 
         /// <summary>Answers every open dialog with its first button, then logs out from the menu.</summary>

@@ -27,10 +27,10 @@ namespace quaveTix.Tests
         public void J04_RestartWithTheUserLoggedInLogsInAgainByToken()
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("501");
+            _app.WaitFor("Jane Doe");
             Host.Restart();
             _app.WaitFor("ModulePage");
-            _app.WaitFor("501");
+            _app.WaitFor("Jane Doe");
             _app.Logout();
         }
 
