@@ -442,6 +442,8 @@ namespace quaveTix
             AttachmentManager.Instance.RemoveAttachments();
             FilePathManager.RemoveInspectionObjectImages();
             DBManager.Logout();
+            // The wiped dashboard must be loaded from the server again on the next login.
+            ModulePage.GotRemoteData = false;
             DeviceInfoManager.SaveDeviceInfo();
         }
 

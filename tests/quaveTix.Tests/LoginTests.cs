@@ -13,13 +13,16 @@ namespace quaveTix.Tests
             _app = app;
         }
 
+        /// <summary>
+        /// J02 (login), J09 (the first download) and J13 (the dashboard with the user's to-dos).
+        /// </summary>
         [Fact]
         public void J02_LoginDownloadsAndShowsTheUsersDashboard()
         {
             _app.Login("jdoe", "Welcome1!");
-            var screen = _app.WaitFor("ModulePage");
-            screen = _app.WaitFor("Jane Doe");
-            Assert.Contains("501", _app.WaitFor("501"));
+            _app.WaitFor("ModulePage");
+            var screen = _app.WaitFor("Replace the damaged ladder");
+            Assert.Contains("Workplace satisfaction 2025", screen);
             _app.Logout();
         }
 

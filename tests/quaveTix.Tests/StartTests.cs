@@ -26,6 +26,31 @@ namespace quaveTix.Tests
         }
 
         [Fact]
+        public void J05_PasswordResetIsRequestedFromTheServer()
+        {
+            _app.Run("tap Manually");
+            _app.Run("type uiTestUrlEntry " + AppFixture.ServerUrl);
+            _app.Run("tap uiTestCheckUrlBtn");
+            _app.WaitFor("uiTestUserNameEntry");
+            _app.Run("tap passwordLost_48");
+            _app.Run("type \"Email or username\" jdoe");
+            _app.Run("tap Reset password");
+            _app.WaitFor("A link to reset your password has been sent.");
+            _app.Run("answer OK");
+            _app.Run("back");
+            _app.WaitFor("LoginMethodSelectionPage");
+        }
+
+        [Fact]
+        public void J12_LogoutReturnsToTheLoginMethodsAndForgetsTheUser()
+        {
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor("Jane Doe");
+            _app.Logout();
+            Assert.Null(new quaveTix.Core.UserManager().GetUser());
+        }
+
+        [Fact]
         public void J06_ForcedPasswordChangeIsSentToTheServer()
         {
             _app.Login("newbie", "Start123");
