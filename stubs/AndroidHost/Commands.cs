@@ -210,7 +210,8 @@ namespace quaveTix.AndroidHost
             if (page == null)
                 return "no page";
             var toolbarItem = page.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) ||
-                                                                     string.Equals(t.AutomationId, key, StringComparison.OrdinalIgnoreCase));
+                                                                     string.Equals(t.AutomationId, key, StringComparison.OrdinalIgnoreCase) ||
+                                                                     string.Equals((t.IconImageSource as FileImageSource)?.File, key, StringComparison.OrdinalIgnoreCase));
             if (toolbarItem != null)
             {
                 ((IMenuItemController)toolbarItem).Activate();

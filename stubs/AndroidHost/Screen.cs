@@ -57,7 +57,7 @@ namespace quaveTix.AndroidHost
                 return "(no page)";
             text.AppendLine("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title) + " ==");
             foreach (var item in page.ToolbarItems)
-                text.AppendLine("[toolbar] " + (item.Text ?? item.IconImageSource?.ToString() ?? item.AutomationId));
+                text.AppendLine("[toolbar] " + (item.Text ?? (item.IconImageSource as FileImageSource)?.File ?? item.AutomationId));
             Walk(page, 0, text);
             return text.ToString();
         }
