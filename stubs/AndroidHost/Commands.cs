@@ -148,6 +148,9 @@ namespace quaveTix.AndroidHost
                 page.SendDisappearing();
             foreach (var page in added)
                 page.SendAppearing();
+            // The renderer gives a page its size once it is shown (the pages act on OnSizeAllocated).
+            foreach (var page in added.OfType<ContentPage>().Where(p => p.Width <= 0))
+                page.Layout(new Rectangle(0, 0, 411, 731));
         }
 
         public static async Task<string> Run(string line)

@@ -154,6 +154,12 @@ namespace SamServer
             {
                 var row = Copy(e).AsObject();
                 row["ptaEffective"] ??= DataDate;
+                // A measure shows as it is now (saved or removed by the app: Measures.cs).
+                if (Str(e, "type") == "measure" && int.TryParse(Str(e, "id"), out var measureId))
+                {
+                    row["details"] = Copy(Measures.Find(measureId));
+                }
+
                 return (JsonNode)row;
             })));
         }
