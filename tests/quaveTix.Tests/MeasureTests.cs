@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using quaveTix.AndroidHost;
+using quaveTix.Core;
+using quaveTix.Models.Measures;
+using quaveTix.UI;
+using quaveTix.UI.Models;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    /// <summary>
+    /// Measures (J14–J16) against the server stand-in: create, record execution and control,
+    /// statistics and overview, the offline queue and the server's refusals.
+    /// </summary>
+    [Collection("app")]
+    public class MeasureTests
+    {
+        private readonly AppFixture _app;
+
+        public MeasureTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private void LoginJaneDoe()
+        {
+            // A later login in the same app run downloads the dashboard only when this is clear.
+            ModulePage.GotRemoteData = false;
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor("Mark the escape route in the warehouse");
+            _app.Run("wait 2");
+            while (Dialogs.Open.Any())
+                _app.Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
+        }
+
+        /// <summary>From the dashboard: quick start, create measure, a title, save.</summary>
+        private void CreateMeasure(string title)
+        {
+            _app.Run("tap ic_art_schnelluebersicht_white");
+            _app.WaitFor("Create measure");
+            _app.Run("answer Create measure");
+            _app.WaitFor("ID: 0");
+            _app.Run("tap Title *");
+            _app.WaitFor("#editor");
+            _app.Run("type editor " + title);
+            _app.Run("tap OK");
+            _app.WaitFor(title);
+            _app.Run("tap ic_check_white_24dp");
+        }
+
+        /// <summary>The server ids of the user's measures with this title (a fresh download).</summary>
+        private static List<string> ServerMeasureIds(string title) =>
+            MeasureManager.Instance.GetMeasures(0, 50, new List<ListFilterItem> { ListFilterItem.CreateFilterItem("title", "string", title) })
+                .GetAwaiter().GetResult();
+
+        [Fact]
+        public void J14_CreateMeasureFromQuickStartUploadsIt()
+        {
+            var title = "Secure the loose handrail " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            LoginJaneDoe();
+            CreateMeasure(title);
+            _app.WaitFor("Upload successful.");
+            _app.Run("answer OK");
+            _app.WaitFor("ModulePage");
+
+            Assert.Single(ServerMeasureIds(title));
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J15_RecordExecutionOfADashboardMeasureKeepsItOnTheServer()
+        {
+            LoginJaneDoe();
+            _app.Run("tap Mark the escape route in the warehouse");
+            _app.WaitFor("ID: 502");
+            _app.Run("tap Progress *");
+            _app.Run("tap 20");
+            _app.WaitFor("Result OK");
+            _app.Run("tap Comment");
+            _app.WaitFor("#editor");
+            _app.Run("type editor Escape route marked");
+            _app.Run("tap OK");
+            _app.Run("tap ic_check_white_24dp");
+            _app.WaitFor("Execution only");
+            _app.Run("answer Execution only");
+            _app.WaitFor("Upload successful.");
+            _app.Run("answer OK");
+
+            // The dashboard is downloaded again and opens the measure as the server keeps it.
+            _app.WaitFor("ModulePage");
+            _app.Run("tap Mark the escape route in the warehouse");
+            var screen = _app.WaitFor("Escape route marked");
+            Assert.Contains("100", screen);
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J16_StatisticsLeadToTheOverviewAndTheMeasure()
+        {
+            ModulePage.GotRemoteData = false;
+            _app.Login("admin", "Admin#2025");
+            _app.WaitFor("Check the first-aid kits");
+            _app.Run("wait 2");
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.WaitFor("Measure overview");
+            _app.Run("tap Measure overview");
+            _app.WaitFor("MeasureStatisticsPage");
+            _app.WaitFor("1 Declined");
+            _app.Run("tap 1 Declined");
+            _app.Run("tap measureStatisticResponsible");
+            _app.WaitFor("MeasureOverviewPage");
+            _app.WaitFor("Repair the loading ramp lighting");
+            _app.Run("tap 0");
+            _app.WaitFor("ID: 505");
+            _app.Run("back");
+            _app.Run("back");
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void MeasureSavedOfflineIsQueuedAndSentLater()
+        {
+            var title = "Check the emergency lighting " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            LoginJaneDoe();
+            QueueManager.SetForcedOfflineMode(true);
+            try
+            {
+                CreateMeasure(title);
+                _app.WaitFor("Added to the queue.");
+                _app.Run("answer OK");
+                _app.WaitFor("ModulePage");
+            }
+            finally
+            {
+                QueueManager.SetForcedOfflineMode(false);
+            }
+
+            Assert.Empty(ServerMeasureIds(title));
+            QueueManager.HandleQueue().GetAwaiter().GetResult();
+            Assert.Single(ServerMeasureIds(title));
+            _app.Logout();
+        }
+
+        [Fact]
+        public void ServerRefusesUnknownDoneOrForbiddenChanges()
+        {
+            LoginJaneDoe();
+            var manager = MeasureManager.Instance;
+
+            // Unknown id, missing title.
+            Assert.False(manager.Update("", MeasureManager.ACTION_SAVE, new RMeasureDetail { id = 99999, title = "Nothing" }).GetAwaiter().GetResult().Success);
+            Assert.False(manager.Update("", MeasureManager.ACTION_CREATE, new RMeasureDetail { title = " " }).GetAwaiter().GetResult().Success);
+
+            // 504 is done and controlled; jdoe lacks urDeleteMeasure.
+            var done = manager.GetById(504).GetAwaiter().GetResult();
+            Assert.Equal("DONE", done.status);
+            Assert.False(manager.Update(done.ObjectId, MeasureManager.ACTION_SAVE).GetAwaiter().GetResult().Success);
+            Assert.False(manager.Update(done.ObjectId, MeasureManager.ACTION_REMOVE).GetAwaiter().GetResult().Success);
+            Assert.NotNull(manager.GetById(504).GetAwaiter().GetResult());
+            _app.Logout();
+        }
+    }
+}
