@@ -275,6 +275,18 @@ namespace quaveTix.AndroidHost
             switch (list)
             {
                 case ListView listView:
+                    // A row whose own layout (the cell's view or a layout up to three levels in)
+                    // catches taps gets the touch, as on Android, instead of the list.
+                    var layouts = new List<Element>();
+                    var level = new List<Element> { (content as ViewCell)?.View }.Where(e => e != null).ToList();
+                    for (var depth = 0; depth < 4 && level.Count > 0; depth++)
+                    {
+                        layouts.AddRange(level);
+                        level = level.SelectMany(Screen.Children).ToList();
+                    }
+                    var catcher = layouts.OfType<Layout>().FirstOrDefault(l => l.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                    if (catcher != null && TapElement(catcher))
+                        return null;
                     listView.NotifyRowTapped(index, content as Cell);
                     return null;
                 case SelectableItemsView selectable when selectable.SelectionMode != SelectionMode.None:
