@@ -1,0 +1,100 @@
+using System.Linq;
+using quaveTix.Core;
+using quaveTix.Manager.data.RiskAssessment;
+using quaveTix.Models.RiskAssessment;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    /// <summary>J27–J28: risk assessment and the documents per workplace, against the server stand-in.</summary>
+    [Collection("app")]
+    public class RiskAssessmentTests
+    {
+        private readonly AppFixture _app;
+
+        public RiskAssessmentTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        /// <summary>Logs in as admin and opens a risk assessment menu entry at the Workshop.</summary>
+        private string OpenAtWorkshop(string menuEntry, string shown)
+        {
+            _app.Login("admin", "Admin#2025");
+            _app.WaitFor("Check the first-aid kits");
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.WaitFor(menuEntry);
+            _app.Run("tap " + menuEntry);
+            _app.WaitFor("Select place");
+            _app.Run("type _customSearchBarEntry Workshop");
+            _app.WaitFor("Headquarters/Building A/");
+            _app.Run("tap 0");
+            return _app.WaitFor(shown);
+        }
+
+        private static RRiskAssessmentNode Node(string id) =>
+            DBManager.GetInstance().All<RRiskAssessmentNode>().AsEnumerable().First(n => n.id == id);
+
+        [Fact]
+        public void J27_RateAHazardOfAnActivity()
+        {
+            OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");
+            _app.Run("tap Grinding metal parts");
+            var screen = _app.WaitFor("btnHazard");
+            // The type buttons are sorted by their texts.
+            Assert.True(screen.IndexOf("Hazardous materials") < screen.IndexOf("Hazards") &&
+                        screen.IndexOf("Hazards") < screen.IndexOf("Work equipment"));
+            _app.Run("tap btnHazard");
+            _app.WaitFor("Flying sparks and particles");
+            _app.Run("tap frmRiskFactor");
+            _app.WaitFor("Impact *");
+            _app.Run("tap Impact *");
+            _app.WaitFor("C Fatal injury");
+            _app.Run("tap C Fatal injury");
+            _app.WaitFor("High risk");
+            _app.Run("tap ic_check_white_24dp");
+            _app.WaitFor("Sent successfully.");
+            _app.Run("answer OK");
+
+            // A new download returns the rating the server computed from its matrix.
+            RiskAssessmentNodeManager.Instance.LoadNodes(RRiskAssessmentNode.TYPE_HAZARD, "4", "100", null).GetAwaiter().GetResult();
+            var node = Node("110");
+            Assert.Equal(3, node.impactId);
+            Assert.Equal("High risk", node.riskRating.ratingText);
+            _app.Run("back");
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J27_ServerKeepsDescriptionsAndRefusesReadOnlyNodesAndCellsOutsideTheMatrix()
+        {
+            OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");
+            var manager = RiskAssessmentNodeManager.Instance;
+            Assert.True(manager.SaveDescription("120", "Hearing protection zone").GetAwaiter().GetResult().Success);
+            Assert.False(manager.SaveDescription("140", "read only").GetAwaiter().GetResult().Success);
+            Assert.False(manager.SaveRiskRating(120, 9, 1, 0).GetAwaiter().GetResult().Success);
+
+            manager.LoadNodes(RRiskAssessmentNode.TYPE_HAZARD, "4", "100", null).GetAwaiter().GetResult();
+            Assert.Equal("Hearing protection zone", Node("120").description);
+            // The probabilities offered are those of the matrix of the configured type and area.
+            Assert.Equal(new[] { "1 Unlikely", "2 Possible", "3 Likely" },
+                RiskAssessmentManager.Instance.GetMatrixProbabilities(RiskAssessmentManager.MATRIX_AREA_HAZARD, RiskAssessmentManager.MATRIX_TYPE_NOHL).Select(p => p.text));
+            Assert.Equal("High risk", RiskAssessmentManager.Instance.GetMatrixClass("hazard", "nohl", 3, 3).text);
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J28_WorkplaceShowsTheDocumentsOfItsActivities()
+        {
+            // The documents are grouped by place: the Workshop's group holds two.
+            OpenAtWorkshop("risk_assessment_view_per_workplace", "(2)");
+            _app.Run("tap Workshop");
+            var screen = _app.WaitFor("Operating instruction angle grinder");
+            Assert.Contains("Cutting oil safety data sheet", screen);
+            Assert.DoesNotContain("Screen work", screen);
+            _app.Logout();
+        }
+    }
+}
