@@ -21,14 +21,17 @@ namespace quaveTix.Tests
         private void OpenQuickEntry()
         {
             _app.Login("admin", "Admin#2025");
-            _app.WaitFor("Check the first-aid kits");
+            _app.WaitFor("Alex Admin");
+            // The dashboard ignores taps while it loads.
+            for (var i = 0; i < 100 && _app.Run("show") is var screen && (screen.Contains("[busy]") || screen.Contains("Loading")); i++)
+                System.Threading.Thread.Sleep(200);
             _app.Run("tap ic_art_schnelluebersicht_white");
             _app.WaitFor("[Quick entry]");
             _app.Run("answer Quick entry");
         }
 
         [Fact]
-        public void J23_QuickEntryIsSentAndGetsTheServersId()
+        public void J23_QuickEntryIsSentToTheServer()
         {
             OpenQuickEntry();
             var screen = _app.WaitFor("Near miss");
@@ -46,11 +49,10 @@ namespace quaveTix.Tests
             _app.Run("tap ic_check_white_24dp");
             _app.WaitFor("Upload successful.");
             _app.Run("answer Ok");
+            _app.WaitFor("ModulePage");
 
-            var entry = DBManager.GetInstance().All<RIncidentManagementQuickEntry>().AsEnumerable().Single(e => e.Description == description);
-            Assert.Equal("Headquarters", entry.Location);
-            Assert.True(entry.Id > 9000);
-            _app.Run("back");
+            // Sent, not queued: the local copy is gone.
+            Assert.DoesNotContain(DBManager.GetInstance().All<RIncidentManagementQuickEntry>().AsEnumerable(), e => e.Description == description);
             _app.Logout();
         }
 

@@ -21,7 +21,10 @@ namespace quaveTix.Tests
         private string OpenAtWorkshop(string menuEntry, string shown)
         {
             _app.Login("admin", "Admin#2025");
-            _app.WaitFor("Check the first-aid kits");
+            _app.WaitFor("Alex Admin");
+            // The dashboard ignores taps while it loads.
+            for (var i = 0; i < 100 && _app.Run("show") is var screen && (screen.Contains("[busy]") || screen.Contains("Loading")); i++)
+                System.Threading.Thread.Sleep(200);
             _app.Run("tap ic_view_module_white_24dp");
             _app.WaitFor(menuEntry);
             _app.Run("tap " + menuEntry);
