@@ -76,6 +76,7 @@ namespace quaveTix.Tests
             Assert.False(response.Success);
             Assert.Equal("unknownIncidentType", response.Message);
             Assert.Equal(0, entry.Id);
+            realm.Write(() => realm.Remove(entry));
             _app.Run("back");
             _app.Logout();
         }
