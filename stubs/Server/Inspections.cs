@@ -220,7 +220,7 @@ namespace SamServer
                     row.Remove("categoryId");
                     row["inspectionId"] = inspectionId;
                     row["inspectionType"] = Str(inspection, "typeName");
-                    row["taskNormalCategoryId"] = categoryId;
+                    row["taskNormalCategoryId"] ??= "0";
                     row["ptaEffective"] = DataDate;
                     foreach (var key in new[] { "resultId", "resultValue", "resultStatus", "resultComment", "resultNormalObjectId", "resultNormalObjectName", "resultNormalObjectInventoryNumber" })
                     {

@@ -78,7 +78,7 @@ namespace quaveTix.Core
         public string ResultId { get; set; }
 
         [JsonProperty("resultValue"), Preserve]
-        public string ResultValue { get; set; }
+        public string ResultValue { get => _resultValue; set { _resultValue = value; RaisePropertyChanged(); } }
 
         [JsonProperty("resultStatus"), Preserve]
         public string ResultStatus { get; set; }
@@ -114,13 +114,19 @@ namespace quaveTix.Core
         public string IdHash { get; set; }
 
         [Preserve]
-        public string Standard { get; set; }
+        public string Standard { get => _standard; set { _standard = value; RaisePropertyChanged(); } }
 
         [Preserve]
-        public string ResultMinMax { get; set; }
+        public string ResultMinMax { get => _resultMinMax; set { _resultMinMax = value; RaisePropertyChanged(); } }
 
         [Preserve]
-        public bool ResultYesNo { get; set; }
+        public bool ResultYesNo { get => _resultYesNo; set { _resultYesNo = value; RaisePropertyChanged(); } }
+
+        // Realm's weaver makes stored properties notify; OnValueChanged listens to these four.
+        private string _resultValue;
+        private string _standard;
+        private string _resultMinMax;
+        private bool _resultYesNo;
 
         [Preserve]
         public DateTimeOffset Timestamp { get; set; }
