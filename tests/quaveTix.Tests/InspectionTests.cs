@@ -66,9 +66,7 @@ namespace quaveTix.Tests
             _app.WaitFor("All categories");
             _app.Run("tap 0");
             _app.WaitFor("Inspection objects (3)");
-            _app.Run("type _customSearchBarEntry ladder");
-            _app.WaitFor("Step ladder L-3");
-            _app.Run("tap 0");
+            _app.Run("tap ID: 702");
             var screen = _app.WaitFor("InspectionObjectDetailsPage", 30);
             screen = _app.WaitFor("Loading bay");
             Assert.Contains("LD-3003", screen);
@@ -80,23 +78,20 @@ namespace quaveTix.Tests
         {
             OpenModule("inspection_maintenance_log");
             _app.WaitFor("ID: 702", 30);
-            _app.Run("type _customSearchBarEntry Loose");
-            _app.WaitFor("Loose rung");
-            _app.Run("tap 0");
+            _app.Run("tap ID: 702");
             _app.WaitFor("InspectionMaintenanceLogDetailsPage", 30);
             _app.WaitFor("Troubleshooting");
-            _app.Run("tap Status");
-            _app.WaitFor("In progress");
-            _app.Run("tap In progress");
+            _app.Run("type entryNumeric 3");
             _app.Run("tap ic_check_white_24dp");
-            _app.WaitFor("MaintenanceLogOverviewPage", 30);
+            _app.WaitFor("Upload successful.", 30);
 
             var log = Task.Run(async () =>
             {
                 Assert.True((await InspectionMaintenanceLogManager.Instance.LoadPaged(0, 10, objectId: 103, removeDataBeforeWrite: true)).Success);
                 return DBManager.GetInstance().All<RInspectionMaintenanceLogsPaged>().ToList().SelectMany(p => p.MaintenanceLogs).First(l => l.Id == 702);
             }).GetAwaiter().GetResult();
-            Assert.Equal(1, log.Status);
+            Assert.Equal(3, log.DurationHours);
+            Assert.Equal("Loose rung", log.Description);
             _app.Logout();
         }
 
