@@ -36,7 +36,7 @@ namespace quaveTix.Tests
             OpenModule("inspection_submodule_inspection");
             _app.WaitFor("All categories");
             _app.Run("type _customSearchBarEntry F-13");
-            _app.WaitFor("ID: 502");
+            _app.WaitFor("Inspections (1)");
             _app.Run("tap 0");
             _app.WaitFor("Pressure (bar)", 30);
             _app.WaitFor("Admin, Alex");
@@ -66,7 +66,9 @@ namespace quaveTix.Tests
             _app.WaitFor("All categories");
             _app.Run("tap 0");
             _app.WaitFor("Inspection objects (3)");
-            _app.Run("tap ID: 702");
+            _app.Run("type _customSearchBarEntry ladder");
+            _app.WaitFor("Inspection objects (1)");
+            _app.Run("tap 0");
             var screen = _app.WaitFor("InspectionObjectDetailsPage", 30);
             screen = _app.WaitFor("Loading bay");
             Assert.Contains("LD-3003", screen);
