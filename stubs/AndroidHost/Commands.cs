@@ -3,6 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using quaveTix.Core;
+using quaveTix.Manager.data.push;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -187,9 +190,53 @@ namespace quaveTix.AndroidHost
                 case "resume":
                     Application.Current?.SendResume();
                     return null;
+                case "scan":
+                    var scanner = Visible().OfType<ZXing.Net.Mobile.Forms.ZXingScannerPage>().LastOrDefault();
+                    if (scanner == null)
+                        return "no scanner on screen";
+                    return scanner.RaiseScanResult(argument) ? null : "scanner not scanning";
+                case "file":
+                    return HostFiles.Deliver(argument) ? null : "nothing waits for a file";
+                case "beacon":
+                    var values = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (values.Length != 3 || !uint.TryParse(values[1], out var major) || !uint.TryParse(values[2], out var minor))
+                        return "beacon <uuid> <major> <minor>";
+                    HostBeaconLocator.Add(new SamBeacon { Uuid = values[0], Major = major, Minor = minor, Rssi = -60, Accuracy = 1, Proximity = "Near" });
+                    return null;
+                case "push":
+                    return Push(argument);
+                case "link":
+                    if (!Uri.TryCreate(argument, UriKind.Absolute, out var uri))
+                        return "link <uri>";
+                    (Application.Current as SAM)?.HandleStartFromUri(uri);
+                    return null;
                 default:
                     return "unknown command: " + command;
             }
+        }
+
+        /// <summary>
+        /// A push message arriving and its notification tapped, as FirebaseNotificationService and
+        /// MainActivity hand it on: the data keys stored, then the app started with the message id.
+        /// </summary>
+        private static string Push(string json)
+        {
+            JObject data;
+            try
+            {
+                data = JObject.Parse(json);
+            }
+            catch (Exception e)
+            {
+                return "push <json>: " + e.Message;
+            }
+            string Value(string key) => data.Value<string>(key) ?? string.Empty;
+            var messageId = data.Value<string>("messageId") ?? Guid.NewGuid().ToString();
+            PushMessageManager.Instance.AddMessage(messageId, Value(PushMessageManager.MESSAGE_DATA_KEY_DESTINATION),
+                Value(PushMessageManager.MESSAGE_DATA_KEY_FIELD_ID), Value(PushMessageManager.MESSAGE_DATA_KEY_MESSAGE));
+            Console.WriteLine("[notification] " + Value(PushMessageManager.MESSAGE_DATA_KEY_TITLE) + ": " + Value(PushMessageManager.MESSAGE_DATA_KEY_MESSAGE));
+            (Application.Current as SAM)?.HandleStartFromNotification(messageId);
+            return null;
         }
 
         private static async Task Back(Page page)
