@@ -270,12 +270,15 @@ namespace quaveTix.AndroidHost
             }
             if (element == null)
             {
-                // A list row, by one of its texts.
-                var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
-                var rows = list == null ? new List<string>() : Screen.Rows(list).ToList();
-                var index = rows.FindIndex(r => r != null && r.Split(new[] { " | " }, StringSplitOptions.None)
-                    .Any(t => string.Equals(t.Trim(), key, StringComparison.OrdinalIgnoreCase)));
-                return index >= 0 ? TapRow(page, index) : "nothing to tap: " + key;
+                // A list row, by one of its texts, in any list on screen.
+                foreach (var list in Screen.All(page).Where(e => e is ListView || e is ItemsView).ToList())
+                {
+                    var index = Screen.Rows(list).ToList().FindIndex(r => r != null && r.Split(new[] { " | " }, StringSplitOptions.None)
+                        .Any(t => string.Equals(t.Trim(), key, StringComparison.OrdinalIgnoreCase)));
+                    if (index >= 0)
+                        return TapRow(list, index);
+                }
+                return "nothing to tap: " + key;
             }
             return TapElement(element) ? null : "not tappable: " + key;
         }
@@ -313,8 +316,11 @@ namespace quaveTix.AndroidHost
         private static string TapRow(Page page, int index)
         {
             var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
-            if (list == null)
-                return "no list";
+            return list == null ? "no list" : TapRow(list, index);
+        }
+
+        private static string TapRow(Element list, int index)
+        {
             var rows = Screen.RowViews(list).ToList();
             if (index < 0 || index >= rows.Count)
                 return "no row " + index;
