@@ -1,0 +1,122 @@
+using System.Linq;
+using quaveTix.AndroidHost;
+using quaveTix.Core;
+using quaveTix.Manager;
+using quaveTix.Manager.data;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    /// <summary>J38 QR scan, J39 QR relations, J40 beacons, J41 push messages, J42 deep links.</summary>
+    [Collection("app")]
+    public class RelationTests
+    {
+        private readonly AppFixture _app;
+
+        public RelationTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private void Login(string user, string password, string name)
+        {
+            _app.Login(user, password);
+            _app.WaitFor(name);
+            // The dashboard loads after the name shows; the bottom bar waits for it.
+            _app.Run("wait 3");
+            while (Dialogs.Open.Any())
+                _app.Run("answer " + Dialogs.Open.Last().Buttons.First());
+        }
+
+        private void OpenSysConfig(string menuEntry)
+        {
+            Login("admin", "Admin#2025", "Alex Admin");
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.Run("tap " + menuEntry);
+        }
+
+        [Fact]
+        public void J38_ScanningAPlaceCodeFindsThePlace()
+        {
+            Login("jdoe", "Welcome1!", "Jane Doe");
+            _app.Run("tap ic_qr_code");
+            Assert.DoesNotContain("no scanner", _app.Run("scan QR-0001"));
+            var screen = _app.WaitFor("Place found");
+            Assert.Contains("Workshop", screen);
+            _app.Run("answer No");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J39_LinkingAndUnlinkingAQRCodeShowsInTheSysConfigList()
+        {
+            OpenSysConfig("ModuleSystemSubQR-Codes");
+            _app.WaitFor("[2] Id: 3 | Not linked | Code: QR-0003");
+            Assert.True(QRCodeManager.Instance.CreateQRRelation("Place", "6", "QR-0003").Result.Success);
+            Assert.Equal("Warehouse", MobileRelationManager.Instance.LoadQRCodeRelation("QR-0003").Result.Description);
+            _app.Run("back");
+            _app.Run("wait 2");
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.Run("tap ModuleSystemSubQR-Codes");
+            _app.WaitFor("Linked with place | Object:\tWarehouse | Code: QR-0003");
+
+            _app.Run("tap 2");
+            _app.Run("answer " + Dialogs.Open.Last().Buttons.First(b => b.Contains("Delete")));
+            _app.WaitFor("The link has been deleted.");
+            _app.Run("answer Ok");
+            _app.WaitFor("[2] Id: 3 | Not linked | Code: QR-0003");
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J40_BeaconNearbyShowsWhatItIsLinkedTo()
+        {
+            OpenSysConfig("ModuleSystemSubIBeacons");
+            _app.WaitFor("[1] Id: 12 | Not linked");
+            _app.Run("beacon B9407F30-F5F8-466E-AFF9-25556B57FE6D 100 1");
+            _app.Run("tap ic_search");
+            _app.WaitFor("Building A | Unknown manufacturer | 1 m | UUID | B9407F30-F5F8-466E-AFF9-25556B57FE6D | Major | 100 | Minor | 1");
+            _app.Run("back");
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J41_PushMessageOpensTheTrainings()
+        {
+            Login("jdoe", "Welcome1!", "Jane Doe");
+            _app.Run("push {\"data_title\":\"Training due\",\"data_message\":\"Please do your training\",\"data_destination\":\"dest_training\",\"data_field_id\":\"7\"}");
+            _app.WaitFor("Do you want to open the training?");
+            _app.Run("answer Ok");
+            _app.WaitFor("TrainingOverviewPageV2");
+            Assert.Equal("dest_training", quaveTix.Manager.data.push.PushMessageManager.Instance.GetLastMessage().Destination);
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J42_DeepLinkOpensTheMeasure()
+        {
+            Login("jdoe", "Welcome1!", "Jane Doe");
+            _app.Run("link https://demo.sam-portal.example/#measure/501");
+            _app.WaitFor("Do you want to open the measure?");
+            _app.Run("answer Ok");
+            _app.WaitFor("MeasurePage");
+            Assert.Contains("Replace the damaged ladder", _app.WaitFor("Replace the damaged ladder"));
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void ServerRefusesLinksToUnknownObjectsAndFindsNoRelationForUnknownCodes()
+        {
+            Login("admin", "Admin#2025", "Alex Admin");
+            var refused = QRCodeManager.Instance.CreateQRRelation("Place", "999", "QR-0003").Result;
+            Assert.False(refused.Success);
+            Assert.Null(MobileRelationManager.Instance.LoadQRCodeRelation("QR-9999").Result);
+            Assert.Null(MobileRelationManager.Instance.LoadQRCodeRelation("QR-0003").Result);
+            _app.Logout();
+        }
+    }
+}
