@@ -122,7 +122,7 @@ namespace SamServer
 
         /// <summary>
         /// What a scanned code (type qrcode) or a beacon nearby (type ibeacon) is linked to, with the
-        /// linked object; no link gives an empty object.
+        /// linked object; no link is refused as noRelation.
         /// </summary>
         public static Reply MobileRelation(Call call)
         {
@@ -137,7 +137,7 @@ namespace SamServer
             var id = Str(entry, "relationId");
             if (string.IsNullOrEmpty(type) || string.IsNullOrEmpty(id) || string.IsNullOrEmpty(Title(type, id)))
             {
-                return Ok(new JsonObject());
+                return Soft("noRelation");
             }
 
             var obj = type.ToLowerInvariant() switch
