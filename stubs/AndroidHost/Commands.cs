@@ -3,6 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using quaveTix.Core;
+using quaveTix.Manager.data.push;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -194,9 +197,53 @@ namespace quaveTix.AndroidHost
                 case "resume":
                     Application.Current?.SendResume();
                     return null;
+                case "scan":
+                    var scanner = Visible().OfType<ZXing.Net.Mobile.Forms.ZXingScannerPage>().LastOrDefault();
+                    if (scanner == null)
+                        return "no scanner on screen";
+                    return scanner.RaiseScanResult(argument) ? null : "scanner not scanning";
+                case "file":
+                    return HostFiles.Deliver(argument) ? null : "nothing waits for a file";
+                case "beacon":
+                    var values = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (values.Length != 3 || !uint.TryParse(values[1], out var major) || !uint.TryParse(values[2], out var minor))
+                        return "beacon <uuid> <major> <minor>";
+                    HostBeaconLocator.Add(new SamBeacon { Uuid = values[0], Major = major, Minor = minor, Rssi = -60, Accuracy = 1, Proximity = "Near" });
+                    return null;
+                case "push":
+                    return Push(argument);
+                case "link":
+                    if (!Uri.TryCreate(argument, UriKind.Absolute, out var uri))
+                        return "link <uri>";
+                    (Application.Current as SAM)?.HandleStartFromUri(uri);
+                    return null;
                 default:
                     return "unknown command: " + command;
             }
+        }
+
+        /// <summary>
+        /// A push message arriving and its notification tapped, as FirebaseNotificationService and
+        /// MainActivity hand it on: the data keys stored, then the app started with the message id.
+        /// </summary>
+        private static string Push(string json)
+        {
+            JObject data;
+            try
+            {
+                data = JObject.Parse(json);
+            }
+            catch (Exception e)
+            {
+                return "push <json>: " + e.Message;
+            }
+            string Value(string key) => data.Value<string>(key) ?? string.Empty;
+            var messageId = data.Value<string>("messageId") ?? Guid.NewGuid().ToString();
+            PushMessageManager.Instance.AddMessage(messageId, Value(PushMessageManager.MESSAGE_DATA_KEY_DESTINATION),
+                Value(PushMessageManager.MESSAGE_DATA_KEY_FIELD_ID), Value(PushMessageManager.MESSAGE_DATA_KEY_MESSAGE));
+            Console.WriteLine("[notification] " + Value(PushMessageManager.MESSAGE_DATA_KEY_TITLE) + ": " + Value(PushMessageManager.MESSAGE_DATA_KEY_MESSAGE));
+            (Application.Current as SAM)?.HandleStartFromNotification(messageId);
+            return null;
         }
 
         private static async Task Back(Page page)
@@ -231,12 +278,15 @@ namespace quaveTix.AndroidHost
             }
             if (element == null)
             {
-                // A list row, by one of its texts.
-                var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
-                var rows = list == null ? new List<string>() : Screen.Rows(list).ToList();
-                var index = rows.FindIndex(r => r != null && r.Split(new[] { " | " }, StringSplitOptions.None)
-                    .Any(t => string.Equals(t.Trim(), key, StringComparison.OrdinalIgnoreCase)));
-                return index >= 0 ? TapRow(page, index) : "nothing to tap: " + key;
+                // A list row, by one of its texts, in any list on screen.
+                foreach (var list in Screen.All(page).Where(e => e is ListView || e is ItemsView).ToList())
+                {
+                    var index = Screen.Rows(list).ToList().FindIndex(r => r != null && r.Split(new[] { " | " }, StringSplitOptions.None)
+                        .Any(t => string.Equals(t.Trim(), key, StringComparison.OrdinalIgnoreCase)));
+                    if (index >= 0)
+                        return TapRow(list, index);
+                }
+                return "nothing to tap: " + key;
             }
             return TapElement(element) ? null : "not tappable: " + key;
         }
@@ -274,8 +324,11 @@ namespace quaveTix.AndroidHost
         private static string TapRow(Page page, int index)
         {
             var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
-            if (list == null)
-                return "no list";
+            return list == null ? "no list" : TapRow(list, index);
+        }
+
+        private static string TapRow(Element list, int index)
+        {
             var rows = Screen.RowViews(list).ToList();
             if (index < 0 || index >= rows.Count)
                 return "no row " + index;
