@@ -26,13 +26,22 @@ namespace quaveTix.Tests
 
         private void LoginJaneDoe()
         {
-            // A later login in the same app run downloads the dashboard only when this is clear.
             ModulePage.GotRemoteData = false;
             _app.Login("jdoe", "Welcome1!");
             _app.WaitFor("Mark the escape route in the warehouse");
             _app.Run("wait 2");
             while (Dialogs.Open.Any())
                 _app.Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
+        }
+
+        /// <summary>
+        /// Logs out and clears ModulePage.GotRemoteData, which a logout leaves set, so that the
+        /// next login in this app run downloads its dashboard.
+        /// </summary>
+        private void Logout()
+        {
+            _app.Logout();
+            ModulePage.GotRemoteData = false;
         }
 
         /// <summary>From the dashboard: quick start, create measure, a title, save.</summary>
@@ -66,7 +75,7 @@ namespace quaveTix.Tests
             _app.WaitFor("ModulePage");
 
             Assert.Single(ServerMeasureIds(title));
-            _app.Logout();
+            Logout();
         }
 
         [Fact]
@@ -90,11 +99,12 @@ namespace quaveTix.Tests
 
             // The dashboard is downloaded again and opens the measure as the server keeps it.
             _app.WaitFor("ModulePage");
+            _app.Run("wait 3");
             _app.Run("tap Mark the escape route in the warehouse");
             var screen = _app.WaitFor("Escape route marked");
             Assert.Contains("100", screen);
             _app.Run("back");
-            _app.Logout();
+            Logout();
         }
 
         [Fact]
@@ -118,7 +128,7 @@ namespace quaveTix.Tests
             _app.Run("back");
             _app.Run("back");
             _app.Run("back");
-            _app.Logout();
+            Logout();
         }
 
         [Fact]
@@ -142,7 +152,7 @@ namespace quaveTix.Tests
             Assert.Empty(ServerMeasureIds(title));
             QueueManager.HandleQueue().GetAwaiter().GetResult();
             Assert.Single(ServerMeasureIds(title));
-            _app.Logout();
+            Logout();
         }
 
         [Fact]
@@ -161,7 +171,7 @@ namespace quaveTix.Tests
             Assert.False(manager.Update(done.ObjectId, MeasureManager.ACTION_SAVE).GetAwaiter().GetResult().Success);
             Assert.False(manager.Update(done.ObjectId, MeasureManager.ACTION_REMOVE).GetAwaiter().GetResult().Success);
             Assert.NotNull(manager.GetById(504).GetAwaiter().GetResult());
-            _app.Logout();
+            Logout();
         }
     }
 }
