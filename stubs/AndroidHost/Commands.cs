@@ -187,6 +187,8 @@ namespace quaveTix.AndroidHost
                 case "resume":
                     Application.Current?.SendResume();
                     return null;
+                case "web":
+                    return Web(page, argument);
                 default:
                     return "unknown command: " + command;
             }
@@ -199,6 +201,21 @@ namespace quaveTix.AndroidHost
                 await navigation.PopAsync();
             else if (navigation.ModalStack.Count > 0)
                 await navigation.PopModalAsync();
+        }
+
+        /// <summary>
+        /// An event the page's web view gets from its script, as the Android renderer hands it
+        /// on: "voteEnd" (the voting page's end of the vote).
+        /// </summary>
+        private static string Web(Page page, string name)
+        {
+            var voting = page == null ? null : Screen.All(page).OfType<quaveTix.UI.Views.CustomViews.HybridWebView.VotingWebView>().FirstOrDefault();
+            if (voting == null)
+                return "no web view";
+            if (name != quaveTix.UI.Views.CustomViews.HybridWebView.VotingWebView.JS_EVENT_VOTE_END)
+                return "unknown web event: " + name;
+            voting.VoteEnded?.Invoke(false, string.Empty);
+            return null;
         }
 
         private static string Tap(Page page, string key)

@@ -128,6 +128,8 @@ namespace quaveTix.AndroidHost
                     return "[progress] " + (int)(progress.Progress * 100) + "%";
                 case WebView web:
                     return "[web] " + (web.Source as UrlWebViewSource)?.Url;
+                case quaveTix.UI.Views.CustomViews.HybridWebView.VotingWebView voting:
+                    return "[web] " + voting.Url;
                 case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     return "[tap" + Name(element) + "]";
                 default:

@@ -20,6 +20,11 @@ builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
 Sam.Load();
 app.MapPost(Sam.Endpoint, Sam.Handle);
+// Module files may serve paths of their own beside auth.php (public static void MapEndpoints(WebApplication)).
+foreach (var map in typeof(Sam).Assembly.GetTypes().Select(t => t.GetMethod("MapEndpoints", BindingFlags.Public | BindingFlags.Static)).Where(m => m != null))
+{
+    map.Invoke(null, new object[] { app });
+}
 app.Lifetime.ApplicationStarted.Register(() =>
     Console.WriteLine($"SAM stand-in on {string.Join(", ", app.Urls)}{Sam.Endpoint}; data {Sam.DataFile}; state {Sam.State.File}"));
 app.Run();
