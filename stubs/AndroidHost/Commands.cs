@@ -232,6 +232,13 @@ namespace quaveTix.AndroidHost
             if (int.TryParse(key, out var row))
                 return TapRow(page, row);
             var element = Screen.All(page).FirstOrDefault(e => Screen.Matches(e, key));
+            if (element == null && key.StartsWith("switch ", StringComparison.OrdinalIgnoreCase))
+            {
+                // "switch <text>": a switch without a name, by the text beside it in its row.
+                var text = key.Substring(7).Trim();
+                element = Screen.All(page).OfType<Switch>().FirstOrDefault(s => s.Parent is Layout<View> row &&
+                    row.Children.Any(c => c is Label && Screen.Matches(c, text)));
+            }
             if (element == null && key == "menu" && Application.Current?.MainPage is FlyoutPage flyout)
             {
                 // The navigation bar's menu button.

@@ -87,6 +87,9 @@ namespace quaveTix.AndroidHost
                 if (element is NavigationPage || element is FlyoutPage || element is TabbedPage)
                     return Enumerable.Empty<Element>();
             }
+            // A table's cells are not its logical children.
+            if (element is TableView table)
+                return table.Root.SelectMany(section => section).Cast<Element>();
             return ((IElementController)element).LogicalChildren;
         }
 
@@ -127,7 +130,7 @@ namespace quaveTix.AndroidHost
                 case ProgressBar progress:
                     return "[progress] " + (int)(progress.Progress * 100) + "%";
                 case WebView web:
-                    return "[web] " + (web.Source as UrlWebViewSource)?.Url;
+                    return "[web] " + ((web.Source as UrlWebViewSource)?.Url ?? PageText((web.Source as HtmlWebViewSource)?.Html));
                 case quaveTix.UI.Views.CustomViews.HybridWebView.VotingWebView voting:
                     return "[web] " + voting.Url;
                 case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
@@ -135,6 +138,14 @@ namespace quaveTix.AndroidHost
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The text of an HTML page shown in a web view, its first 300 characters.</summary>
+        private static string PageText(string html)
+        {
+            var text = System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(
+                System.Text.RegularExpressions.Regex.Replace(html ?? "", "<style[^>]*>.*?</style>|<[^>]+>", " ")), @"\s+", " ").Trim();
+            return text.Length > 300 ? text.Substring(0, 300) + "..." : text;
         }
 
         /// <summary>
