@@ -147,7 +147,12 @@ namespace quaveTix.AndroidHost
             foreach (var page in gone)
                 page.SendDisappearing();
             foreach (var page in added)
+            {
+                // As when Android makes the page's renderer: the page's own DisplayAlert,
+                // DisplayActionSheet and DisplayPromptAsync are sent from now on.
+                ((IVisualElementController)page).IsPlatformEnabled = true;
                 page.SendAppearing();
+            }
         }
 
         public static async Task<string> Run(string line)

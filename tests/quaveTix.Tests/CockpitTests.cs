@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using quaveTix.AndroidHost;
+using quaveTix.Manager.data.SafetyPass;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    /// <summary>The cockpit of the signed-in user: safety pass, medical check-ups, and the voting.</summary>
+    [Collection("app")]
+    public class CockpitTests
+    {
+        private readonly AppFixture _app;
+
+        public CockpitTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private void OpenModule(string entry)
+        {
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor("Jane Doe");
+            while (Dialogs.Open.Any())
+                _app.Run("answer " + Dialogs.Open.Last().Buttons.Last());
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.Run("tap " + entry);
+        }
+
+        [Fact]
+        public void J34_SafetyPassListsTheEntriesOfThePeriodAndWritesThePdf()
+        {
+            OpenModule("ModuleCockpitSub_SafetyPass");
+            _app.WaitFor("SafetyPassPage");
+            _app.Run("tap Show trainings");
+            var screen = _app.WaitFor("G20 Noise");
+            Assert.Contains("Fire safety instruction", screen);
+            Assert.DoesNotContain("Forklift driving", screen); // valid until 2020: outside this year
+            _app.Run("tap Select all");
+            Assert.Contains("Generate PDF (4)", _app.Run("show"));
+            _app.Run("tap ButtonGeneratePdf");
+            screen = _app.WaitFor("SafetyPassDisplayPage");
+            var lines = screen.Split('\n').Select(l => l.Trim()).ToList();
+            var file = lines[lines.IndexOf("File") + 1];
+            Assert.Equal("Doe, Jane", lines[lines.IndexOf("Name") + 1]);
+            Assert.Equal("1", lines[lines.IndexOf("Pages") + 1]);
+            Assert.StartsWith("%PDF", File.ReadAllText(file));
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J34_ServerGivesANormalUserOnlyTheOwnPassAndItsFile()
+        {
+            OpenModule("ModuleCockpitSub_SafetyPass");
+            _app.WaitFor("SafetyPassPage");
+            var manager = SafetyPassManager.Instance;
+            var from = new DateTime(2026, 1, 1);
+            var to = new DateTime(2026, 12, 31);
+            var other = manager.GetData(3, from, to).Result;
+            Assert.False(other.Success);
+            Assert.Equal("noAccess", other.Message);
+            Assert.True(manager.GetData(2, from, to).Result.Success);
+            var file = manager.GetSamPdfFile(2, from, to, manager.GetSafetyPasses().Where(i => i.Id == "11").ToList()).Result;
+            Assert.True(file.Success);
+            Assert.False(manager.GetSamPdfFile(2, from, to, manager.GetSafetyPasses().Where(i => i.Id == "13").ToList()).Result.Success);
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J35_CheckupsListTheUsersCheckupsAndShowTheirDetails()
+        {
+            OpenModule("ModuleCockpitSub_Checkup");
+            var screen = _app.WaitFor("G37 Screen work");
+            Assert.Contains("Mandatory check-up", screen);
+            _app.Run("tap G20 Noise");
+            screen = _app.WaitFor("ArbMedCheckupDetailsPage");
+            Assert.Contains("Offered check-up", screen);
+            Assert.Contains("Offered check-up for work in noise.", screen);
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J33_VotingWithAPinRegistersShowsTheVoteAndEndsIt()
+        {
+            OpenModule("quickstart_enter_voting");
+            _app.WaitFor("Join a voting");
+            EnterPin("summer-party-2025");
+            // The service's certificate is self-signed: the app asks once whether to trust it.
+            if (_app.WaitFor("Voting").Contains("Trust"))
+            {
+                _app.Run("answer Trust");
+                EnterPin("summer-party-2025");
+            }
+            var screen = _app.WaitFor("/app2/vote/client?uuid=summer-party-2025&client=android");
+            Assert.Contains("[web] https://", screen);
+            _app.Run("web voteEnd");
+            _app.WaitFor("The voting has ended.");
+            _app.Run("answer Ok");
+            _app.WaitFor("Join a voting");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J33_UnknownOrClosedVotingIsRefused()
+        {
+            OpenModule("quickstart_enter_voting");
+            _app.WaitFor("Join a voting");
+            EnterPin("no-such-vote");
+            if (_app.WaitFor("Voting").Contains("Trust"))
+            {
+                _app.Run("answer Trust");
+                EnterPin("no-such-vote");
+            }
+            _app.WaitFor("This voting does not exist.");
+            _app.Run("answer Ok");
+            EnterPin("canteen-menu-2024");
+            _app.WaitFor("voteClosed");
+            _app.Run("answer Ok");
+            Assert.DoesNotContain("[web]", _app.Run("show"));
+            _app.Logout();
+        }
+
+        private void EnterPin(string pin)
+        {
+            _app.Run("tap Enter PIN");
+            _app.WaitFor("(answer <text>)");
+            _app.Run("answer " + pin);
+        }
+    }
+}

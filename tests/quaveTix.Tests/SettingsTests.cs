@@ -1,0 +1,69 @@
+using System.Linq;
+using quaveTix.AndroidHost;
+using quaveTix.Core;
+using quaveTix.Manager.data;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    /// <summary>The user settings and the About page with the licences, both from the flyout menu.</summary>
+    [Collection("app")]
+    public class SettingsTests
+    {
+        private readonly AppFixture _app;
+
+        public SettingsTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private void OpenFromMenu(string row)
+        {
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor("Jane Doe");
+            while (Dialogs.Open.Any())
+                _app.Run("answer " + Dialogs.Open.Last().Buttons.Last());
+            _app.Run("tap menu");
+            _app.Run("tap " + row);
+        }
+
+        [Fact]
+        public void J44_SettingsAreKeptAndReadBackWhenTheyAreOpenedAgain()
+        {
+            OpenFromMenu("Settings");
+            var screen = _app.WaitFor("Send crash reports");
+            Assert.Contains("Change password", screen); // jdoe has urUsrChPass
+            _app.Run("tap switch By date (Descending)");
+            _app.Run("tap switch Send crash reports");
+            Assert.True(DashboardSettingsManager.Get().DashboardDateSortDescending);
+            Assert.True(DeviceInfoManager.GetDeviceInfo().azureEnabled);
+            _app.Run("back");
+            _app.WaitFor("ModulePage");
+            _app.Run("tap menu");
+            _app.Run("tap Settings");
+            screen = _app.WaitFor("Send crash reports");
+            var lines = screen.Split('\n').Select(l => l.Trim()).ToList();
+            Assert.Equal("[switch] on", lines[lines.IndexOf("By date (Descending)") + 1]);
+            Assert.Equal("[switch] on", lines[lines.IndexOf("Send crash reports") + 1]);
+            _app.Run("tap switch By date (Descending)");
+            _app.Run("tap switch Send crash reports");
+            Assert.False(DashboardSettingsManager.Get().DashboardDateSortDescending);
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J45_AboutShowsTheVersionAndOpensTheLicences()
+        {
+            OpenFromMenu("About");
+            var screen = _app.WaitFor("AboutPage");
+            Assert.Contains("Build", screen);
+            Assert.Contains("Imprint", screen);
+            _app.Run("tap label_legal");
+            screen = _app.WaitFor("LicensePage");
+            Assert.Contains("Newtonsoft.Json MIT License", screen);
+            _app.Run("back");
+            _app.WaitFor("AboutPage");
+            _app.Logout();
+        }
+    }
+}
