@@ -147,11 +147,14 @@ namespace quaveTix.AndroidHost
             foreach (var page in gone)
                 page.SendDisappearing();
             foreach (var page in added)
-            {
-                // As when Android makes the page's renderer: the page's own DisplayAlert,
-                // DisplayActionSheet and DisplayPromptAsync are sent from now on.
-                ((IVisualElementController)page).IsPlatformEnabled = true;
                 page.SendAppearing();
+            // A page holds back its own DisplayAlert, DisplayActionSheet and DisplayPromptAsync
+            // until a renderer enables it; there is none here (and an enabled page would be laid
+            // out), so the visible pages are enabled for a moment, which sends what they hold.
+            foreach (var page in visible)
+            {
+                ((IVisualElementController)page).IsPlatformEnabled = true;
+                ((IVisualElementController)page).IsPlatformEnabled = false;
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using quaveTix.AndroidHost;
 using quaveTix.Manager.data.SafetyPass;
 using Xunit;
@@ -21,7 +22,7 @@ namespace quaveTix.Tests
         private void OpenModule(string entry)
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Jane Doe");
+            _app.WaitFor("Replace the damaged ladder");
             while (Dialogs.Open.Any())
                 _app.Run("answer " + Dialogs.Open.Last().Buttons.Last());
             _app.Run("tap ic_view_module_white_24dp");
@@ -50,20 +51,20 @@ namespace quaveTix.Tests
         }
 
         [Fact]
-        public void J34_ServerGivesANormalUserOnlyTheOwnPassAndItsFile()
+        public async Task J34_ServerGivesANormalUserOnlyTheOwnPassAndItsFile()
         {
             OpenModule("ModuleCockpitSub_SafetyPass");
             _app.WaitFor("SafetyPassPage");
             var manager = SafetyPassManager.Instance;
             var from = new DateTime(2026, 1, 1);
             var to = new DateTime(2026, 12, 31);
-            var other = manager.GetData(3, from, to).Result;
+            var other = await manager.GetData(3, from, to);
             Assert.False(other.Success);
             Assert.Equal("noAccess", other.Message);
-            Assert.True(manager.GetData(2, from, to).Result.Success);
-            var file = manager.GetSamPdfFile(2, from, to, manager.GetSafetyPasses().Where(i => i.Id == "11").ToList()).Result;
+            Assert.True((await manager.GetData(2, from, to)).Success);
+            var file = await manager.GetSamPdfFile(2, from, to, manager.GetSafetyPasses().Where(i => i.Id == "11").ToList());
             Assert.True(file.Success);
-            Assert.False(manager.GetSamPdfFile(2, from, to, manager.GetSafetyPasses().Where(i => i.Id == "13").ToList()).Result.Success);
+            Assert.False((await manager.GetSamPdfFile(2, from, to, manager.GetSafetyPasses().Where(i => i.Id == "13").ToList())).Success);
             _app.Logout();
         }
 

@@ -20,7 +20,7 @@ namespace quaveTix.Tests
         private void OpenFromMenu(string row)
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Jane Doe");
+            _app.WaitFor("Replace the damaged ladder");
             while (Dialogs.Open.Any())
                 _app.Run("answer " + Dialogs.Open.Last().Buttons.Last());
             _app.Run("tap menu");
