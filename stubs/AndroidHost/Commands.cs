@@ -59,9 +59,12 @@ namespace quaveTix.AndroidHost
         /// Page.DisplayAlert, DisplayActionSheet and DisplayPromptAsync, as the Android platform
         /// receives them.
         /// </summary>
+        /// <summary>MessagingCenter holds its subscribers weakly, so this one is kept here.</summary>
+        private static readonly object Subscriber = new object();
+
         public static void SubscribePageDialogs()
         {
-            var sender = new object();
+            var sender = Subscriber;
             MessagingCenter.Subscribe<Page, AlertArguments>(sender, Page.AlertSignalName, (page, args) =>
                 Show(new Dialog
                 {
