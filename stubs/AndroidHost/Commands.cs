@@ -62,9 +62,12 @@ namespace quaveTix.AndroidHost
         /// Page.DisplayAlert, DisplayActionSheet and DisplayPromptAsync, as the Android platform
         /// receives them.
         /// </summary>
+        /// <summary>MessagingCenter holds its subscribers weakly, so this one is kept here.</summary>
+        private static readonly object Subscriber = new object();
+
         public static void SubscribePageDialogs()
         {
-            var sender = new object();
+            var sender = Subscriber;
             MessagingCenter.Subscribe<Page, AlertArguments>(sender, Page.AlertSignalName, (page, args) =>
                 Show(new Dialog
                 {
@@ -154,6 +157,14 @@ namespace quaveTix.AndroidHost
             // The renderer gives a page its size once it is shown (the pages act on OnSizeAllocated).
             foreach (var page in added.OfType<ContentPage>().Where(p => p.Width <= 0))
                 page.Layout(new Rectangle(0, 0, 411, 731));
+            // A page holds back its own DisplayAlert, DisplayActionSheet and DisplayPromptAsync
+            // until a renderer enables it; there is none here (and an enabled page would be laid
+            // out), so the visible pages are enabled for a moment, which sends what they hold.
+            foreach (var page in visible)
+            {
+                ((IVisualElementController)page).IsPlatformEnabled = true;
+                ((IVisualElementController)page).IsPlatformEnabled = false;
+            }
         }
 
         public static async Task<string> Run(string line)
@@ -217,6 +228,8 @@ namespace quaveTix.AndroidHost
                         return "link <uri>";
                     (Application.Current as SAM)?.HandleStartFromUri(uri);
                     return null;
+                case "web":
+                    return Web(page, argument);
                 default:
                     return "unknown command: " + command;
             }
@@ -255,6 +268,21 @@ namespace quaveTix.AndroidHost
                 await navigation.PopModalAsync();
         }
 
+        /// <summary>
+        /// An event the page's web view gets from its script, as the Android renderer hands it
+        /// on: "voteEnd" (the voting page's end of the vote).
+        /// </summary>
+        private static string Web(Page page, string name)
+        {
+            var voting = page == null ? null : Screen.All(page).OfType<quaveTix.UI.Views.CustomViews.HybridWebView.VotingWebView>().FirstOrDefault();
+            if (voting == null)
+                return "no web view";
+            if (name != quaveTix.UI.Views.CustomViews.HybridWebView.VotingWebView.JS_EVENT_VOTE_END)
+                return "unknown web event: " + name;
+            voting.VoteEnded?.Invoke(false, string.Empty);
+            return null;
+        }
+
         private static string Tap(Page page, string key)
         {
             if (page == null)
@@ -270,6 +298,13 @@ namespace quaveTix.AndroidHost
             if (int.TryParse(key, out var row))
                 return TapRow(page, row);
             var element = Screen.All(page).FirstOrDefault(e => Screen.Matches(e, key));
+            if (element == null && key.StartsWith("switch ", StringComparison.OrdinalIgnoreCase))
+            {
+                // "switch <text>": a switch without a name, by the text beside it in its row.
+                var text = key.Substring(7).Trim();
+                element = Screen.All(page).OfType<Switch>().FirstOrDefault(s => s.Parent is Layout<View> row &&
+                    row.Children.Any(c => c is Label && Screen.Matches(c, text)));
+            }
             if (element == null && key == "menu" && Application.Current?.MainPage is FlyoutPage flyout)
             {
                 // The navigation bar's menu button.

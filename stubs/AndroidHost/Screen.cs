@@ -87,6 +87,9 @@ namespace quaveTix.AndroidHost
                 if (element is NavigationPage || element is FlyoutPage || element is TabbedPage)
                     return Enumerable.Empty<Element>();
             }
+            // A table's cells are not its logical children.
+            if (element is TableView table)
+                return table.Root.SelectMany(section => section).Cast<Element>();
             return ((IElementController)element).LogicalChildren;
         }
 
@@ -144,6 +147,8 @@ namespace quaveTix.AndroidHost
                     return "[progress] " + (int)(progress.Progress * 100) + "%";
                 case WebView web:
                     return "[web] " + WebText(web.Source);
+                case quaveTix.UI.Views.CustomViews.HybridWebView.VotingWebView voting:
+                    return "[web] " + voting.Url;
                 case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     return "[tap" + Name(element) + "]";
                 default:
