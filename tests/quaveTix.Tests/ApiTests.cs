@@ -24,6 +24,7 @@ namespace quaveTix.Tests
         public ApiTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private static string Url => AppFixture.ServerUrl + "/";

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using quaveTix;
 using quaveTix.AndroidHost;
 using Xunit;
 
@@ -25,6 +26,25 @@ namespace quaveTix.Tests
         }
 
         public string Run(string line) => Host.Run(line);
+
+        /// <summary>
+        /// Before each test: no dialog open, nobody logged in, the app started anew on the login
+        /// method page, whatever the test before left.
+        /// </summary>
+        public void Reset()
+        {
+            foreach (var dialog in Dialogs.Open)
+                Dialogs.Close(dialog);
+            HostPlatform.MainLoop.InvokeAsync(() =>
+            {
+                SAM.Logout(false);
+                SAM.ClearUserData();
+                return System.Threading.Tasks.Task.CompletedTask;
+            }).Wait();
+            HostPlatform.MainLoop.WaitIdle();
+            Host.Restart();
+            WaitFor("LoginMethodSelectionPage");
+        }
 
         /// <summary>Waits until the screen shows the text, and returns the screen.</summary>
         public string WaitFor(string text, int seconds = 20)

@@ -19,6 +19,7 @@ namespace quaveTix.Tests
         public AttachmentTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private void LoginAndOpen(string menuEntry)

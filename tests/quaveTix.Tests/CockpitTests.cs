@@ -17,6 +17,7 @@ namespace quaveTix.Tests
         public CockpitTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private void OpenModule(string entry)

@@ -19,6 +19,7 @@ namespace quaveTix.Tests
         public DataTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         [Fact]

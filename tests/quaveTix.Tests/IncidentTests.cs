@@ -16,6 +16,7 @@ namespace quaveTix.Tests
         public IncidentTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private void OpenQuickEntry()

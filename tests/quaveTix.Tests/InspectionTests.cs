@@ -15,6 +15,7 @@ namespace quaveTix.Tests
         public InspectionTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private void OpenModule(string entry)

@@ -11,6 +11,7 @@ namespace quaveTix.Tests
         public LoginTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         /// <summary>

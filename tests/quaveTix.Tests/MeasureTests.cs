@@ -22,6 +22,7 @@ namespace quaveTix.Tests
         public MeasureTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private void LoginJaneDoe()

@@ -16,6 +16,7 @@ namespace quaveTix.Tests
         public RelationTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private void Login(string user, string password, string name)

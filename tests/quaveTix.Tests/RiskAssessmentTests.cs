@@ -15,6 +15,7 @@ namespace quaveTix.Tests
         public RiskAssessmentTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         /// <summary>Logs in as admin and opens a risk assessment menu entry at the Workshop.</summary>

@@ -15,6 +15,7 @@ namespace quaveTix.Tests
         public SettingsTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private void OpenFromMenu(string row)

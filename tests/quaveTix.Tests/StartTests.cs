@@ -14,6 +14,7 @@ namespace quaveTix.Tests
         public StartTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         [Fact]
