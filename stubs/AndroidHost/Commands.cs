@@ -212,6 +212,9 @@ namespace quaveTix.AndroidHost
                 ((IMenuItemController)toolbarItem).Activate();
                 return null;
             }
+            var slash = key.IndexOf('/');
+            if (slash > 0 && int.TryParse(key.Substring(0, slash), out var rowOfControl))
+                return TapInRow(page, rowOfControl, key.Substring(slash + 1));
             if (int.TryParse(key, out var row))
                 return TapRow(page, row);
             var element = Screen.All(page).FirstOrDefault(e => Screen.Matches(e, key));
@@ -261,6 +264,20 @@ namespace quaveTix.AndroidHost
                     break;
             }
             return false;
+        }
+
+        /// <summary>
+        /// A control inside a list row ("tap 1/ic_check"): by AutomationId, text or the image it shows.
+        /// </summary>
+        private static string TapInRow(Page page, int index, string key)
+        {
+            var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
+            var rows = list == null ? new List<(object Item, Element Content)>() : Screen.RowViews(list).ToList();
+            if (index < 0 || index >= rows.Count)
+                return "no row " + index;
+            var content = rows[index].Content is ViewCell cell ? cell.View : rows[index].Content;
+            var element = content == null ? null : Screen.All(content).FirstOrDefault(e => Screen.Matches(e, key));
+            return element != null && TapElement(element) ? null : "nothing to tap: " + key;
         }
 
         private static string TapRow(Page page, int index)

@@ -241,6 +241,8 @@ namespace quaveTix.AndroidHost
                 case Entry entry: text = entry.Placeholder; break;
                 case Editor editor: text = editor.Placeholder; break;
                 case SearchBar search: text = search.Placeholder; break;
+                // The app's image buttons (ButtonContentView), by the image they show.
+                default: text = element.GetType().GetProperty("Image")?.GetValue(element) as string; break;
             }
             return text != null && string.Equals(text.Trim(), key, StringComparison.OrdinalIgnoreCase);
         }

@@ -158,8 +158,8 @@ namespace SamServer
             })));
         }
 
-        /// <summary>The account's open tasks ("tasks"); wasAnswered once an answer was uploaded ("taskAnswers").</summary>
-        public static Reply Tasks(Call call) => Ok(Array(OpenTasks(call).Select(t => (JsonNode)t)));
+        /// <summary>The account's open tasks ("tasks"); a task leaves the list once its answer was uploaded ("taskAnswers").</summary>
+        public static Reply Tasks(Call call) => Ok(Array(OpenTasks(call).Where(t => !Bool(t, "wasAnswered")).Select(t => (JsonNode)t)));
 
         public static Reply TaskCount(Call call)
         {
