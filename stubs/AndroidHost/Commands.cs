@@ -147,7 +147,12 @@ namespace quaveTix.AndroidHost
             foreach (var page in gone)
                 page.SendDisappearing();
             foreach (var page in added)
+            {
                 page.SendAppearing();
+                // The platform gives a shown page the screen's size (pages act on OnSizeAllocated).
+                if (page is ContentPage)
+                    page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+            }
         }
 
         public static async Task<string> Run(string line)

@@ -278,7 +278,8 @@ namespace quaveTix.UI
                         DependencyService.Get<IMessageHelper>().AlertDialogOptionSelected += OnNotSuccessfullyUploadedOk;
                     }
 
-                    DependencyService.Get<IMessageHelper>().DisplayAlert(viewModel.LabelInfo, samResponse.Message, "Ok");
+                    // The overload without a callback raises AlertDialogOptionSelected, which the handlers above wait for.
+                    DependencyService.Get<IMessageHelper>().DisplayAlert(viewModel.LabelInfo, samResponse.Message, "Ok", null, false, null);
 
                     if (gridOverlay.Children.Contains(infoOverlayView))
                     {
