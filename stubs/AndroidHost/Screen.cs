@@ -241,8 +241,11 @@ namespace quaveTix.AndroidHost
                 case Entry entry: text = entry.Placeholder; break;
                 case Editor editor: text = editor.Placeholder; break;
                 case SearchBar search: text = search.Placeholder; break;
-                // The app's image buttons (ButtonContentView), by the image they show.
-                default: text = element.GetType().GetProperty("Image")?.GetValue(element) as string; break;
+                // The app's image buttons (ButtonContentView, ColorImageView), by the image they show.
+                default:
+                    var image = (element.GetType().GetProperty("Image") ?? element.GetType().GetProperty("Source"))?.GetValue(element);
+                    text = image as string ?? (image as FileImageSource)?.File;
+                    break;
             }
             return text != null && string.Equals(text.Trim(), key, StringComparison.OrdinalIgnoreCase);
         }

@@ -451,6 +451,7 @@ namespace quaveTix.UI.Views.Login
             terminalModeRow.Children.Add(CreateSettingsLabel("LabelTerminalModeOn"));
             var swTerminalMode = new Switch
             {
+                StyleId = "swTerminalMode",
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Center,
             };
