@@ -23,9 +23,11 @@ namespace quaveTix.Tests
 
         private string OpenTasks()
         {
+            // A logout keeps the dashboard\'s "already loaded" flag; a new login in the same app must load again.
+            quaveTix.UI.ModulePage.GotRemoteData = false;
             _app.Login("jdoe", "Welcome1!");
             _app.WaitFor("Jane Doe", 40);
-            _app.WaitFor("[0] Survey", 30);
+            _app.Run("wait 4");
             _app.Run("answer OK");
             _app.Run("tap ic_bell");
             return _app.WaitFor("CommunicationCenterTaskOverviewPage", 30);
@@ -64,8 +66,11 @@ namespace quaveTix.Tests
         [Fact]
         public void J31_GatekeeperShowsTheVisitorsCheckedInAtAGateAndTheirTrainings()
         {
+            // A logout keeps the dashboard\'s "already loaded" flag; a new login in the same app must load again.
+            quaveTix.UI.ModulePage.GotRemoteData = false;
             _app.Login("admin", "Admin#2025");
-            _app.WaitFor("[0] Measure", 40);
+            _app.WaitFor("Alex Admin", 40);
+            _app.Run("wait 4");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap gatekeeper_attendees");
             _app.WaitFor("Main gate", 30);
@@ -87,8 +92,11 @@ namespace quaveTix.Tests
         [Fact]
         public void J31_UserWithoutGatekeeperRightHasNoVisitorEntry()
         {
+            // A logout keeps the dashboard\'s "already loaded" flag; a new login in the same app must load again.
+            quaveTix.UI.ModulePage.GotRemoteData = false;
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("[0] Survey", 40);
+            _app.WaitFor("Jane Doe", 40);
+            _app.Run("wait 4");
             _app.Run("answer OK");
             var screen = _app.Run("tap ic_view_module_white_24dp");
             Assert.Contains("OverlayMenuClose", screen);

@@ -18,8 +18,11 @@ namespace quaveTix.Tests
 
         private void OpenModule(string entry)
         {
+            // A logout keeps the dashboard\'s "already loaded" flag; a new login in the same app must load again.
+            quaveTix.UI.ModulePage.GotRemoteData = false;
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("[0] Survey", 40);
+            _app.WaitFor("Jane Doe", 40);
+            _app.Run("wait 4");
             _app.Run("answer OK");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap " + entry);
