@@ -437,6 +437,8 @@ namespace quaveTix
 
         public static void ClearUserData()
         {
+            // The next user's dashboard loads its data from the server again.
+            UI.ModulePage.GotRemoteData = false;
             GlobalSettings.Instance.Logout();
             AttachmentManager.Instance.RemoveTempAttachmentData();
             AttachmentManager.Instance.RemoveAttachments();

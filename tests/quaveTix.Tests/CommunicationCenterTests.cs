@@ -23,8 +23,6 @@ namespace quaveTix.Tests
 
         private string OpenTasks()
         {
-            // A logout keeps the dashboard\'s "already loaded" flag; a new login in the same app must load again.
-            quaveTix.UI.ModulePage.GotRemoteData = false;
             _app.Login("jdoe", "Welcome1!");
             _app.WaitFor("Jane Doe", 40);
             _app.Run("wait 4");
@@ -66,8 +64,6 @@ namespace quaveTix.Tests
         [Fact]
         public void J31_GatekeeperShowsTheVisitorsCheckedInAtAGateAndTheirTrainings()
         {
-            // A logout keeps the dashboard\'s "already loaded" flag; a new login in the same app must load again.
-            quaveTix.UI.ModulePage.GotRemoteData = false;
             _app.Login("admin", "Admin#2025");
             _app.WaitFor("Alex Admin", 40);
             _app.Run("wait 4");
@@ -92,8 +88,6 @@ namespace quaveTix.Tests
         [Fact]
         public void J31_UserWithoutGatekeeperRightHasNoVisitorEntry()
         {
-            // A logout keeps the dashboard\'s "already loaded" flag; a new login in the same app must load again.
-            quaveTix.UI.ModulePage.GotRemoteData = false;
             _app.Login("jdoe", "Welcome1!");
             _app.WaitFor("Jane Doe", 40);
             _app.Run("wait 4");

@@ -18,8 +18,6 @@ namespace quaveTix.Tests
 
         private void OpenModule(string entry)
         {
-            // A logout keeps the dashboard\'s "already loaded" flag; a new login in the same app must load again.
-            quaveTix.UI.ModulePage.GotRemoteData = false;
             _app.Login("jdoe", "Welcome1!");
             _app.WaitFor("Jane Doe", 40);
             _app.Run("wait 4");
@@ -51,6 +49,8 @@ namespace quaveTix.Tests
             _app.WaitFor("Upload successful.", 30);
             _app.Run("answer Ok");
             _app.WaitFor("ModulePage", 30);
+            // The dashboard loads again after an upload.
+            _app.Run("wait 4");
         }
 
         [Fact]
