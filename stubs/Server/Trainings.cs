@@ -1,0 +1,201 @@
+// Stand-in for the training module of the SAM server (Training_Configuration, Training_Instruction,
+// Training_Optional, Document, Training_TopicGroup, Message_Message) and for the training
+// execution page the app opens in its web view (/app2/TopicExecution/view/...). Topics, folders and
+// documents come from data/trainings.json, the user's instructions from the "training" entries of
+// the dashboard in data.json; executions, group confirmations and comments go to the state
+// ("trainingRuns", "groupConfirmations", "comments").
+using System.Text;
+using System.Text.Json.Nodes;
+using static SamServer.Sam;
+
+namespace SamServer
+{
+    public static class Trainings
+    {
+        public const string ExecutionPath = "/app2/TopicExecution/view";
+
+        public static void RegisterRoutes()
+        {
+            Add("Training_Configuration getAll", Configuration);
+            Add("Training_Instruction", Instructions);
+            Add("Training_Instruction getTrainingList", Instructions);
+            Add("Training_Optional getAllRelevantFolderByUser", Folders);
+            Add("Training_Optional getTopicsByFolder", call => Optional(call, t => Str(t, "fId") == call["fId"]));
+            Add("Training_Optional search", call => Optional(call, t => Str(t, "utHeadline").Contains(call["query"], StringComparison.OrdinalIgnoreCase)));
+            Add("Training_Optional searchByTopicIds", call => Optional(call, t => Strings(JsonNode.Parse(call["topicIds"] is { Length: > 0 } ids ? ids : "[]")).Contains(Str(t, "utTid"))));
+            Add("Document get", Document);
+            Add("Document getContent", DocumentContent);
+            Add("Training_TopicGroup getGroupTopicList", GroupTopics);
+            Add("Training_TopicGroup assign", GroupAssign);
+            Add("Message_Message create", Comment);
+        }
+
+        private static string Login(Call call) => Str(call.User, "login").ToLowerInvariant();
+
+        private static Reply Configuration(Call call) => Ok(Copy(Data["trainingConfiguration"]) ?? new JsonObject());
+
+        /// <summary>The user's instructions with the status of their executions (started, done).</summary>
+        private static Reply Instructions(Call call) =>
+            Ok(Array(UserInstructions(call.User).Select(i => (JsonNode)WithRun(Login(call), i))));
+
+        public static IEnumerable<JsonObject> UserInstructions(JsonObject user) =>
+            Objects(user?["dashboard"]).Where(e => Str(e, "type") == "training").Select(e => e["details"] as JsonObject).Where(d => d != null);
+
+        private static JsonObject WithRun(string login, JsonObject instruction)
+        {
+            var row = Copy(instruction).AsObject();
+            if (State.Section("trainingRuns")[$"{login}/{Str(instruction, "utId")}"] is JsonObject run)
+            {
+                row["utStatus"] = Str(run, "status");
+                row["utSpecialStatus"] = Str(run, "status");
+                row["utLastPage"] = run["page"]?.DeepClone() ?? 0;
+                row["ptaEffective"] = Str(run, "date");
+            }
+
+            row["ptaEffective"] ??= DataDate;
+            return row;
+        }
+
+        private static Reply Folders(Call call)
+        {
+            var node = call["node"] is { Length: > 0 } n ? n : "1";
+            return Ok(Array(Objects(Data["trainingFolders"]).Where(f => Str(f, "fpid") == node || node == "1").Select(f => (JsonNode)Copy(f))));
+        }
+
+        private static Reply Optional(Call call, Func<JsonObject, bool> match) =>
+            Ok(Array(Objects(Data["optionalTrainings"]).Where(match).Select(t =>
+            {
+                var row = Copy(t).AsObject();
+                row["utId"] = 0;
+                row["ObjectId"] = Guid.NewGuid().ToString();
+                return (JsonNode)row;
+            })));
+
+        private static JsonObject FindDocument(Call call) =>
+            Objects(Data["trainingDocuments"]).FirstOrDefault(d => Str(d, "tId") == call["tId"]);
+
+        private static Reply Document(Call call) =>
+            FindDocument(call) is JsonObject document
+                ? Ok(new JsonObject { ["fileExtension"] = Str(document, "fileExtension") })
+                : Soft("documentNotFound");
+
+        private static Reply DocumentContent(Call call) =>
+            FindDocument(call) is JsonObject document
+                ? new Reply(200, null, Encoding.UTF8.GetBytes(Str(document, "content")))
+                : Fail(404, "documentNotFound");
+
+        private static Reply GroupTopics(Call call) =>
+            Ok(Array(Objects(Data["groupTopics"]).Select(t => (JsonNode)Copy(t))));
+
+        /// <summary>Records who the instructor confirmed as attendees of a group topic.</summary>
+        private static Reply GroupAssign(Call call)
+        {
+            var topic = Objects(Data["groupTopics"]).FirstOrDefault(t => Str(t, "id") == call["tId"]);
+            if (topic == null)
+            {
+                return Soft("topicNotFound");
+            }
+
+            if (JsonNode.Parse(call["userIds"] is { Length: > 0 } ids ? ids : "[]") is not JsonArray users || users.Count == 0)
+            {
+                return Soft("noUsers");
+            }
+
+            var confirmations = State.Section("groupConfirmations");
+            confirmations[(confirmations.Count + 1).ToString()] = new JsonObject
+            {
+                ["tId"] = call["tId"],
+                ["instructor"] = call["ugInstructor"],
+                ["organizer"] = call["ugOrganizer"],
+                ["last"] = call["ugLast"],
+                ["info"] = call["ugInfo1"],
+                ["userIds"] = users.DeepClone(),
+                ["by"] = Login(call),
+                ["date"] = Now(),
+            };
+            State.Changed();
+            return Ok();
+        }
+
+        /// <summary>Stores a comment; the reply is the stored comment with its new id.</summary>
+        private static Reply Comment(Call call)
+        {
+            if (JsonNode.Parse(call["object"] is { Length: > 0 } o ? o : "null") is not JsonObject comment || string.IsNullOrWhiteSpace(Str(comment, "message")))
+            {
+                return Soft("emptyComment");
+            }
+
+            var comments = State.Section("comments");
+            var id = comments.Count + 1;
+            var row = Copy(comment).AsObject();
+            row["id"] = id;
+            row["author"] = Bool(comment, "anonym") ? string.Empty : Login(call);
+            row["date"] = Now();
+            comments[id.ToString()] = row;
+            State.Changed();
+            return Ok(new JsonArray(new JsonObject { ["id"] = id }));
+        }
+
+        /// <summary>
+        /// GET /app2/TopicExecution/view/{kind}/{base64 of {token, utId|tId, restart}}: a plain page
+        /// showing the topic; its script posts "finish" back here, which records the execution.
+        /// POST .../finish/{same base64}: marks the instruction done for the token's user.
+        /// </summary>
+        public static async Task ExecutionPage(HttpContext context)
+        {
+            var parts = context.Request.Path.Value![ExecutionPath.Length..].Trim('/').Split('/', 2);
+            JsonObject request = null;
+            try
+            {
+                request = JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(parts.Length == 2 ? parts[1] : string.Empty))) as JsonObject;
+            }
+            catch (FormatException)
+            {
+            }
+            catch (System.Text.Json.JsonException)
+            {
+            }
+
+            string html;
+            lock (State)
+            {
+                var session = request == null ? null : State.Section("tokens")[Str(request, "token")];
+                var user = session == null ? null : FindUser(Str(session, "login"));
+                if (user == null)
+                {
+                    context.Response.StatusCode = 403;
+                    html = "<html><body><p>noAccess</p></body></html>";
+                }
+                else
+                {
+                    var login = Str(user, "login").ToLowerInvariant();
+                    var instruction = UserInstructions(user).FirstOrDefault(i => Str(i, "utId") == Str(request, "utId"))
+                                      ?? Objects(Data["optionalTrainings"]).FirstOrDefault(t => Str(t, "utTid") == Str(request, "tId"))
+                                      ?? Objects(Data["groupTopics"]).Select(t => new JsonObject { ["utTid"] = Str(t, "id"), ["utHeadline"] = Str(t, "headline") })
+                                          .FirstOrDefault(t => Str(t, "utTid") == Str(request, "tId"));
+                    if (instruction == null)
+                    {
+                        context.Response.StatusCode = 404;
+                        html = "<html><body><p>topicNotFound</p></body></html>";
+                    }
+                    else if (parts[0] == "finish" && HttpMethods.IsPost(context.Request.Method))
+                    {
+                        var key = $"{login}/{(Str(request, "utId") is { Length: > 0 } utId ? utId : "t" + Str(request, "tId"))}";
+                        State.Section("trainingRuns")[key] = new JsonObject { ["status"] = "done", ["page"] = 0, ["date"] = Now() };
+                        State.Changed();
+                        State.SaveIfChanged();
+                        html = "{\"success\":true}";
+                    }
+                    else
+                    {
+                        html = $"<html><head><title>{Str(instruction, "utHeadline")}</title></head><body><h1>{Str(instruction, "utHeadline")}</h1>" +
+                               $"<button onclick=\"fetch(location.pathname.replace('/{parts[0]}/', '/finish/'), {{method: 'POST'}}).then(() => invokeCSharpAction('{{\\'lastDialogConfirmed\\':true}}'))\">Finish</button></body></html>";
+                    }
+                }
+            }
+
+            context.Response.ContentType = html.StartsWith('{') ? "application/json" : "text/html; charset=utf-8";
+            await context.Response.WriteAsync(html);
+        }
+    }
+}
