@@ -62,10 +62,22 @@ namespace quaveTix.AndroidHost
             return text.ToString();
         }
 
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ScrollView, object> Scrollers = new();
+
         private static void Walk(Element element, int depth, StringBuilder text)
         {
             if (element is VisualElement visual && !visual.IsVisible)
                 return;
+            // As the Android scroll renderer: a requested scroll is done at once (ScrollToAsync returns).
+            if (element is ScrollView scroll && !Scrollers.TryGetValue(scroll, out _))
+            {
+                Scrollers.Add(scroll, null);
+                scroll.ScrollToRequested += (sender, e) =>
+                {
+                    scroll.SetScrolledPosition(e.ScrollX, e.ScrollY);
+                    scroll.SendScrollFinished();
+                };
+            }
             var line = Describe(element);
             if (line != null)
                 text.AppendLine(new string(' ', Math.Min(depth, 12)) + line);
