@@ -138,6 +138,9 @@ namespace quaveTix.AndroidHost
             return pages;
         }
 
+        private static readonly System.Reflection.PropertyInfo PlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled",
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+
         public static void UpdateLifecycle()
         {
             var visible = Visible();
@@ -147,7 +150,11 @@ namespace quaveTix.AndroidHost
             foreach (var page in gone)
                 page.SendDisappearing();
             foreach (var page in added)
+            {
+                // As a renderer does: page dialogs asked for before (Page.DisplayAlert) are shown now.
+                PlatformEnabled?.SetValue(page, true);
                 page.SendAppearing();
+            }
         }
 
         public static async Task<string> Run(string line)
