@@ -151,9 +151,11 @@ namespace quaveTix.AndroidHost
                 page.SendDisappearing();
             foreach (var page in added)
             {
-                // As a renderer does: page dialogs asked for before (Page.DisplayAlert) are shown now.
+                // As a renderer does: page dialogs asked for before (Page.DisplayAlert) are shown now ...
                 PlatformEnabled?.SetValue(page, true);
                 page.SendAppearing();
+                // ... and lays the page out on the screen (OnSizeAllocated).
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
             }
         }
 
@@ -185,6 +187,8 @@ namespace quaveTix.AndroidHost
                     if (page != null && !page.SendBackButtonPressed())
                         await Back(page);
                     return null;
+                case "web":
+                    return await Web(page, argument);
                 case "wait":
                     await Task.Delay(TimeSpan.FromSeconds(double.TryParse(argument, out var seconds) ? seconds : 1));
                     return null;
@@ -198,6 +202,69 @@ namespace quaveTix.AndroidHost
                     return "unknown command: " + command;
             }
         }
+
+        /// <summary>
+        /// The events the page in the app's HybridWebViewV2 sends, handed to its JavaScript bridge
+        /// as the Android renderer does: "load" fetches the page and passes its sam object
+        /// (script#sam-object) on; "update &lt;json&gt;", "finish [no]" (the page posts the end
+        /// of the execution to its server, then the last dialog is confirmed), "noanswer",
+        /// "notime", "canceled", "next", "back", "cancel".
+        /// </summary>
+        private static async Task<string> Web(Page page, string argument)
+        {
+            var web = page == null ? null : Descendants(page).OfType<quaveTix.UI.Views.CustomViews.HybridWebView.HybridWebViewV2>().FirstOrDefault();
+            if (web == null)
+                return "no web view";
+            var parts = argument.Split(new[] { ' ' }, 2);
+            var value = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "load":
+                    using (var client = new System.Net.Http.HttpClient())
+                    {
+                        var html = await client.GetStringAsync(web.Uri);
+                        var match = System.Text.RegularExpressions.Regex.Match(html, "<script[^>]*id=\"sam-object\"[^>]*>(.*?)</script>", System.Text.RegularExpressions.RegexOptions.Singleline);
+                        web.SetInitialLoadingView(false);
+                        if (match.Success)
+                            web.ReceivedJsonObjectUpdate(match.Groups[1].Value);
+                    }
+                    return null;
+                case "update":
+                    web.ReceivedJsonObjectUpdate(value);
+                    return null;
+                case "finish":
+                    using (var client = new System.Net.Http.HttpClient())
+                    {
+                        var finish = System.Text.RegularExpressions.Regex.Replace(web.Uri, "/view/[^/]+/", "/view/finish/");
+                        (await client.PostAsync(finish, null)).EnsureSuccessStatusCode();
+                    }
+                    web.ReceivedLastDialogConfirmedEvent(value != "no");
+                    return null;
+                case "noanswer":
+                    web.ReceivedNoAnswerSelectedEvent();
+                    return null;
+                case "notime":
+                    web.ReceivedNoTimeLeft();
+                    return null;
+                case "canceled":
+                    web.ReceivedCanceledJsEvent();
+                    return null;
+                case "next":
+                    web.PerformNextClick();
+                    return null;
+                case "back":
+                    web.PerformBackClick();
+                    return null;
+                case "cancel":
+                    web.PerformCancelClick();
+                    return null;
+                default:
+                    return "unknown web event: " + parts[0];
+            }
+        }
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            Screen.Children(element).SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
         private static async Task Back(Page page)
         {

@@ -140,6 +140,8 @@ namespace quaveTix.AndroidHost
                     return "[progress] " + (int)(progress.Progress * 100) + "%";
                 case WebView web:
                     return "[web] " + (web.Source as UrlWebViewSource)?.Url;
+                case quaveTix.UI.Views.CustomViews.HybridWebView.HybridWebViewV2 hybrid:
+                    return "[web] " + hybrid.Uri;
                 case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     return "[tap" + Name(element) + "]";
                 default:

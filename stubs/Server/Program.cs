@@ -20,7 +20,7 @@ builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
 Sam.Load();
 app.MapPost(Sam.Endpoint, Sam.Handle);
-app.MapMethods(Trainings.ExecutionPath + "/{**rest}", new[] { "GET", "POST" }, Trainings.ExecutionPage);
+app.Use((context, next) => context.Request.Path.Value?.Contains(Trainings.ExecutionPath + "/") == true ? Trainings.ExecutionPage(context) : next());
 app.Lifetime.ApplicationStarted.Register(() =>
     Console.WriteLine($"SAM stand-in on {string.Join(", ", app.Urls)}{Sam.Endpoint}; data {Sam.DataFile}; state {Sam.State.File}"));
 app.Run();

@@ -143,7 +143,8 @@ namespace SamServer
         /// </summary>
         public static async Task ExecutionPage(HttpContext context)
         {
-            var parts = context.Request.Path.Value![ExecutionPath.Length..].Trim('/').Split('/', 2);
+            var path = context.Request.Path.Value!;
+            var parts = path[(path.IndexOf(ExecutionPath, StringComparison.Ordinal) + ExecutionPath.Length)..].Trim('/').Split('/', 2);
             JsonObject request = null;
             try
             {
@@ -188,8 +189,22 @@ namespace SamServer
                     }
                     else
                     {
-                        html = $"<html><head><title>{Str(instruction, "utHeadline")}</title></head><body><h1>{Str(instruction, "utHeadline")}</h1>" +
-                               $"<button onclick=\"fetch(location.pathname.replace('/{parts[0]}/', '/finish/'), {{method: 'POST'}}).then(() => invokeCSharpAction('{{\\'lastDialogConfirmed\\':true}}'))\">Finish</button></body></html>";
+                        var samObject = new JsonObject
+                        {
+                            ["buttons"] = new JsonObject { ["forward"] = true, ["back"] = false, ["showBack"] = false, ["cancel"] = true },
+                            ["finished"] = false,
+                            ["page"] = new JsonObject { ["current"] = 1, ["total"] = int.TryParse(Str(instruction, "utPages"), out var pages) ? pages : 1, ["id"] = 1 },
+                            ["title"] = Str(instruction, "utHeadline"),
+                            ["pageTitle"] = Str(instruction, "utHeadline"),
+                            ["tId"] = int.TryParse(Str(instruction, "utTid"), out var tId) ? tId : 0,
+                            ["utId"] = int.TryParse(Str(request, "utId"), out var utIdValue) ? utIdValue : 0,
+                            ["allowComment"] = true,
+                            ["revisionDate"] = Str(instruction, "utRevisiondate"),
+                        };
+                        html = $"<html><head><title>{Str(instruction, "utHeadline")}</title>" +
+                               $"<script type=\"application/json\" id=\"sam-object\">{samObject.ToJsonString()}</script></head>" +
+                               $"<body><h1>{Str(instruction, "utHeadline")}</h1>" +
+                               $"<button onclick=\"fetch(location.pathname.replace('/{parts[0]}/', '/finish/'), {{method: 'POST'}}).then(() => samBridge.receivedLastDialogConfirmedEvent(true))\">Finish</button></body></html>";
                     }
                 }
             }
