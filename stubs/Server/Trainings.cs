@@ -117,23 +117,31 @@ namespace SamServer
             return Ok();
         }
 
-        /// <summary>Stores a comment; the reply is the stored comment with its new id.</summary>
+        /// <summary>Stores the comments (a JSON array, one per element); the reply lists them with their new ids.</summary>
         private static Reply Comment(Call call)
         {
-            if (JsonNode.Parse(call["object"] is { Length: > 0 } o ? o : "null") is not JsonObject comment || string.IsNullOrWhiteSpace(Str(comment, "message")))
+            var node = JsonNode.Parse(call["object"] is { Length: > 0 } o ? o : "null");
+            var sent = node is JsonArray array ? Objects(array).ToList() : node is JsonObject single ? new List<JsonObject> { single } : new List<JsonObject>();
+            if (sent.Count == 0 || sent.Any(c => string.IsNullOrWhiteSpace(Str(c, "message"))))
             {
                 return Soft("emptyComment");
             }
 
             var comments = State.Section("comments");
-            var id = comments.Count + 1;
-            var row = Copy(comment).AsObject();
-            row["id"] = id;
-            row["author"] = Bool(comment, "anonym") ? string.Empty : Login(call);
-            row["date"] = Now();
-            comments[id.ToString()] = row;
+            var stored = new JsonArray();
+            foreach (var comment in sent)
+            {
+                var id = comments.Count + 1;
+                var row = Copy(comment).AsObject();
+                row["id"] = id;
+                row["author"] = Bool(comment, "anonym") ? string.Empty : Login(call);
+                row["date"] = Now();
+                comments[id.ToString()] = row;
+                stored.Add(new JsonObject { ["id"] = id });
+            }
+
             State.Changed();
-            return Ok(new JsonArray(new JsonObject { ["id"] = id }));
+            return Ok(stored);
         }
 
         /// <summary>
