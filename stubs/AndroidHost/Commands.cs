@@ -352,6 +352,9 @@ namespace quaveTix.AndroidHost
                     listView.NotifyRowTapped(index, content as Cell);
                     return null;
                 case SelectableItemsView selectable when selectable.SelectionMode != SelectionMode.None:
+                    // A tap on the row's own gesture comes first, as on a device; else it selects.
+                    if (content is View rowView && rowView.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                        return TapElement(rowView) ? null : "row not tappable";
                     selectable.SelectedItem = item;
                     return null;
                 default:

@@ -321,7 +321,7 @@ namespace SamServer
                 ["id"] = id,
                 ["name"] = Str(template, "name"),
                 ["type"] = "survey",
-                ["start"] = Now(),
+                ["start"] = Date(DateTime.Today),
                 ["end"] = Date(DateTime.Today.AddDays(1).AddSeconds(-1)),
                 ["anonymous"] = Bool(template, "anonymous"),
                 ["adhocParentId"] = template["id"].GetValue<int>(),
