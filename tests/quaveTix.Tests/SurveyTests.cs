@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using quaveTix.AndroidHost;
+using quaveTix.Core;
+using quaveTix.Manager.data.survey;
+using quaveTix.Models.survey;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    [Collection("app")]
+    public class SurveyTests
+    {
+        private readonly AppFixture _app;
+
+        public SurveyTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        /// <summary>Logs jdoe in and waits for the dashboard, closing the new-tasks notice.</summary>
+        private void OpenDashboard()
+        {
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor("Workplace satisfaction 2025", 40);
+            try
+            {
+                _app.WaitFor("New tasks are available.", 8);
+                _app.Run("answer OK");
+            }
+            catch (Xunit.Sdk.XunitException)
+            {
+            }
+        }
+
+        [Fact]
+        public void J17_AssignedSurveyFromTheDashboardIsAnsweredEndedAndShownDone()
+        {
+            OpenDashboard();
+            _app.Run("tap Workplace satisfaction 2025");
+            _app.WaitFor("Do you want to start the survey?");
+            _app.Run("answer Start");
+            _app.WaitFor("SurveyExecutionPage");
+            _app.Run("tap round_navigate_next_24");
+            _app.Run("tap " + _app.WaitFor("How do you rate").Split('\n').First(l => l.Contains("How do you rate")).Trim());
+            _app.Run("tap Good");
+            _app.Run("tap round_navigate_next_24");
+            _app.Run("tap " + _app.WaitFor("nearest escape route").Split('\n').First(l => l.Contains("nearest escape route")).Trim());
+            _app.Run("tap Yes");
+            _app.Run("tap round_navigate_next_24");
+            _app.WaitFor("SurveyEndPage");
+            _app.Run("tap Save and create PDF");
+            _app.WaitFor("ModulePage");
+
+            // The overview download now shows the survey done, and its PDF comes from the answers.
+            SurveyManagementManager.Instance.LoadSurveyOverview((ids, error, message) => Assert.False(error, message)).GetAwaiter().GetResult();
+            var survey = DBManager.GetInstance().All<RSurveyAssignment>().ToList().First(s => s.id == 301 && s.status == RSurveyAssignment.STATUS_DONE);
+            var pdf = SurveyManagementManager.Instance.DownloadPdf(survey.id).GetAwaiter().GetResult();
+            Assert.True(pdf.Success, pdf.Message);
+            Assert.StartsWith("%PDF", System.IO.File.ReadAllText(pdf.Message));
+            Assert.Contains("(Good)", System.IO.File.ReadAllText(pdf.Message));
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J18_AdhocSurveyIsCreatedAndStartedFromItsOverview()
+        {
+            OpenDashboard();
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.Run("tap userSurveyAdhocExecution");
+            _app.WaitFor("Site walk check");
+            _app.Run("tap 0");
+            _app.Run("tap " + _app.WaitFor("Are the walkways free?").Split('\n').First(l => l.Contains("Are the walkways free?")).Trim());
+            _app.Run("tap Yes");
+            _app.Run("tap round_navigate_next_24");
+            _app.WaitFor("SurveyEndPage");
+            _app.Run("tap Save and exit");
+            _app.WaitFor("AdhocOverviewPage");
+            Assert.Contains(DBManager.GetInstance().All<RSurveyAdhocCreated>().ToList(), c => c.adhocParentId == 401 && c.id > 9000);
+            _app.Run("back");
+            _app.WaitFor("ModulePage");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J17_SurveyOutsideItsPeriodDoesNotStart()
+        {
+            var realm = DBManager.GetInstance();
+            var expired = new RSurveyAssignment { id = 301, name = "expired", status = "open", start = "2020-01-01 00:00:00", end = "2020-12-31 23:59:59" };
+            realm.Write(() => realm.Add(expired));
+            var (page, message) = SurveyManagementManager.Instance.InitSurveyStart<RSurveyAssignment>(expired.id, expired.ObjectId).GetAwaiter().GetResult();
+            Assert.Null(page);
+            Assert.Equal(LocalizationPortableLib.Localize.GetString("survey_overview_date_not_valid"), message);
+            realm.Write(() => realm.Remove(expired));
+        }
+    }
+}

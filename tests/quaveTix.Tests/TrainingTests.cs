@@ -1,0 +1,114 @@
+using System.Linq;
+using quaveTix.Core;
+using quaveTix.Models.Training;
+using Xunit;
+
+namespace quaveTix.Tests
+{
+    [Collection("app")]
+    public class TrainingTests
+    {
+        private readonly AppFixture _app;
+
+        public TrainingTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        /// <summary>Logs jdoe in, closes the new-tasks notice and starts a training from the dashboard.</summary>
+        private void StartTraining(string headline)
+        {
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor(headline, 40);
+            try
+            {
+                _app.WaitFor("New tasks are available.", 8);
+                _app.Run("answer OK");
+            }
+            catch (Xunit.Sdk.XunitException)
+            {
+            }
+
+            _app.Run("tap " + headline);
+            _app.WaitFor("Do you want to start the training?");
+            _app.Run("answer Ok");
+            _app.WaitFor("InstructionExecutionPageV2");
+            _app.Run("web load");
+            _app.WaitFor("1 / 6");
+        }
+
+        [Fact]
+        public void J19_InstructionFromTheDashboardRunsInTheWebViewAndIsRecordedDone()
+        {
+            StartTraining("Fire safety instruction");
+            _app.Run("web finish");
+            _app.WaitFor("CommentPage");
+            _app.Run("tap Don't submit");
+            _app.WaitFor("ModulePage");
+
+            Assert.True(InstructionManager.Instance.LoadAll().GetAwaiter().GetResult().Success);
+            Assert.Equal("done", DBManager.GetInstance().All<RInstruction>().ToList().First(i => i.utId == "101").utStatus);
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J22_CommentAfterATrainingIsSent()
+        {
+            StartTraining("Working at heights");
+            _app.Run("web finish");
+            _app.WaitFor("CommentPage");
+            _app.Run("type EditorSubjectXaml Ladder");
+            _app.Run("type EditorCommentXaml The ladder pictures are outdated.");
+            _app.Run("tap Submit");
+            _app.WaitFor("Do you want to send your comment?");
+            _app.Run("answer Send");
+            _app.WaitFor("Sent successfully.");
+            _app.Run("answer Ok");
+            _app.WaitFor("ModulePage");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J22_EmptyCommentIsRefusedByTheServer()
+        {
+            StartTraining("Working at heights");
+            _app.Run("web finish");
+            _app.WaitFor("CommentPage");
+            _app.Run("type EditorSubjectXaml Ladder");
+            _app.Run("tap Submit");
+            _app.Run("answer Send");
+            _app.WaitFor("emptyComment");
+            _app.Run("answer Ok");
+            _app.Run("tap Don't submit");
+            _app.WaitFor("ModulePage");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J20_OptionalTopicsAreFoundByFolderAndSearch()
+        {
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor("ModulePage", 40);
+            Assert.True(InstructionManager.Instance.LoadRelevantFolders().GetAwaiter().GetResult().Success);
+            Assert.Contains(DBManager.GetInstance().All<RInstructionFolder>().ToList(), f => f.fName == "Safety basics");
+            Assert.True(InstructionManager.Instance.LoadOptionalTopicsByFolder(2).GetAwaiter().GetResult().Success);
+            Assert.Contains(DBManager.GetInstance().All<RInstructionOptional>().ToList(), t => t.utHeadline == "First aid refresher");
+            Assert.True(InstructionManager.Instance.FindOptionalTopics("emergency").GetAwaiter().GetResult().Success);
+            Assert.Contains(DBManager.GetInstance().All<RInstructionOptional>().ToList(), t => t.utHeadline == "Emergency plan");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J21_GroupConfirmationRecordsTheAttendees()
+        {
+            _app.Login("admin", "Admin#2025");
+            _app.WaitFor("ModulePage", 40);
+            Assert.True(InstructionGroupConfirmationManager.Instance.LoadTopicData().GetAwaiter().GetResult().Success);
+            var topic = DBManager.GetInstance().All<RGroupTopic>().ToList().First(t => t.Headline == "Forklift instruction");
+            var confirmation = new RGroupConfirmationTmp { UtTid = topic.Id.ToString(), UgInstructor = "Alex Admin", UgLast = "2025-06-12 10:30:00" };
+            confirmation.UserIds.Add("2");
+            Assert.True(InstructionGroupConfirmationManager.Instance.UploadData(confirmation).GetAwaiter().GetResult().Success);
+            _app.Logout();
+        }
+    }
+}
