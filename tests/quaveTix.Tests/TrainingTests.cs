@@ -69,17 +69,18 @@ namespace quaveTix.Tests
         }
 
         [Fact]
-        public void J22_EmptyCommentIsRefusedByTheServer()
+        public void J22_CommentWithoutTextIsNotSent()
         {
             StartTraining("Working at heights");
             _app.Run("web finish");
             _app.WaitFor("CommentPage");
             _app.Run("type EditorSubjectXaml Ladder");
             _app.Run("tap Submit");
-            _app.Run("answer Send");
-            _app.WaitFor("emptyComment");
+            _app.WaitFor("Please enter a comment.");
             _app.Run("answer Ok");
             _app.Run("tap Don't submit");
+            _app.WaitFor("Your comment will be discarded.");
+            _app.Run("answer Ok");
             _app.WaitFor("ModulePage");
             _app.Logout();
         }
@@ -88,7 +89,7 @@ namespace quaveTix.Tests
         public void J20_OptionalTopicsAreFoundByFolderAndSearch()
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("ModulePage", 40);
+            _app.WaitFor("Mark the escape route in the warehouse", 40);
             Assert.True(InstructionManager.Instance.LoadRelevantFolders().GetAwaiter().GetResult().Success);
             Assert.Contains(DBManager.GetInstance().All<RInstructionFolder>().ToList(), f => f.fName == "Safety basics");
             Assert.True(InstructionManager.Instance.LoadOptionalTopicsByFolder(2).GetAwaiter().GetResult().Success);
@@ -102,7 +103,7 @@ namespace quaveTix.Tests
         public void J21_GroupConfirmationRecordsTheAttendees()
         {
             _app.Login("admin", "Admin#2025");
-            _app.WaitFor("ModulePage", 40);
+            _app.WaitFor("Check the first-aid kits", 40);
             Assert.True(InstructionGroupConfirmationManager.Instance.LoadTopicData().GetAwaiter().GetResult().Success);
             var topic = DBManager.GetInstance().All<RGroupTopic>().ToList().First(t => t.Headline == "Forklift instruction");
             var confirmation = new RGroupConfirmationTmp { UtTid = topic.Id.ToString(), UgInstructor = "Alex Admin", UgLast = "2025-06-12 10:30:00" };
