@@ -22,7 +22,7 @@ namespace quaveTix.Tests
         private void OpenDashboard()
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Workplace satisfaction 2025", 40);
+            WaitForDashboard("Workplace satisfaction 2025");
             try
             {
                 _app.WaitFor("New tasks are available.", 8);
@@ -31,6 +31,24 @@ namespace quaveTix.Tests
             catch (Xunit.Sdk.XunitException)
             {
             }
+        }
+
+        /// <summary>
+        /// Waits for the dashboard to show the text. The app keeps ModulePage.GotRemoteData over a
+        /// logout, so after an earlier login the list stays empty until the user taps Refresh.
+        /// </summary>
+        private void WaitForDashboard(string text)
+        {
+            var screen = _app.WaitFor("ModulePage", 40);
+            for (var i = 0; i < 150 && !screen.Contains(text); i++)
+            {
+                if (screen.Contains("Nothing to do right now."))
+                    _app.Run("tap Refresh");
+                System.Threading.Thread.Sleep(200);
+                screen = _app.Run("show");
+            }
+
+            Assert.Contains(text, screen);
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace quaveTix.Tests
         private void StartTraining(string headline)
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor(headline, 40);
+            WaitForDashboard(headline);
             try
             {
                 _app.WaitFor("New tasks are available.", 8);
@@ -35,6 +35,24 @@ namespace quaveTix.Tests
             _app.WaitFor("InstructionExecutionPageV2");
             _app.Run("web load");
             _app.WaitFor("1 / 6");
+        }
+
+        /// <summary>
+        /// Waits for the dashboard to show the text. The app keeps ModulePage.GotRemoteData over a
+        /// logout, so after an earlier login the list stays empty until the user taps Refresh.
+        /// </summary>
+        private void WaitForDashboard(string text)
+        {
+            var screen = _app.WaitFor("ModulePage", 40);
+            for (var i = 0; i < 150 && !screen.Contains(text); i++)
+            {
+                if (screen.Contains("Nothing to do right now."))
+                    _app.Run("tap Refresh");
+                System.Threading.Thread.Sleep(200);
+                screen = _app.Run("show");
+            }
+
+            Assert.Contains(text, screen);
         }
 
         [Fact]
@@ -89,7 +107,7 @@ namespace quaveTix.Tests
         public void J20_OptionalTopicsAreFoundByFolderAndSearch()
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Mark the escape route in the warehouse", 40);
+            WaitForDashboard("Mark the escape route in the warehouse");
             Assert.True(InstructionManager.Instance.LoadRelevantFolders().GetAwaiter().GetResult().Success);
             Assert.Contains(DBManager.GetInstance().All<RInstructionFolder>().ToList(), f => f.fName == "Safety basics");
             Assert.True(InstructionManager.Instance.LoadOptionalTopicsByFolder(2).GetAwaiter().GetResult().Success);
@@ -103,7 +121,7 @@ namespace quaveTix.Tests
         public void J21_GroupConfirmationRecordsTheAttendees()
         {
             _app.Login("admin", "Admin#2025");
-            _app.WaitFor("Check the first-aid kits", 40);
+            WaitForDashboard("Check the first-aid kits");
             Assert.True(InstructionGroupConfirmationManager.Instance.LoadTopicData().GetAwaiter().GetResult().Success);
             var topic = DBManager.GetInstance().All<RGroupTopic>().ToList().First(t => t.Headline == "Forklift instruction");
             var confirmation = new RGroupConfirmationTmp { UtTid = topic.Id.ToString(), UgInstructor = "Alex Admin", UgLast = "2025-06-12 10:30:00" };
