@@ -154,8 +154,9 @@ namespace quaveTix.AndroidHost
                 // As a renderer does: page dialogs asked for before (Page.DisplayAlert) are shown now ...
                 PlatformEnabled?.SetValue(page, true);
                 page.SendAppearing();
-                // ... and lays the page out on the screen (OnSizeAllocated).
-                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+                // ... and lays out a page that builds its content on its first size (OnSizeAllocated).
+                if (page is ContentPage { Content: null })
+                    page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
             }
         }
 
