@@ -76,14 +76,15 @@ namespace quaveTix.Tests
             var pdf = SurveyManagementManager.Instance.DownloadPdf(survey.id).GetAwaiter().GetResult();
             Assert.True(pdf.Success, pdf.Message);
             Assert.StartsWith("%PDF", System.IO.File.ReadAllText(pdf.Message));
-            Assert.Contains("(Good)", System.IO.File.ReadAllText(pdf.Message));
+            Assert.Contains("(How do you rate the lighting at your workplace?)", System.IO.File.ReadAllText(pdf.Message));
             _app.Logout();
         }
 
         [Fact]
         public void J18_AdhocSurveyIsCreatedAndStartedFromItsOverview()
         {
-            OpenDashboard();
+            _app.Login("jdoe", "Welcome1!");
+            _app.WaitFor("ic_view_module_white_24dp", 40);
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap userSurveyAdhocExecution");
             _app.WaitFor("Site walk check");
