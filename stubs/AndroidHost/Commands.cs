@@ -199,6 +199,10 @@ namespace quaveTix.AndroidHost
                     if (page != null && !page.SendBackButtonPressed())
                         await Back(page);
                     return null;
+                case "web":
+                    // The voting page's events, else those of the HybridWebViewV2 pages.
+                    var voted = VotingWeb(page, argument);
+                    return voted == "no web view" ? await Web(page, argument) : voted;
                 case "wait":
                     await Task.Delay(TimeSpan.FromSeconds(double.TryParse(argument, out var seconds) ? seconds : 1));
                     return null;
@@ -228,8 +232,6 @@ namespace quaveTix.AndroidHost
                         return "link <uri>";
                     (Application.Current as SAM)?.HandleStartFromUri(uri);
                     return null;
-                case "web":
-                    return Web(page, argument);
                 default:
                     return "unknown command: " + command;
             }
@@ -259,6 +261,68 @@ namespace quaveTix.AndroidHost
             return null;
         }
 
+        /// The events the page in the app's HybridWebViewV2 sends, handed to its JavaScript bridge
+        /// as the Android renderer does: "load" fetches the page and passes its sam object
+        /// (script#sam-object) on; "update &lt;json&gt;", "finish [no]" (the page posts the end
+        /// of the execution to its server, then the last dialog is confirmed), "noanswer",
+        /// "notime", "canceled", "next", "back", "cancel".
+        /// </summary>
+        private static async Task<string> Web(Page page, string argument)
+        {
+            var web = page == null ? null : Descendants(page).OfType<quaveTix.UI.Views.CustomViews.HybridWebView.HybridWebViewV2>().FirstOrDefault();
+            if (web == null)
+                return "no web view";
+            var parts = argument.Split(new[] { ' ' }, 2);
+            var value = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "load":
+                    using (var client = new System.Net.Http.HttpClient())
+                    {
+                        var html = await client.GetStringAsync(web.Uri);
+                        var match = System.Text.RegularExpressions.Regex.Match(html, "<script[^>]*id=\"sam-object\"[^>]*>(.*?)</script>", System.Text.RegularExpressions.RegexOptions.Singleline);
+                        web.SetInitialLoadingView(false);
+                        if (match.Success)
+                            web.ReceivedJsonObjectUpdate(match.Groups[1].Value);
+                    }
+                    return null;
+                case "update":
+                    web.ReceivedJsonObjectUpdate(value);
+                    return null;
+                case "finish":
+                    using (var client = new System.Net.Http.HttpClient())
+                    {
+                        var finish = System.Text.RegularExpressions.Regex.Replace(web.Uri, "/view/[^/]+/", "/view/finish/");
+                        (await client.PostAsync(finish, null)).EnsureSuccessStatusCode();
+                    }
+                    web.ReceivedLastDialogConfirmedEvent(value != "no");
+                    return null;
+                case "noanswer":
+                    web.ReceivedNoAnswerSelectedEvent();
+                    return null;
+                case "notime":
+                    web.ReceivedNoTimeLeft();
+                    return null;
+                case "canceled":
+                    web.ReceivedCanceledJsEvent();
+                    return null;
+                case "next":
+                    web.PerformNextClick();
+                    return null;
+                case "back":
+                    web.PerformBackClick();
+                    return null;
+                case "cancel":
+                    web.PerformCancelClick();
+                    return null;
+                default:
+                    return "unknown web event: " + parts[0];
+            }
+        }
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            Screen.Children(element).SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
         private static async Task Back(Page page)
         {
             var navigation = page.Navigation;
@@ -272,7 +336,7 @@ namespace quaveTix.AndroidHost
         /// An event the page's web view gets from its script, as the Android renderer hands it
         /// on: "voteEnd" (the voting page's end of the vote).
         /// </summary>
-        private static string Web(Page page, string name)
+        private static string VotingWeb(Page page, string name)
         {
             var voting = page == null ? null : Screen.All(page).OfType<quaveTix.UI.Views.CustomViews.HybridWebView.VotingWebView>().FirstOrDefault();
             if (voting == null)
@@ -403,6 +467,9 @@ namespace quaveTix.AndroidHost
                     listView.NotifyRowTapped(index, content as Cell);
                     return null;
                 case SelectableItemsView selectable when selectable.SelectionMode != SelectionMode.None:
+                    // A tap on the row's own gesture comes first, as on a device; else it selects.
+                    if (content is View rowView && rowView.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                        return TapElement(rowView) ? null : "row not tappable";
                     selectable.SelectedItem = item;
                     return null;
                 default:

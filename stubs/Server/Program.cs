@@ -25,6 +25,7 @@ foreach (var map in typeof(Sam).Assembly.GetTypes().Select(t => t.GetMethod("Map
 {
     map.Invoke(null, new object[] { app });
 }
+app.Use((context, next) => context.Request.Path.Value?.Contains(Trainings.ExecutionPath + "/") == true ? Trainings.ExecutionPage(context) : next());
 app.Lifetime.ApplicationStarted.Register(() =>
     Console.WriteLine($"SAM stand-in on {string.Join(", ", app.Urls)}{Sam.Endpoint}; data {Sam.DataFile}; state {Sam.State.File}"));
 app.Run();
