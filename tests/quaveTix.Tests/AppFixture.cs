@@ -43,6 +43,15 @@ namespace quaveTix.Tests
             }).Wait();
             HostPlatform.MainLoop.WaitIdle();
             Host.Restart();
+            // A page a test before left on the way (a late push of its flow) goes too.
+            HostPlatform.MainLoop.InvokeAsync(async () =>
+            {
+                var navigation = Xamarin.Forms.Application.Current.MainPage.Navigation;
+                while (navigation.ModalStack.Count > 0)
+                    await navigation.PopModalAsync(false);
+                if (navigation.NavigationStack.Count > 1)
+                    await navigation.PopToRootAsync(false);
+            }).Wait();
             WaitFor("LoginMethodSelectionPage");
         }
 
