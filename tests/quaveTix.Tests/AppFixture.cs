@@ -33,6 +33,20 @@ namespace quaveTix.Tests
         /// </summary>
         public void Reset()
         {
+            // A flow the test before left running may still change pages; the reset is repeated
+            // until the login method page stays.
+            for (var attempt = 0; attempt < 3; attempt++)
+            {
+                ResetOnce();
+                WaitFor("LoginMethodSelectionPage");
+                Thread.Sleep(1500);
+                if (Host.Show().Contains("LoginMethodSelectionPage"))
+                    return;
+            }
+        }
+
+        private void ResetOnce()
+        {
             foreach (var dialog in Dialogs.Open)
                 Dialogs.Close(dialog);
             HostPlatform.MainLoop.InvokeAsync(() =>
@@ -52,7 +66,6 @@ namespace quaveTix.Tests
                 if (navigation.NavigationStack.Count > 1)
                     await navigation.PopToRootAsync(false);
             }).Wait();
-            WaitFor("LoginMethodSelectionPage");
         }
 
         /// <summary>Waits until the screen shows the text, and returns the screen.</summary>
