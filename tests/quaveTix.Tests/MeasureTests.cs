@@ -132,6 +132,30 @@ namespace quaveTix.Tests
             Logout();
         }
 
+        /// <summary>
+        /// The shared rule of SEContentPage: a mandatory field left empty is reported once through
+        /// IMessageHelper, and the page neither saves nor sends.
+        /// </summary>
+        [Fact]
+        public void MeasureWithoutItsMandatoryTitleIsReportedAndNotSaved()
+        {
+            LoginJaneDoe();
+            _app.Run("tap ic_art_schnelluebersicht_white");
+            _app.WaitFor("Create measure");
+            _app.Run("answer Create measure");
+            _app.WaitFor("ID: 0");
+            lock (HostMessageHelper.Toasts)
+                HostMessageHelper.Toasts.Clear();
+            _app.Run("tap ic_check_white_24dp");
+            _app.Run("wait 2");
+            lock (HostMessageHelper.Toasts)
+                Assert.Equal(new[] { "Please fill in all required fields." }, HostMessageHelper.Toasts);
+            Assert.Contains("MeasurePage", _app.Run("show"));
+            Assert.Empty(Dialogs.Open);
+            _app.Run("back");
+            Logout();
+        }
+
         [Fact]
         public void MeasureSavedOfflineIsQueuedAndSentLater()
         {
