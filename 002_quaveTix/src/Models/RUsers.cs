@@ -105,22 +105,24 @@ namespace quaveTix.Models
         /// in), else FullName.
         /// </summary>
         [Ignored]
-        public string FormattedFullName
+        public string FormattedFullName => FormatFullName(Name, FirstName, FullName);
+
+        /// <summary>
+        /// The rule of FormattedFullName, which the other user lists share.
+        /// </summary>
+        public static string FormatFullName(string name, string firstName, string fullName)
         {
-            get
+            if (!string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(firstName))
             {
-                if (!string.IsNullOrWhiteSpace(Name) && !string.IsNullOrWhiteSpace(FirstName))
-                {
-                    return $"{Name}, {FirstName}";
-                }
-
-                if (!string.IsNullOrWhiteSpace(Name))
-                {
-                    return Name;
-                }
-
-                return FullName ?? string.Empty;
+                return $"{name}, {firstName}";
             }
+
+            if (!string.IsNullOrWhiteSpace(name))
+            {
+                return name;
+            }
+
+            return fullName ?? string.Empty;
         }
 
         [Ignored]

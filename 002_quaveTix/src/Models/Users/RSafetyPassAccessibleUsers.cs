@@ -56,23 +56,7 @@ namespace quaveTix.Models.Users
         /// "Doe, Jane" with both names, else the last name, else FullName.
         /// </summary>
         [Ignored]
-        public string FormattedFullName
-        {
-            get
-            {
-                if (!string.IsNullOrWhiteSpace(Name) && !string.IsNullOrWhiteSpace(FirstName))
-                {
-                    return $"{Name}, {FirstName}";
-                }
-
-                if (!string.IsNullOrWhiteSpace(Name))
-                {
-                    return Name;
-                }
-
-                return FullName ?? string.Empty;
-            }
-        }
+        public string FormattedFullName => RUsers.FormatFullName(Name, FirstName, FullName);
 
         [Ignored]
         public string LabelUserId => $"{Localize.GetString("common_label_id")}: {Id}";

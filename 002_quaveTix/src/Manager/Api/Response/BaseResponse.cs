@@ -16,7 +16,7 @@ namespace quaveTix.Manager.Api.Response
     /// one, any other type the common list strategy when data is an array and the common object
     /// strategy when it is an object.
     /// </summary>
-    public class BaseResponse<T> where T : RealmObject
+    public class BaseResponse<T> : ResponseEnvelope where T : RealmObject
     {
         private static readonly Dictionary<Type, Func<ResponseStrategy>> Strategies = new Dictionary<Type, Func<ResponseStrategy>>
         {
@@ -27,49 +27,24 @@ namespace quaveTix.Manager.Api.Response
             { typeof(RSurveyAdhocRoot), () => new SurveyAdhocRootResponseStrategy() },
         };
 
-        private bool removeEntriesBeforeWrite = true;
-        private string singleObjectIdToDelete;
         private bool shouldSaveSamIds;
         private bool shouldOverrideEntries;
-        private ResponseStrategy realmHandleStrategy;
-
-        [JsonProperty("success")]
-        public bool Success { get; set; }
-
-        [JsonProperty("msg")]
-        public string Message { get; set; }
-
-        [JsonProperty("data")]
-        [JsonConverter(typeof(ResponseDataConverter))]
-        public JToken Data { get; set; }
 
         /// <summary>
         /// Built on first read, with the settings made before.
         /// </summary>
         [JsonIgnore]
-        public ResponseStrategy RealmHandleStrategy
+        public ResponseStrategy RealmHandleStrategy => BuildStrategy(() =>
         {
-            get
-            {
-                if (realmHandleStrategy != null)
-                {
-                    return realmHandleStrategy;
-                }
-
-                var strategy = Strategies.TryGetValue(typeof(T), out var create)
-                    ? create()
-                    : Data is JArray
-                        ? new CommonResponseArrayStrategy<T>()
-                        : (ResponseStrategy)new CommonResponseObjectStrategy<T>();
-
-                strategy.RemoveAllEntriesBeforeWrite = removeEntriesBeforeWrite;
-                strategy.SingleObjectIdToDelete = singleObjectIdToDelete;
-                strategy.ShouldSaveSamIds = shouldSaveSamIds;
-                strategy.ShouldOverrideEntries = shouldOverrideEntries;
-                realmHandleStrategy = strategy.SetResponse(Success, Message, Data);
-                return realmHandleStrategy;
-            }
-        }
+            var strategy = Strategies.TryGetValue(typeof(T), out var create)
+                ? create()
+                : Data is JArray
+                    ? new CommonResponseArrayStrategy<T>()
+                    : (ResponseStrategy)new CommonResponseObjectStrategy<T>();
+            strategy.ShouldSaveSamIds = shouldSaveSamIds;
+            strategy.ShouldOverrideEntries = shouldOverrideEntries;
+            return strategy;
+        });
 
         public BaseResponse<T> SetShouldRemoveEntriesBeforeWrite(bool remove)
         {
@@ -93,39 +68,6 @@ namespace quaveTix.Manager.Api.Response
         {
             shouldOverrideEntries = shouldOverride;
             return this;
-        }
-    }
-
-    /// <summary>
-    /// Reads "data" as it stands: with the default settings Json.NET would turn date-like strings
-    /// into dates, and the strategies would get them back in another format.
-    /// </summary>
-    internal class ResponseDataConverter : JsonConverter
-    {
-        public override bool CanWrite => false;
-
-        public override bool CanConvert(Type objectType)
-        {
-            return objectType == typeof(JToken);
-        }
-
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-        {
-            var dateParseHandling = reader.DateParseHandling;
-            reader.DateParseHandling = DateParseHandling.None;
-            try
-            {
-                return JToken.ReadFrom(reader);
-            }
-            finally
-            {
-                reader.DateParseHandling = dateParseHandling;
-            }
-        }
-
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
-        {
-            throw new NotSupportedException();
         }
     }
 }

@@ -12,7 +12,7 @@ namespace quaveTix.Manager.Api.Response
     /// base strategy, which only passes on success and message. A quick entry reply carries the
     /// new server id as "data": {"id": 123} (or the bare number).
     /// </summary>
-    public class BaseUploadResponse<T>
+    public class BaseUploadResponse<T> : ResponseEnvelope
     {
         private static readonly Dictionary<Type, Func<JToken, ResponseStrategy>> Strategies = new Dictionary<Type, Func<JToken, ResponseStrategy>>
         {
@@ -24,45 +24,20 @@ namespace quaveTix.Manager.Api.Response
             { typeof(QuickEntryUploadResponse), data => new QuickEntryUploadResponseStrategy(ReadId(data)) },
         };
 
-        private bool removeEntriesBeforeWrite = true;
-        private string singleObjectIdToDelete;
         private string callingObjectObjectId;
-        private ResponseStrategy responseStrategy;
-
-        [JsonProperty("success")]
-        public bool Success { get; set; }
-
-        [JsonProperty("msg")]
-        public string Message { get; set; }
-
-        [JsonProperty("data")]
-        [JsonConverter(typeof(ResponseDataConverter))]
-        public JToken Data { get; set; }
 
         /// <summary>
         /// Built on first read, with the settings made before.
         /// </summary>
         [JsonIgnore]
-        public ResponseStrategy ResponseStrategy
+        public ResponseStrategy ResponseStrategy => BuildStrategy(() =>
         {
-            get
-            {
-                if (responseStrategy != null)
-                {
-                    return responseStrategy;
-                }
-
-                var strategy = Strategies.TryGetValue(typeof(T), out var create)
-                    ? create(Data)
-                    : new ResponseStrategy();
-
-                strategy.RemoveAllEntriesBeforeWrite = removeEntriesBeforeWrite;
-                strategy.SingleObjectIdToDelete = singleObjectIdToDelete;
-                strategy.CallingObjectObjectId = callingObjectObjectId;
-                responseStrategy = strategy.SetResponse(Success, Message, Data);
-                return responseStrategy;
-            }
-        }
+            var strategy = Strategies.TryGetValue(typeof(T), out var create)
+                ? create(Data)
+                : new ResponseStrategy();
+            strategy.CallingObjectObjectId = callingObjectObjectId;
+            return strategy;
+        });
 
         public BaseUploadResponse<T> SetShouldRemoveEntriesBeforeWrite(bool remove)
         {
