@@ -70,6 +70,9 @@ namespace quaveTix.AndroidHost
             Run("sleep");
             HostPlatform.MainLoop.InvokeAsync(() =>
             {
+                // A new process starts in the foreground: the static flag the sleep set goes back
+                // to its initial value.
+                SAM.AppWasInBackground = false;
                 App = new SAM();
                 HostNavigation.Attach(App);
                 App.SendStart();

@@ -134,6 +134,37 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
+        /// <summary>
+        /// J12 by inactivity: the login timeout set before login (J01) ends in a countdown alert
+        /// once its time has passed, and the alert's logout returns to the login methods.
+        /// </summary>
+        [Fact]
+        public void J12_InactivityTimeoutAsksAndLogsOut()
+        {
+            _app.Run("tap settings");
+            _app.Run("tap switch Login timeout");
+            _app.Run("type entryTimeout 1");
+            _app.Run("tap ic_done");
+            var properties = quaveTix.Manager.data.ApplicationPropertyManager.Instance;
+            Assert.Equal(1.0, properties.GetPropertyValue("AP_Timeout"));
+            try
+            {
+                LoginJaneDoe();
+                // A minute without activity.
+                properties.SetPropertyValue("AP_TimeoutDateTime", DateTime.Now.AddSeconds(-1));
+                _app.WaitFor("You will be logged out automatically in", 30);
+                _app.Run("answer Log out");
+                _app.WaitFor("LoginMethodSelectionPage");
+                Assert.Null(new UserManager().GetUser());
+            }
+            finally
+            {
+                properties.RemoveProperty("AP_TimeoutEnabled");
+                properties.RemoveProperty("AP_Timeout");
+                properties.RemoveProperty("AP_TimeoutDateTime");
+            }
+        }
+
         [Fact]
         public void J06_ForcedPasswordChangeIsSentToTheServer()
         {
