@@ -16,6 +16,7 @@ namespace quaveTix.Tests
         public SurveyTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         /// <summary>Logs jdoe in and waits for the dashboard, closing the new-tasks notice.</summary>
@@ -80,11 +81,11 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "The ad-hoc list does not show its survey in the full run (next session)")]
+        [Fact]
         public void J18_AdhocSurveyIsCreatedAndStartedFromItsOverview()
         {
-            _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("ic_view_module_white_24dp", 40);
+            // The bottom bar takes taps only once the dashboard has loaded.
+            OpenDashboard();
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap userSurveyAdhocExecution");
             _app.WaitFor("Site walk check");

@@ -13,6 +13,7 @@ namespace quaveTix.Tests
         public TrainingTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         /// <summary>Logs jdoe in, closes the new-tasks notice and starts a training from the dashboard.</summary>
@@ -55,13 +56,15 @@ namespace quaveTix.Tests
             Assert.Contains(text, screen);
         }
 
-        [Fact(Skip = "After the execution ends the comment page stays on screen in the host instead of returning to the dashboard (next session)")]
+        [Fact]
         public void J19_InstructionFromTheDashboardRunsInTheWebViewAndIsRecordedDone()
         {
             StartTraining("Fire safety instruction");
             _app.Run("web finish");
             _app.WaitFor("CommentPage");
             _app.Run("tap Don't submit");
+            _app.WaitFor("Your comment will be discarded.");
+            _app.Run("answer Ok");
             _app.WaitFor("ModulePage");
 
             Assert.True(InstructionManager.Instance.LoadAll().GetAwaiter().GetResult().Success);
@@ -69,7 +72,7 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "After the execution ends the comment page stays on screen in the host instead of returning to the dashboard (next session)")]
+        [Fact]
         public void J22_CommentAfterATrainingIsSent()
         {
             StartTraining("Working at heights");
@@ -117,16 +120,25 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "The group confirmation page stops on OrganisationTreeManager.GetOrganisationFullPath: the server's organisations have no root \"1\" (next session)")]
+        [Fact]
         public void J21_GroupConfirmationRecordsTheAttendees()
         {
             _app.Login("admin", "Admin#2025");
             WaitForDashboard("Check the first-aid kits");
-            Assert.True(InstructionGroupConfirmationManager.Instance.LoadTopicData().GetAwaiter().GetResult().Success);
-            var topic = DBManager.GetInstance().All<RGroupTopic>().ToList().First(t => t.Headline == "Forklift instruction");
-            var confirmation = new RGroupConfirmationTmp { UtTid = topic.Id.ToString(), UgInstructor = "Alex Admin", UgLast = "2025-06-12 10:30:00" };
-            confirmation.UserIds.Add("2");
-            Assert.True(InstructionGroupConfirmationManager.Instance.UploadData(confirmation).GetAwaiter().GetResult().Success);
+            _app.Run("tap ic_art_schnelluebersicht_white");
+            _app.Run("answer Group confirmation");
+            _app.WaitFor("Forklift instruction");
+            _app.Run("tap Forklift instruction");
+            _app.Run("answer Select training");
+            // The form shows the instructor's organisation as its path below the top of the tree.
+            _app.WaitFor("quaveTix Demo GmbH/Administration");
+            _app.Run("tap baseline_how_to_reg_white_24");
+            _app.Run("tap Doe, Jane");
+            _app.Run("tap ButtonPositive");
+            _app.Run("tap ic_check_white_24dp");
+            _app.WaitFor("Sent successfully.");
+            _app.Run("answer Ok");
+            _app.WaitFor("ModulePage");
             _app.Logout();
         }
     }
