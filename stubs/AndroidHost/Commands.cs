@@ -187,6 +187,12 @@ namespace quaveTix.AndroidHost
                         ? new[] { argument.Substring(1, quoted - 1), argument.Substring(quoted + 1).TrimStart() }
                         : argument.Split(new[] { ' ' }, 2);
                     return Type(page, split[0], split.Length > 1 ? split[1] : "");
+                case "enter":
+                    // The keyboard's Enter (Done, Search) key in the field typed into last.
+                    if (!(_typed is Entry typed) || page == null || !Screen.All(page).Contains(typed))
+                        return "no field to enter";
+                    typed.SendCompleted();
+                    return null;
                 case "answer":
                     return Dialogs.Answer(argument) ? null : "no such button";
                 case "input":
@@ -361,7 +367,7 @@ namespace quaveTix.AndroidHost
             }
             var slash = key.IndexOf('/');
             if (slash > 0 && int.TryParse(key.Substring(0, slash), out var rowOfControl))
-                return TapInRow(page, rowOfControl, key.Substring(slash + 1));
+                return TapRow(page, rowOfControl, key.Substring(slash + 1));
             if (int.TryParse(key, out var row))
                 return TapRow(page, row);
             var element = Screen.All(page).FirstOrDefault(e => Screen.Matches(e, key));
@@ -386,16 +392,20 @@ namespace quaveTix.AndroidHost
                     var index = Screen.Rows(list).ToList().FindIndex(r => r != null && r.Split(new[] { " | " }, StringSplitOptions.None)
                         .Any(t => string.Equals(t.Trim(), key, StringComparison.OrdinalIgnoreCase)));
                     if (index >= 0)
-                        return TapRow(list, index);
+                        return TapRow(list, index, key);
                 }
                 return "nothing to tap: " + key;
             }
             return TapElement(element) ? null : "not tappable: " + key;
         }
 
-        public static bool TapElement(Element element)
+        /// <summary>
+        /// The touched element, else the nearest one around it (below <paramref name="bound"/>)
+        /// that catches taps, gets the tap.
+        /// </summary>
+        public static bool TapElement(Element element, Element bound = null)
         {
-            for (var current = element; current != null; current = current.Parent)
+            for (var current = element; current != null && current != bound; current = current.Parent)
             {
                 switch (current)
                 {
@@ -424,63 +434,56 @@ namespace quaveTix.AndroidHost
         }
 
         /// <summary>
-        /// A control inside a list row ("tap 1/ic_check"): by AutomationId, text or the image it shows.
+        /// A tap on row <paramref name="index"/> of the first list on the page ("tap 1"), or on a
+        /// control inside that row ("tap 1/ic_check").
         /// </summary>
-        private static string TapInRow(Page page, int index, string key)
+        private static string TapRow(Page page, int index, string key = null)
         {
             var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
-            var rows = list == null ? new List<(object Item, Element Content)>() : Screen.RowViews(list).ToList();
-            if (index < 0 || index >= rows.Count)
-                return "no row " + index;
-            var content = rows[index].Content is ViewCell cell ? cell.View : rows[index].Content;
-            var element = content == null ? null : Screen.All(content).FirstOrDefault(e => Screen.Matches(e, key));
-            return element != null && TapElement(element) ? null : "nothing to tap: " + key;
+            return list == null ? "no list" : TapRow(list, index, key);
         }
 
-        private static string TapRow(Page page, int index)
-        {
-            var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
-            return list == null ? "no list" : TapRow(list, index);
-        }
-
-        private static string TapRow(Element list, int index)
+        /// <summary>
+        /// A tap on a list row, as on a device: the finger lands on the row's element the key names
+        /// (a text, name or image), else on the row's first text. The nearest element from there up
+        /// to the row that catches taps (its tap gesture, a button) gets the tap; when none does,
+        /// the list takes it: a ListView raises ItemTapped and selects the item, a CollectionView
+        /// selects it.
+        /// </summary>
+        private static string TapRow(Element list, int index, string key)
         {
             var rows = Screen.RowViews(list).ToList();
             if (index < 0 || index >= rows.Count)
                 return "no row " + index;
             var (item, content) = rows[index];
+            var view = content is ViewCell cell ? cell.View : content;
+            var touched = view == null ? null : key == null
+                ? Screen.All(view).FirstOrDefault(e => e is Label label && !string.IsNullOrWhiteSpace(label.FormattedText?.ToString() ?? label.Text)) ?? view
+                : Screen.All(view).FirstOrDefault(e => Screen.Matches(e, key));
+            if (view != null && touched == null)
+                return "nothing to tap: " + key;
+            if (TapElement(touched, list))
+                return null;
             switch (list)
             {
                 case ListView listView:
-                    // A row whose own layout (the cell's view or a layout up to three levels in)
-                    // catches taps gets the touch, as on Android, instead of the list.
-                    var layouts = new List<Element>();
-                    var level = new List<Element> { (content as ViewCell)?.View }.Where(e => e != null).ToList();
-                    for (var depth = 0; depth < 4 && level.Count > 0; depth++)
-                    {
-                        layouts.AddRange(level);
-                        level = level.SelectMany(Screen.Children).ToList();
-                    }
-                    var catcher = layouts.OfType<Layout>().FirstOrDefault(l => l.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-                    if (catcher != null && TapElement(catcher))
-                        return null;
                     listView.NotifyRowTapped(index, content as Cell);
                     return null;
                 case SelectableItemsView selectable when selectable.SelectionMode != SelectionMode.None:
-                    // A tap on the row's own gesture comes first, as on a device; else it selects.
-                    if (content is View rowView && rowView.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                        return TapElement(rowView) ? null : "row not tappable";
                     selectable.SelectedItem = item;
                     return null;
                 default:
-                    var view = content is ViewCell cell ? cell.View : content;
-                    return view != null && Screen.All(view).Any(TapElement) ? null : "row not tappable";
+                    return "row not tappable";
             }
         }
+
+        /// <summary>The field typed into last, which has the keyboard.</summary>
+        private static Element _typed;
 
         private static string Type(Page page, string key, string text)
         {
             var element = Screen.All(page).FirstOrDefault(e => (e is InputView || e is SearchBar) && Screen.Matches(e, key));
+            _typed = element;
             switch (element)
             {
                 case Entry entry:

@@ -350,7 +350,7 @@ namespace SamServer
         }
 
         /// <summary>Objects with their stored changes, place, category and count of open inspections.</summary>
-        private static IEnumerable<JsonObject> AllObjects()
+        internal static IEnumerable<JsonObject> AllObjects()
         {
             var places = Objects(Data["places"]).ToDictionary(p => Str(p, "pId"));
             var categories = Objects(Data["inspectionCategories"]).ToDictionary(c => Str(c, "cId"));

@@ -80,7 +80,8 @@ namespace SamServer
             _ => string.Empty,
         };
 
-        private static JsonObject Inventory(string id) => Objects(Data["relationInventory"]).FirstOrDefault(o => Str(o, "oid") == id);
+        /// <summary>An inventory object is an inspection object of the inspection module.</summary>
+        private static JsonObject Inventory(string id) => Inspections.AllObjects().FirstOrDefault(o => Str(o, "oid") == id);
 
         private static JsonObject Training(string id) => Objects(Data["relationTrainings"]).FirstOrDefault(t => Str(t, "utTid") == id);
 

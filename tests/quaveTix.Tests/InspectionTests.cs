@@ -31,18 +31,20 @@ namespace quaveTix.Tests
             _app.Run("tap " + entry);
         }
 
-        [Fact(Skip = "The host does not find the object in the searched list since the merge of the list-row taps (next session)")]
+        [Fact]
         public void J24_ChecklistResultsAndTheDoneInspectionComeBackFromTheServer()
         {
             OpenModule("inspection_submodule_inspection");
             _app.WaitFor("All categories");
             _app.Run("type _customSearchBarEntry F-13");
+            _app.Run("enter");
             _app.WaitFor("Inspections (1)");
             _app.Run("tap 0");
             _app.WaitFor("Pressure (bar)", 30);
             _app.WaitFor("Admin, Alex");
             _app.Run("tap Result");
             _app.Run("type entryNumeric 14");
+            _app.Run("enter");
             _app.Run("tap Done");
             _app.Run("tap ic_check_black");
             _app.WaitFor("Upload successful.", 30);
@@ -60,7 +62,7 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "The host does not find the object in the searched list since the merge of the list-row taps (next session)")]
+        [Fact]
         public void J25_AnInspectionObjectIsFoundInTheListAndBySearch()
         {
             OpenModule("inspection_submodule_objects");
@@ -68,6 +70,7 @@ namespace quaveTix.Tests
             _app.Run("tap 0");
             _app.WaitFor("Inspection objects (3)");
             _app.Run("type _customSearchBarEntry ladder");
+            _app.Run("enter");
             _app.WaitFor("Inspection objects (1)");
             _app.Run("tap 0");
             var screen = _app.WaitFor("InspectionObjectDetailsPage", 30);
@@ -76,7 +79,28 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "The host does not find the object in the searched list since the merge of the list-row taps (next session)")]
+        [Fact]
+        public void J25_AScannedQRCodeOpensItsInspectionObject()
+        {
+            _app.Login("admin", "Admin#2025");
+            _app.WaitFor("Alex Admin", 60);
+            // The bottom bar opens the scanner once the dashboard has finished loading.
+            for (var i = 0; i < 60 && !_app.Run("tap ic_qr_code").Contains("ZXingScannerPage"); i++)
+            {
+                System.Threading.Thread.Sleep(500);
+            }
+
+            _app.Run("scan QR-0002");
+            _app.WaitFor("Inspection object found", 30);
+            _app.Run("answer Yes");
+            _app.WaitFor("InspectionObjectDetailsPage: Fire extinguisher F-12", 30);
+            var screen = _app.WaitFor("INV-0012");
+            Assert.Contains("ID: 101", screen);
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
         public void J26_AChangedMaintenanceEntryIsStoredAndComesBack()
         {
             OpenModule("inspection_maintenance_log");
@@ -85,6 +109,7 @@ namespace quaveTix.Tests
             _app.WaitFor("InspectionMaintenanceLogDetailsPage", 30);
             _app.WaitFor("Troubleshooting");
             _app.Run("type entryNumeric 3");
+            _app.Run("enter");
             _app.Run("tap ic_check_white_24dp");
             _app.WaitFor("Upload successful.", 30);
 

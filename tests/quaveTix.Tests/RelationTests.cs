@@ -53,13 +53,16 @@ namespace quaveTix.Tests
         {
             OpenSysConfig("ModuleSystemSubQR-Codes");
             _app.WaitFor("[2] Id: 3 | Not linked | Code: QR-0003");
-            Assert.True(QRCodeManager.Instance.CreateQRRelation("Place", "6", "QR-0003").Result.Success);
-            Assert.Equal("Warehouse", MobileRelationManager.Instance.LoadQRCodeRelation("QR-0003").Result.Description);
-            _app.Run("back");
-            _app.Run("wait 2");
-            _app.Run("tap ic_view_module_white_24dp");
-            _app.Run("tap ModuleSystemSubQR-Codes");
+            _app.Run("tap glyphicons_259_qrcode");
+            _app.Run("scan QR-0003");
+            _app.WaitFor("New link");
+            _app.Run("answer Link with place");
+            _app.WaitFor("Select place");
+            _app.Run("tap Warehouse");
+            _app.WaitFor("The link has been created.");
+            _app.Run("answer Ok");
             _app.WaitFor("Linked with place | Object:\tWarehouse | Code: QR-0003");
+            Assert.Equal("Warehouse", MobileRelationManager.Instance.LoadQRCodeRelation("QR-0003").Result.Description);
 
             _app.Run("tap 2");
             _app.Run("answer " + Dialogs.Open.Last().Buttons.First(b => b.Contains("Delete")));

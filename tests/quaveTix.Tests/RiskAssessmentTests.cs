@@ -31,6 +31,7 @@ namespace quaveTix.Tests
             _app.Run("tap " + menuEntry);
             _app.WaitFor("Select place");
             _app.Run("type _customSearchBarEntry Workshop");
+            _app.Run("enter");
             _app.WaitFor("Headquarters/Building A/");
             _app.Run("tap 0");
             return _app.WaitFor(shown);
@@ -39,7 +40,7 @@ namespace quaveTix.Tests
         private static RRiskAssessmentNode Node(string id) =>
             DBManager.GetInstance().All<RRiskAssessmentNode>().AsEnumerable().First(n => n.id == id);
 
-        [Fact(Skip = "The host does not open the searched place in the place tree since the merge of the list-row taps (next session)")]
+        [Fact]
         public void J27_RateAHazardOfAnActivity()
         {
             OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");
@@ -70,7 +71,7 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "The host does not open the searched place in the place tree since the merge of the list-row taps (next session)")]
+        [Fact]
         public void J27_ServerKeepsDescriptionsAndRefusesReadOnlyNodesAndCellsOutsideTheMatrix()
         {
             OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");

@@ -63,6 +63,12 @@ namespace quaveTix.Models.survey
         /// </summary>
         public bool IsSelected { get; set; }
 
+        /// <summary>
+        /// The text the answer list rows show (SurveyExecutionDropdownTemplate).
+        /// </summary>
+        [Ignored]
+        public string AnswerText => text;
+
         [Realms.Preserve]
         public RSurveyAnswer()
         {
