@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using quaveTix.AndroidHost;
 using quaveTix.Core;
 using quaveTix.Manager.Api.Request;
 using quaveTix.Models.Measures;
@@ -22,16 +23,27 @@ namespace quaveTix.Tests
             _app.Reset();
         }
 
-        private void LoginAndOpen(string menuEntry)
+        /// <summary>
+        /// Logs jdoe in and waits for the dashboard to have loaded: its rows, or its empty view.
+        /// The new-tasks notice, shown only while the server has open tasks for jdoe, is closed.
+        /// </summary>
+        private void LoginJaneDoe()
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("New tasks are available.");
-            _app.Run("answer OK");
+            for (var i = 0; i < 100 && !_app.WaitFor("Jane Doe", 40).Contains("[0]") && !_app.Run("show").Contains("Nothing to do right now."); i++)
+                System.Threading.Thread.Sleep(200);
+            while (Dialogs.Open.Any())
+                _app.Run("answer " + Dialogs.Open.Last().Buttons.First());
+        }
+
+        private void LoginAndOpen(string menuEntry)
+        {
+            LoginJaneDoe();
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap " + menuEntry);
         }
 
-        [Fact(Skip = "Waits for the new-tasks alert, which the communication-center tests before it use up in the full run (next session)")]
+        [Fact]
         public void J37_MyDocumentsListsTheUsersDocumentsAndDownloadsOne()
         {
             LoginAndOpen("common_label_my_documents");
@@ -46,7 +58,7 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "Waits for the new-tasks alert, which the communication-center tests before it use up in the full run (next session)")]
+        [Fact]
         public void J36_PhotoFromTheClipboardIsUploadedWithAMeasureThenRenamedAndDeleted()
         {
             var photo = Path.Combine(Path.GetTempPath(), "site-photo-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".txt");
@@ -86,12 +98,10 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "Waits for the new-tasks alert, which the communication-center tests before it use up in the full run (next session)")]
+        [Fact]
         public void ServerRefusesAWrongChecksumAndAnotherUsersDocuments()
         {
-            _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("New tasks are available.");
-            _app.Run("answer OK");
+            LoginJaneDoe();
             var content = System.Text.Encoding.UTF8.GetBytes("some file");
             byte[] packed;
             using (var output = new MemoryStream())

@@ -1,10 +1,14 @@
+using System.Linq;
 using System.Text.RegularExpressions;
+using quaveTix.AndroidHost;
+using quaveTix.Manager.data;
 using Xunit;
 
 namespace quaveTix.Tests
 {
     /// <summary>
-    /// J29 (submit a suggestion) and J30 (my suggestions) through the app's pages.
+    /// J29 (submit a suggestion), J30 (my suggestions) and J43 (terminal mode at a place) through
+    /// the app's pages.
     /// </summary>
     [Collection("app")]
     public class SuggestionTests
@@ -14,14 +18,18 @@ namespace quaveTix.Tests
         public SuggestionTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         private void OpenModule(string entry)
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Jane Doe", 40);
-            _app.Run("wait 4");
-            _app.Run("answer OK");
+            // The dashboard has loaded: its rows, or its empty view; the new-tasks notice (while
+            // the server has open tasks for jdoe) is closed.
+            for (var i = 0; i < 100 && !_app.WaitFor("Jane Doe", 40).Contains("[0]") && !_app.Run("show").Contains("Nothing to do right now."); i++)
+                System.Threading.Thread.Sleep(200);
+            while (Dialogs.Open.Any())
+                _app.Run("answer " + Dialogs.Open.Last().Buttons.First());
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap " + entry);
         }
@@ -53,7 +61,7 @@ namespace quaveTix.Tests
             _app.Run("wait 4");
         }
 
-        [Fact(Skip = "Failed in the full run after a test that left a login running (next session)")]
+        [Fact]
         public void J29_SavedSuggestionIsUploadedAndListedAsMine()
         {
             SendSuggestion("Guard rail at the ramp", "Save");
@@ -65,7 +73,7 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "Failed in the full run after a test that left a login running (next session)")]
+        [Fact]
         public void J29_SubmittedSuggestionIsNoLongerADraftOfMine()
         {
             SendSuggestion("Brighter lights in the car park", "Submit");
@@ -77,7 +85,7 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
-        [Fact(Skip = "Failed in the full run after a test that left a login running (next session)")]
+        [Fact]
         public void J30_MySuggestionsListsTheDraftsAndOpensOneForEditing()
         {
             OpenModule("My suggestions");
@@ -91,6 +99,53 @@ namespace quaveTix.Tests
             _app.Run("back");
             _app.Run("back");
             _app.Logout();
+        }
+
+        [Fact]
+        public void J43_TerminalModeListsTheWorkplacesOpensAPlaceAndLeavesOnlyWithThePin()
+        {
+            try
+            {
+                _app.Run("tap settings");
+                _app.Run("tap swTerminalMode");
+                _app.Run("tap switch Lock settings");
+                _app.Run("type entryPin 4711");
+                _app.Run("tap ic_done");
+                // The terminal's places are the risk-assessment workplaces of the account (admin: 4 and 5).
+                _app.Login("admin", "Admin#2025");
+                var screen = _app.WaitFor("TerminalPlaceSelectionPage", 40);
+                screen = _app.WaitFor("Office 1.01");
+                Assert.Contains("[0] Workshop", screen);
+                Assert.DoesNotContain("Warehouse", screen);
+                _app.Run("tap 0");
+                screen = _app.WaitFor("New suggestion", 30);
+                Assert.Contains("TerminalPlaceDetails: Workshop", screen);
+                _app.Run("tap New suggestion");
+                screen = _app.WaitFor("TerminalSuggestionPage", 30);
+                Assert.Contains("Headquarters/Building A/Workshop", screen);
+                _app.Run("back");
+                _app.Run("back");
+                _app.WaitFor("TerminalPlaceSelectionPage");
+                _app.Run("tap glyphicons_387_log_out");
+                _app.Run("input 1234");
+                _app.Run("answer OK");
+                Assert.Contains("TerminalPlaceSelectionPage", _app.Run("show"));
+                _app.Run("tap glyphicons_387_log_out");
+                _app.Run("input 4711");
+                _app.Run("answer OK");
+                _app.WaitFor("LoginMethodSelectionPage");
+            }
+            finally
+            {
+                // Terminal mode and the PIN are device settings that a logout keeps: off again for the next tests.
+                HostPlatform.MainLoop.InvokeAsync(() =>
+                {
+                    ApplicationPropertyManager.Instance.SetPropertyValue("AP_TerminalModeEnabled", false);
+                    ApplicationPropertyManager.Instance.SetPropertyValue("AP_PinEnabled", false);
+                    ApplicationPropertyManager.Instance.RemoveProperty("AP_Pin");
+                    return System.Threading.Tasks.Task.CompletedTask;
+                }).Wait();
+            }
         }
     }
 }
