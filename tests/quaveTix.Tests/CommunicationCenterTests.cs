@@ -15,6 +15,7 @@ namespace quaveTix.Tests
         public CommunicationCenterTests(AppFixture app)
         {
             _app = app;
+            _app.Reset();
         }
 
         /// <summary>The index of the list row showing the text.</summary>
