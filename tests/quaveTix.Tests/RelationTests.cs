@@ -48,6 +48,20 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
+        /// <summary>J38's training branch: a code linked to an optional training starts it by its topic.</summary>
+        [Fact]
+        public void J38_ScanningATrainingCodeStartsTheTraining()
+        {
+            Login("jdoe", "Welcome1!", "Jane Doe");
+            _app.Run("tap ic_qr_code");
+            _app.Run("scan QR-0004");
+            _app.WaitFor("First aid refresher");
+            _app.Run("answer Ok");
+            Assert.Contains("/startOptional/", _app.WaitFor("InstructionExecutionPageV2"));
+            _app.Run("back");
+            _app.Logout();
+        }
+
         [Fact]
         public void J39_LinkingAndUnlinkingAQRCodeShowsInTheSysConfigList()
         {
