@@ -66,7 +66,8 @@ namespace quaveTix.AndroidHost
 
         private static void Walk(Element element, int depth, StringBuilder text)
         {
-            if (element is VisualElement visual && !visual.IsVisible)
+            // A label at opacity 0 shows nothing on a device (a height placeholder, say).
+            if (element is VisualElement visual && (!visual.IsVisible || (element is Label && visual.Opacity == 0)))
                 return;
             // As the Android scroll renderer: a requested scroll is done at once (ScrollToAsync returns).
             if (element is ScrollView scroll && !Scrollers.TryGetValue(scroll, out _))
