@@ -148,7 +148,7 @@ namespace SamServer
                     ["pid"] = 0,
                     ["lft"] = 1,
                     ["rgt"] = left,
-                    ["packet"] = new JsonObject { ["id"] = surveyId * 100, ["name"] = Str(survey, "name") },
+                    ["packet"] = new JsonObject { ["id"] = surveyId * 100, ["sptId"] = surveyId * 100, ["name"] = Str(survey, "name") },
                     ["packetTrees"] = children,
                 },
                 ["preQuestions"] = Copy(survey["preQuestions"]) ?? new JsonArray(),
