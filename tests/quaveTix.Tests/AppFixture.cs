@@ -96,6 +96,19 @@ namespace quaveTix.Tests
             return Run("tap uiTestPerformLoginBtn");
         }
 
+        /// <summary>
+        /// Logs in and waits for the dashboard to show the text; the dashboard loads after that
+        /// and its bottom bar waits for it. The dialogs it opens are answered with their first button.
+        /// </summary>
+        public void LoginToDashboard(string user, string password, string shown)
+        {
+            Login(user, password);
+            WaitFor(shown);
+            Run("wait 3");
+            while (Dialogs.Open.Any())
+                Run("answer " + Dialogs.Open.Last().Buttons.First());
+        }
+
         /// <summary>Answers every open dialog with its first button, then logs out from the menu.</summary>
         public void Logout()
         {

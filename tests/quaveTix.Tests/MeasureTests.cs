@@ -28,11 +28,7 @@ namespace quaveTix.Tests
         private void LoginJaneDoe()
         {
             ModulePage.GotRemoteData = false;
-            _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Mark the escape route in the warehouse");
-            _app.Run("wait 2");
-            while (Dialogs.Open.Any())
-                _app.Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Mark the escape route in the warehouse");
         }
 
         /// <summary>
@@ -45,13 +41,19 @@ namespace quaveTix.Tests
             ModulePage.GotRemoteData = false;
         }
 
-        /// <summary>From the dashboard: quick start, create measure, a title, save.</summary>
-        private void CreateMeasure(string title)
+        /// <summary>From the dashboard: quick start, create measure.</summary>
+        private void OpenNewMeasure()
         {
             _app.Run("tap ic_art_schnelluebersicht_white");
             _app.WaitFor("Create measure");
             _app.Run("answer Create measure");
             _app.WaitFor("ID: 0");
+        }
+
+        /// <summary>From the dashboard: quick start, create measure, a title, save.</summary>
+        private void CreateMeasure(string title)
+        {
+            OpenNewMeasure();
             _app.Run("tap Title *");
             _app.WaitFor("#editor");
             _app.Run("type editor " + title);
@@ -140,10 +142,7 @@ namespace quaveTix.Tests
         public void MeasureWithoutItsMandatoryTitleIsReportedAndNotSaved()
         {
             LoginJaneDoe();
-            _app.Run("tap ic_art_schnelluebersicht_white");
-            _app.WaitFor("Create measure");
-            _app.Run("answer Create measure");
-            _app.WaitFor("ID: 0");
+            OpenNewMeasure();
             lock (HostMessageHelper.Toasts)
                 HostMessageHelper.Toasts.Clear();
             _app.Run("tap ic_check_white_24dp");
@@ -156,8 +155,12 @@ namespace quaveTix.Tests
             Logout();
         }
 
+        /// <summary>
+        /// J10: a measure saved while offline goes to the queue; the menu's queue page lists it,
+        /// and its upload sends the measure to the server.
+        /// </summary>
         [Fact]
-        public void MeasureSavedOfflineIsQueuedAndSentLater()
+        public void J10_MeasureSavedOfflineIsUploadedFromTheQueuePage()
         {
             var title = "Check the emergency lighting " + Guid.NewGuid().ToString("N").Substring(0, 6);
             LoginJaneDoe();
@@ -168,6 +171,7 @@ namespace quaveTix.Tests
                 _app.WaitFor("Added to the queue.");
                 _app.Run("answer OK");
                 _app.WaitFor("ModulePage");
+                _app.Run("wait 2");
             }
             finally
             {
@@ -175,8 +179,15 @@ namespace quaveTix.Tests
             }
 
             Assert.Empty(ServerMeasureIds(title));
-            QueueManager.HandleQueue().GetAwaiter().GetResult();
+            _app.Run("tap menu");
+            _app.Run("tap Queue");
+            Assert.Contains(title, _app.WaitFor("Do you want to upload them now"));
+            _app.Run("answer Upload");
+            var end = DateTime.Now.AddSeconds(20);
+            while (QueueManager.GetNotUploadedQueueItems().Any() && DateTime.Now < end)
+                System.Threading.Thread.Sleep(200);
             Assert.Single(ServerMeasureIds(title));
+            _app.Run("back");
             Logout();
         }
 

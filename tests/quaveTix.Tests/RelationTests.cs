@@ -19,19 +19,9 @@ namespace quaveTix.Tests
             _app.Reset();
         }
 
-        private void Login(string user, string password, string name)
-        {
-            _app.Login(user, password);
-            _app.WaitFor(name);
-            // The dashboard loads after the name shows; the bottom bar waits for it.
-            _app.Run("wait 3");
-            while (Dialogs.Open.Any())
-                _app.Run("answer " + Dialogs.Open.Last().Buttons.First());
-        }
-
         private void OpenSysConfig(string menuEntry)
         {
-            Login("admin", "Admin#2025", "Alex Admin");
+            _app.LoginToDashboard("admin", "Admin#2025", "Alex Admin");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap " + menuEntry);
         }
@@ -39,7 +29,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J38_ScanningAPlaceCodeFindsThePlace()
         {
-            Login("jdoe", "Welcome1!", "Jane Doe");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("tap ic_qr_code");
             Assert.DoesNotContain("no scanner", _app.Run("scan QR-0001"));
             var screen = _app.WaitFor("Place found");
@@ -52,7 +42,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J38_ScanningATrainingCodeStartsTheTraining()
         {
-            Login("jdoe", "Welcome1!", "Jane Doe");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("tap ic_qr_code");
             _app.Run("scan QR-0004");
             _app.WaitFor("First aid refresher");
@@ -103,7 +93,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J41_PushMessageOpensTheTrainings()
         {
-            Login("jdoe", "Welcome1!", "Jane Doe");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("push {\"data_title\":\"Training due\",\"data_message\":\"Please do your training\",\"data_destination\":\"dest_training\",\"data_field_id\":\"7\"}");
             _app.WaitFor("Do you want to open the training?");
             _app.Run("answer Ok");
@@ -116,7 +106,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J42_DeepLinkOpensTheMeasure()
         {
-            Login("jdoe", "Welcome1!", "Jane Doe");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("link https://demo.sam-portal.example/#measure/501");
             _app.WaitFor("Do you want to open the measure?");
             _app.Run("answer Ok");
@@ -129,7 +119,7 @@ namespace quaveTix.Tests
         [Fact]
         public void ServerRefusesLinksToUnknownObjectsAndFindsNoRelationForUnknownCodes()
         {
-            Login("admin", "Admin#2025", "Alex Admin");
+            _app.LoginToDashboard("admin", "Admin#2025", "Alex Admin");
             var refused = QRCodeManager.Instance.CreateQRRelation("Place", "999", "QR-0003").Result;
             Assert.False(refused.Success);
             Assert.Null(MobileRelationManager.Instance.LoadQRCodeRelation("QR-9999").Result);

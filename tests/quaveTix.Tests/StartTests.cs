@@ -1,15 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using quaveTix.AndroidHost;
 using quaveTix.Core;
-using quaveTix.UI.Models;
 using Xunit;
 
 namespace quaveTix.Tests
 {
     /// <summary>
-    /// The jobs on the way to the dashboard that are not the login itself (J01, J05–J08, J10–J12).
+    /// The jobs on the way to the dashboard that are not the login itself (J01, J05–J08, J11, J12).
     /// </summary>
     [Collection("app")]
     public class StartTests
@@ -56,59 +54,6 @@ namespace quaveTix.Tests
             Assert.Null(new quaveTix.Core.UserManager().GetUser());
         }
 
-        private void LoginJaneDoe()
-        {
-            _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Mark the escape route in the warehouse");
-            _app.Run("wait 2");
-            while (Dialogs.Open.Any())
-                _app.Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
-        }
-
-        /// <summary>
-        /// J10: a measure saved while offline goes to the queue; the menu's queue page lists it,
-        /// and its upload sends the measure to the server.
-        /// </summary>
-        [Fact]
-        public void J10_ChangesQueuedOfflineAreUploadedFromTheQueuePage()
-        {
-            var title = "Queued while offline " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            LoginJaneDoe();
-            QueueManager.SetForcedOfflineMode(true);
-            try
-            {
-                _app.Run("tap ic_art_schnelluebersicht_white");
-                _app.WaitFor("Create measure");
-                _app.Run("answer Create measure");
-                _app.WaitFor("ID: 0");
-                _app.Run("tap Title *");
-                _app.WaitFor("#editor");
-                _app.Run("type editor " + title);
-                _app.Run("tap OK");
-                _app.Run("tap ic_check_white_24dp");
-                _app.WaitFor("Added to the queue.");
-                _app.Run("answer OK");
-                _app.WaitFor("ModulePage");
-                _app.Run("wait 2");
-            }
-            finally
-            {
-                QueueManager.SetForcedOfflineMode(false);
-            }
-
-            _app.Run("tap menu");
-            _app.Run("tap Queue");
-            Assert.Contains(title, _app.WaitFor("Do you want to upload them now"));
-            _app.Run("answer Upload");
-            var end = DateTime.Now.AddSeconds(20);
-            while (QueueManager.GetNotUploadedQueueItems().Any() && DateTime.Now < end)
-                System.Threading.Thread.Sleep(200);
-            var filter = new List<ListFilterItem> { ListFilterItem.CreateFilterItem("title", "string", title) };
-            Assert.Single(MeasureManager.Instance.GetMeasures(0, 50, filter).GetAwaiter().GetResult());
-            _app.Run("back");
-            _app.Logout();
-        }
-
         /// <summary>
         /// J11: going offline from the toolbar runs the download for offline work and turns the
         /// forced offline mode on; the toolbar then offers to go online again.
@@ -116,7 +61,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J11_ForcedOfflineModeDownloadsAndCanBeLeft()
         {
-            LoginJaneDoe();
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Mark the escape route in the warehouse");
             _app.Run("tap ic_cloud_queue_white_24dp.png");
             _app.WaitFor("Do you want to switch to offline mode?");
             _app.Run("answer Go offline");
@@ -149,7 +94,7 @@ namespace quaveTix.Tests
             Assert.Equal(1.0, properties.GetPropertyValue("AP_Timeout"));
             try
             {
-                LoginJaneDoe();
+                _app.LoginToDashboard("jdoe", "Welcome1!", "Mark the escape route in the warehouse");
                 // A minute without activity.
                 properties.SetPropertyValue("AP_TimeoutDateTime", DateTime.Now.AddSeconds(-1));
                 _app.WaitFor("You will be logged out automatically in", 30);
