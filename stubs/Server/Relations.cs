@@ -83,9 +83,8 @@ namespace SamServer
         /// <summary>An inventory object is an inspection object of the inspection module.</summary>
         private static JsonObject Inventory(string id) => Inspections.AllObjects().FirstOrDefault(o => Str(o, "oid") == id);
 
-        /// <summary>A training is an optional training topic: utId 0 has the app start it by its topic id.</summary>
-        private static JsonObject Training(string id) => Objects(Data["optionalTrainings"]).Where(t => Str(t, "utTid") == id)
-            .Select(t => { var row = Copy(t).AsObject(); row["utId"] = "0"; return row; }).FirstOrDefault();
+        /// <summary>A training is an optional training topic.</summary>
+        private static JsonObject Training(string id) => Trainings.OptionalRows(t => Str(t, "utTid") == id).FirstOrDefault();
 
         public static Reply QRCodes(Call call) => Ok(Array(CodeList().Select(Describe)));
 

@@ -62,14 +62,17 @@ namespace SamServer
             return Ok(Array(Objects(Data["trainingFolders"]).Where(f => Str(f, "fpid") == node || node == "1").Select(f => (JsonNode)Copy(f))));
         }
 
-        private static Reply Optional(Call call, Func<JsonObject, bool> match) =>
-            Ok(Array(Objects(Data["optionalTrainings"]).Where(match).Select(t =>
+        private static Reply Optional(Call call, Func<JsonObject, bool> match) => Ok(Array(OptionalRows(match)));
+
+        /// <summary>The optional training topics that match, as rows: utId 0 has the app start them by their topic id.</summary>
+        internal static IEnumerable<JsonObject> OptionalRows(Func<JsonObject, bool> match) =>
+            Objects(Data["optionalTrainings"]).Where(match).Select(t =>
             {
                 var row = Copy(t).AsObject();
                 row["utId"] = 0;
                 row["ObjectId"] = Guid.NewGuid().ToString();
-                return (JsonNode)row;
-            })));
+                return row;
+            });
 
         private static JsonObject FindDocument(Call call) =>
             Objects(Data["trainingDocuments"]).FirstOrDefault(d => Str(d, "tId") == call["tId"]);
