@@ -97,13 +97,15 @@ namespace quaveTix.Tests
         }
 
         /// <summary>
-        /// Logs in and waits for the dashboard to show the text; the dashboard loads after that
-        /// and its bottom bar waits for it. The dialogs it opens are answered with their first button.
+        /// Logs in and waits for the dashboard to show the text and to have loaded (its rows, or
+        /// its empty view); its bottom bar waits a moment longer. The dialogs it opens (the
+        /// new-tasks notice while the server has open tasks) are answered with their first button.
         /// </summary>
         public void LoginToDashboard(string user, string password, string shown)
         {
             Login(user, password);
-            WaitFor(shown);
+            for (var i = 0; i < 100 && !WaitFor(shown, 40).Contains("[0]") && !Host.Show().Contains("Nothing to do right now."); i++)
+                Thread.Sleep(200);
             Run("wait 3");
             while (Dialogs.Open.Any())
                 Run("answer " + Dialogs.Open.Last().Buttons.First());

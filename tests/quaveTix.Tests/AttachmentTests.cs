@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using quaveTix.AndroidHost;
 using quaveTix.Core;
 using quaveTix.Manager.Api.Request;
 using quaveTix.Models.Measures;
@@ -23,22 +22,9 @@ namespace quaveTix.Tests
             _app.Reset();
         }
 
-        /// <summary>
-        /// Logs jdoe in and waits for the dashboard to have loaded: its rows, or its empty view.
-        /// The new-tasks notice, shown only while the server has open tasks for jdoe, is closed.
-        /// </summary>
-        private void LoginJaneDoe()
-        {
-            _app.Login("jdoe", "Welcome1!");
-            for (var i = 0; i < 100 && !_app.WaitFor("Jane Doe", 40).Contains("[0]") && !_app.Run("show").Contains("Nothing to do right now."); i++)
-                System.Threading.Thread.Sleep(200);
-            while (Dialogs.Open.Any())
-                _app.Run("answer " + Dialogs.Open.Last().Buttons.First());
-        }
-
         private void LoginAndOpen(string menuEntry)
         {
-            LoginJaneDoe();
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap " + menuEntry);
         }
@@ -101,7 +87,7 @@ namespace quaveTix.Tests
         [Fact]
         public void ServerRefusesAWrongChecksumAndAnotherUsersDocuments()
         {
-            LoginJaneDoe();
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             var content = System.Text.Encoding.UTF8.GetBytes("some file");
             byte[] packed;
             using (var output = new MemoryStream())

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using quaveTix.AndroidHost;
 using quaveTix.Manager.data.SafetyPass;
 using Xunit;
 
@@ -22,12 +21,7 @@ namespace quaveTix.Tests
 
         private void OpenModule(string entry)
         {
-            _app.Login("jdoe", "Welcome1!");
-            // The dashboard has loaded: its rows, or its empty view after a repeated login.
-            for (var i = 0; i < 100 && !_app.WaitFor("Jane Doe").Contains("[0]") && !_app.Run("show").Contains("Nothing to do right now."); i++)
-                System.Threading.Thread.Sleep(200);
-            while (Dialogs.Open.Any())
-                _app.Run("answer " + Dialogs.Open.Last().Buttons.Last());
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap " + entry);
         }

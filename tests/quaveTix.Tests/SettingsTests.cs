@@ -1,5 +1,4 @@
 using System.Linq;
-using quaveTix.AndroidHost;
 using quaveTix.Core;
 using quaveTix.Manager.data;
 using Xunit;
@@ -20,12 +19,7 @@ namespace quaveTix.Tests
 
         private void OpenFromMenu(string row)
         {
-            _app.Login("jdoe", "Welcome1!");
-            // The dashboard has loaded: its rows, or its empty view after a repeated login.
-            for (var i = 0; i < 100 && !_app.WaitFor("Jane Doe").Contains("[0]") && !_app.Run("show").Contains("Nothing to do right now."); i++)
-                System.Threading.Thread.Sleep(200);
-            while (Dialogs.Open.Any())
-                _app.Run("answer " + Dialogs.Open.Last().Buttons.Last());
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("tap menu");
             _app.Run("tap " + row);
         }

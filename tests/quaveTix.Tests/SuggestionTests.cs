@@ -23,13 +23,7 @@ namespace quaveTix.Tests
 
         private void OpenModule(string entry)
         {
-            _app.Login("jdoe", "Welcome1!");
-            // The dashboard has loaded: its rows, or its empty view; the new-tasks notice (while
-            // the server has open tasks for jdoe) is closed.
-            for (var i = 0; i < 100 && !_app.WaitFor("Jane Doe", 40).Contains("[0]") && !_app.Run("show").Contains("Nothing to do right now."); i++)
-                System.Threading.Thread.Sleep(200);
-            while (Dialogs.Open.Any())
-                _app.Run("answer " + Dialogs.Open.Last().Buttons.First());
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap " + entry);
         }

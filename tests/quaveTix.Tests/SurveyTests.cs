@@ -19,43 +19,10 @@ namespace quaveTix.Tests
             _app.Reset();
         }
 
-        /// <summary>Logs jdoe in and waits for the dashboard, closing the new-tasks notice.</summary>
-        private void OpenDashboard()
-        {
-            _app.Login("jdoe", "Welcome1!");
-            WaitForDashboard("Workplace satisfaction 2025");
-            try
-            {
-                _app.WaitFor("New tasks are available.", 8);
-                _app.Run("answer OK");
-            }
-            catch (Xunit.Sdk.XunitException)
-            {
-            }
-        }
-
-        /// <summary>
-        /// Waits for the dashboard to show the text. The app keeps ModulePage.GotRemoteData over a
-        /// logout, so after an earlier login the list stays empty until the user taps Refresh.
-        /// </summary>
-        private void WaitForDashboard(string text)
-        {
-            var screen = _app.WaitFor("ModulePage", 40);
-            for (var i = 0; i < 150 && !screen.Contains(text); i++)
-            {
-                if (screen.Contains("Nothing to do right now."))
-                    _app.Run("tap Refresh");
-                System.Threading.Thread.Sleep(200);
-                screen = _app.Run("show");
-            }
-
-            Assert.Contains(text, screen);
-        }
-
         [Fact]
         public void J17_AssignedSurveyFromTheDashboardIsAnsweredEndedAndShownDone()
         {
-            OpenDashboard();
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Workplace satisfaction 2025");
             _app.Run("tap Workplace satisfaction 2025");
             _app.WaitFor("Do you want to start the survey?");
             _app.Run("answer Start");
@@ -85,7 +52,7 @@ namespace quaveTix.Tests
         public void J18_AdhocSurveyIsCreatedAndStartedFromItsOverview()
         {
             // The bottom bar takes taps only once the dashboard has loaded.
-            OpenDashboard();
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Workplace satisfaction 2025");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap userSurveyAdhocExecution");
             _app.WaitFor("Site walk check");

@@ -19,16 +19,7 @@ namespace quaveTix.Tests
         /// <summary>Logs jdoe in, closes the new-tasks notice and starts a training from the dashboard.</summary>
         private void StartTraining(string headline)
         {
-            _app.Login("jdoe", "Welcome1!");
-            WaitForDashboard(headline);
-            try
-            {
-                _app.WaitFor("New tasks are available.", 8);
-                _app.Run("answer OK");
-            }
-            catch (Xunit.Sdk.XunitException)
-            {
-            }
+            _app.LoginToDashboard("jdoe", "Welcome1!", headline);
 
             _app.Run("tap " + headline);
             _app.WaitFor("Do you want to start the training?");
@@ -36,24 +27,6 @@ namespace quaveTix.Tests
             _app.WaitFor("InstructionExecutionPageV2");
             _app.Run("web load");
             _app.WaitFor("1 / 6");
-        }
-
-        /// <summary>
-        /// Waits for the dashboard to show the text. The app keeps ModulePage.GotRemoteData over a
-        /// logout, so after an earlier login the list stays empty until the user taps Refresh.
-        /// </summary>
-        private void WaitForDashboard(string text)
-        {
-            var screen = _app.WaitFor("ModulePage", 40);
-            for (var i = 0; i < 150 && !screen.Contains(text); i++)
-            {
-                if (screen.Contains("Nothing to do right now."))
-                    _app.Run("tap Refresh");
-                System.Threading.Thread.Sleep(200);
-                screen = _app.Run("show");
-            }
-
-            Assert.Contains(text, screen);
         }
 
         [Fact]
@@ -109,8 +82,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J20_OptionalTopicsAreFoundByFolderAndSearch()
         {
-            _app.Login("jdoe", "Welcome1!");
-            WaitForDashboard("Mark the escape route in the warehouse");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Mark the escape route in the warehouse");
             Assert.True(InstructionManager.Instance.LoadRelevantFolders().GetAwaiter().GetResult().Success);
             Assert.Contains(DBManager.GetInstance().All<RInstructionFolder>().ToList(), f => f.fName == "Safety basics");
             Assert.True(InstructionManager.Instance.LoadOptionalTopicsByFolder(2).GetAwaiter().GetResult().Success);
@@ -123,8 +95,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J21_GroupConfirmationRecordsTheAttendees()
         {
-            _app.Login("admin", "Admin#2025");
-            WaitForDashboard("Check the first-aid kits");
+            _app.LoginToDashboard("admin", "Admin#2025", "Check the first-aid kits");
             _app.Run("tap ic_art_schnelluebersicht_white");
             _app.Run("answer Group confirmation");
             _app.WaitFor("Forklift instruction");
