@@ -163,7 +163,7 @@ namespace quaveTix.Core
         public List<RInspectionChecklistDetail> GetByInspectionId(int inspectionId)
         {
             var id = inspectionId.ToString();
-            var queuedObjectIds = GetQueuedObjectIds();
+            var queuedObjectIds = QueueManager.GetQueuedObjectIds(nameof(RInspectionChecklistDetail));
 
             return DBManager.GetInstance().All<RInspectionChecklistDetail>()
                 .Where(c => c.InspectionId == id)
@@ -186,7 +186,7 @@ namespace quaveTix.Core
             var previousChecklists = storedChecklists
                 .Where(c => previousObjectIds.Contains(c.ObjectId) && inspectionIds.Contains(c.InspectionId))
                 .ToList();
-            var queuedObjectIds = GetQueuedObjectIds();
+            var queuedObjectIds = QueueManager.GetQueuedObjectIds(nameof(RInspectionChecklistDetail));
 
             realm.Write(() =>
             {
@@ -210,13 +210,6 @@ namespace quaveTix.Core
         private static string GetTaskKey(RInspectionChecklistDetail checklist)
         {
             return $"{checklist.InspectionId}|{checklist.ChecklistId}|{checklist.TaskId}";
-        }
-
-        private static HashSet<string> GetQueuedObjectIds()
-        {
-            return new HashSet<string>(QueueManager.GetNotUploadedQueueItems()
-                .Where(i => !i.UploadFinishedWithSuccess && i.RealmObjectType == nameof(RInspectionChecklistDetail))
-                .Select(i => i.RealmObjectObjectId));
         }
 
         private static int ToNumber(string value)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using LocalizationPortableLib;
 using quaveTix.iOS.Models;
 using quaveTix.Manager.Api.Request;
 using quaveTix.Manager.Api.Response;
@@ -55,11 +54,7 @@ namespace quaveTix.Core
                 return new SamResponse { Success = GetConfiguration() != null, Message = string.Empty };
             }
 
-            var samResponse = new SamResponse
-            {
-                Success = false,
-                Message = Localize.GetString("dl_manager_no_connection_to_network")
-            };
+            var samResponse = GetNoConnectionResponse();
 
             if (await IsDownloadPermitted())
             {

@@ -248,7 +248,7 @@ namespace quaveTix.Core
             var inspections = DBManager.GetInstance().All<RInspectionDetails>().Where(i => i.Id == id).ToList();
             if (inspections.Count > 1)
             {
-                var queuedObjectIds = GetQueuedObjectIds();
+                var queuedObjectIds = QueueManager.GetQueuedObjectIds(nameof(RInspectionDetails));
                 return inspections.FirstOrDefault(i => queuedObjectIds.Contains(i.ObjectId)) ?? inspections.First();
             }
 
@@ -271,7 +271,7 @@ namespace quaveTix.Core
 
         private List<RInspectionDetails> GetAll()
         {
-            var queuedObjectIds = GetQueuedObjectIds();
+            var queuedObjectIds = QueueManager.GetQueuedObjectIds(nameof(RInspectionDetails));
             return DBManager.GetInstance().All<RInspectionDetails>().ToList()
                 .GroupBy(i => i.Id)
                 .Select(g => g.FirstOrDefault(i => queuedObjectIds.Contains(i.ObjectId)) ?? g.First())
@@ -332,7 +332,7 @@ namespace quaveTix.Core
             var downloadedInspections = storedInspections.Where(i => !previousObjectIds.Contains(i.ObjectId)).ToList();
             var previousInspections = storedInspections.Where(i => previousObjectIds.Contains(i.ObjectId)).ToList();
             var downloadedIds = new HashSet<int>(downloadedInspections.Select(i => i.Id));
-            var queuedObjectIds = GetQueuedObjectIds();
+            var queuedObjectIds = QueueManager.GetQueuedObjectIds(nameof(RInspectionDetails));
 
             realm.Write(() =>
             {
@@ -361,13 +361,6 @@ namespace quaveTix.Core
             return downloadedInspections;
         }
 
-        private static HashSet<string> GetQueuedObjectIds()
-        {
-            return new HashSet<string>(QueueManager.GetNotUploadedQueueItems()
-                .Where(i => !i.UploadFinishedWithSuccess && i.RealmObjectType == nameof(RInspectionDetails))
-                .Select(i => i.RealmObjectObjectId));
-        }
-
         private static void SetQueued(int id, bool isQueued)
         {
             var realm = DBManager.GetInstance();
@@ -389,20 +382,6 @@ namespace quaveTix.Core
                     dashboardItem.Queued = isQueued;
                 }
             });
-        }
-
-        private static bool Contains(string text, string searchText)
-        {
-            return text != null && text.Contains(searchText, StringComparison.OrdinalIgnoreCase);
-        }
-
-        private static SamResponse GetNoConnectionResponse()
-        {
-            return new SamResponse
-            {
-                Success = false,
-                Message = Localize.GetString("dl_manager_no_connection_to_network")
-            };
         }
         #endregion
     }

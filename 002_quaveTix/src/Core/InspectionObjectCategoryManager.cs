@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using LocalizationPortableLib;
 using quaveTix.Manager.Api.Request;
 using quaveTix.Manager.Api.Response;
 using quaveTix.UI.Helper;
@@ -53,11 +52,7 @@ namespace quaveTix.Core
 
         public async Task<SamResponse> Load(bool initialDownload = false)
         {
-            var samResponse = new SamResponse
-            {
-                Success = false,
-                Message = Localize.GetString("dl_manager_no_connection_to_network")
-            };
+            var samResponse = GetNoConnectionResponse();
 
             if (await IsDownloadPermitted())
             {

@@ -478,7 +478,7 @@ namespace quaveTix.Core
             var downloadedObjects = storedObjects.Where(o => !previousObjectIds.Contains(o.ObjectId)).ToList();
             var previousObjects = storedObjects.Where(o => previousObjectIds.Contains(o.ObjectId)).ToList();
             var downloadedOids = new HashSet<string>(downloadedObjects.Select(o => o.Oid));
-            var queuedObjectIds = GetQueuedObjectIds(nameof(RInspectionObject));
+            var queuedObjectIds = QueueManager.GetQueuedObjectIds(nameof(RInspectionObject));
 
             realm.Write(() =>
             {
@@ -510,13 +510,6 @@ namespace quaveTix.Core
             });
 
             return downloadedOids.ToList();
-        }
-
-        private static HashSet<string> GetQueuedObjectIds(string realmObjectType)
-        {
-            return new HashSet<string>(QueueManager.GetNotUploadedQueueItems()
-                .Where(i => !i.UploadFinishedWithSuccess && i.RealmObjectType == realmObjectType)
-                .Select(i => i.RealmObjectObjectId));
         }
 
         private void KeepUploadedImage(string oid, string filePath)
@@ -597,20 +590,6 @@ namespace quaveTix.Core
 
                 return output.ToArray();
             }
-        }
-
-        private static bool Contains(string text, string searchText)
-        {
-            return text != null && text.Contains(searchText, StringComparison.OrdinalIgnoreCase);
-        }
-
-        private static SamResponse GetNoConnectionResponse()
-        {
-            return new SamResponse
-            {
-                Success = false,
-                Message = Localize.GetString("dl_manager_no_connection_to_network")
-            };
         }
         #endregion
     }

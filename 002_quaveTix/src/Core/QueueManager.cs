@@ -242,6 +242,16 @@ namespace quaveTix.Core
         }
 
         /// <summary>
+        /// The object ids of the stored objects of this Realm class that wait in the queue.
+        /// </summary>
+        public static HashSet<string> GetQueuedObjectIds(string realmObjectType)
+        {
+            return new HashSet<string>(GetNotUploadedQueueItems()
+                .Where(i => !i.UploadFinishedWithSuccess && i.RealmObjectType == realmObjectType)
+                .Select(i => i.RealmObjectObjectId));
+        }
+
+        /// <summary>
         /// The items still to be sent, oldest first: those not uploaded yet and those whose
         /// attachments failed. Empty when the database cannot be read.
         /// </summary>

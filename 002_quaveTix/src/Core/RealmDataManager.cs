@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using LocalizationPortableLib;
+using quaveTix.Manager.Api.Response;
 using quaveTix.UI.Helper;
 
 namespace quaveTix.Core
@@ -35,6 +37,26 @@ namespace quaveTix.Core
         protected void OnObjectIdsLoaded(List<string> objectIds)
         {
             ObjectIdsLoaded?.Invoke(this, objectIds ?? new List<string>());
+        }
+
+        /// <summary>
+        /// The reply of a load that the connectivity check did not permit.
+        /// </summary>
+        protected static SamResponse GetNoConnectionResponse()
+        {
+            return new SamResponse
+            {
+                Success = false,
+                Message = Localize.GetString("dl_manager_no_connection_to_network")
+            };
+        }
+
+        /// <summary>
+        /// The local search of the managers: the text holds the searched text, in any case.
+        /// </summary>
+        protected static bool Contains(string text, string searchText)
+        {
+            return text != null && text.Contains(searchText, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
