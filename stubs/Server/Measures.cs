@@ -23,16 +23,21 @@ namespace SamServer
             Add("Measure_Measure remove", Remove);
         }
 
-        /// <summary>The measure as the app downloads it; null when unknown or removed.</summary>
+        /// <summary>
+        /// The measure as the app downloads it, its status computed as of today; null when
+        /// unknown or removed.
+        /// </summary>
         public static JsonObject Find(int id)
         {
             var stored = State.Section("measures")[id.ToString()];
-            if (stored != null)
+            if (Bool(stored, "removed") || Copy(stored ?? Objects(Data["measures"]).FirstOrDefault(m => Id(m) == id)) is not JsonObject measure)
             {
-                return Bool(stored, "removed") ? null : stored.AsObject();
+                return null;
             }
 
-            return Objects(Data["measures"]).FirstOrDefault(m => Id(m) == id);
+            measure["status"] = ComputeStatus(measure);
+            measure["newStatus"] = Str(measure, "status");
+            return measure;
         }
 
         private static IEnumerable<JsonObject> All() =>
@@ -250,9 +255,9 @@ namespace SamServer
 
             var days = (measure["warningPeriod"]?.GetValue<int>() ?? 0) * Str(measure, "warningPeriodUnit") switch
             {
-                "WEEK" => 7,
-                "MONTH" => 30,
-                "YEAR" => 365,
+                "week" => 7,
+                "month" => 30,
+                "year" => 365,
                 _ => 1,
             };
             return target < DateTime.Today ? "OVERDUE" : target.AddDays(-days) <= DateTime.Today && days > 0 ? "WARNING" : "OPEN";

@@ -111,7 +111,7 @@ namespace quaveTix.Tests
         }
 
         [Fact]
-        public void J16_StatisticsLeadToTheOverviewAndTheMeasure()
+        public void J16_MeasurePastItsTargetDateIsCountedAndListedOverdue()
         {
             ModulePage.GotRemoteData = false;
             _app.Login("admin", "Admin#2025");
@@ -121,13 +121,14 @@ namespace quaveTix.Tests
             _app.WaitFor("Measure overview");
             _app.Run("tap Measure overview");
             _app.WaitFor("MeasureStatisticsPage");
-            _app.WaitFor("1 Declined");
-            _app.Run("tap 1 Declined");
-            _app.Run("tap measureStatisticResponsible");
+            _app.Run("tap " + _app.WaitFor(" Overdue").Split('\n').First(l => l.Contains(" Overdue")).Trim());
+            _app.Run("tap measureStatisticControl");
             _app.WaitFor("MeasureOverviewPage");
-            _app.WaitFor("Repair the loading ramp lighting");
-            _app.Run("tap 0");
-            _app.WaitFor("ID: 505");
+            // 502's data say Open, but its target date has passed.
+            var row = _app.WaitFor("Mark the escape route in the warehouse").Split('\n').First(l => l.Contains("Mark the escape route"));
+            Assert.Contains("Status: | Overdue", row);
+            _app.Run("tap Mark the escape route in the warehouse");
+            _app.WaitFor("ID: 502");
             _app.Run("back");
             _app.Run("back");
             _app.Run("back");
