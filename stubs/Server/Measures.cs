@@ -40,7 +40,7 @@ namespace SamServer
             return measure;
         }
 
-        private static IEnumerable<JsonObject> All() =>
+        public static IEnumerable<JsonObject> All() =>
             Objects(Data["measures"]).Select(m => Id(m)).Concat(State.Section("measures").Select(s => int.Parse(s.Key)))
                 .Distinct().OrderBy(id => id).Select(Find).Where(m => m != null);
 

@@ -2,6 +2,8 @@
 // matrix, the node tree of activities and their hazards, risk factors, documents, measures of an
 // activity). Data from data/riskassessment.json ("riskAssessment"); descriptions and risk ratings
 // the app saves are kept in the state section "riskAssessmentNodes" and merged into later answers.
+// A node's measures are those of the measures module (Measures.cs) made for it: area "gbu", the
+// node's id as areaId.
 using System.Text;
 using System.Text.Json.Nodes;
 using static SamServer.Sam;
@@ -35,11 +37,15 @@ namespace SamServer
             Ok(Array(Strings(Section("workplaces")?[Str(call.User, "login")])
                 .Select(p => (JsonNode)new JsonObject { ["pId"] = int.Parse(p) })));
 
-        /// <summary>The nodes with what the app saved for them.</summary>
+        /// <summary>
+        /// The nodes with what the app saved for them and their measures; an activity counts
+        /// its own measures and those of the nodes below it.
+        /// </summary>
         private static List<JsonObject> Nodes()
         {
             var saved = State.Section("riskAssessmentNodes");
-            return Objects(Section("nodes")).Select(n =>
+            var measures = Measures.All().Where(m => Str(m, "area") == "gbu").ToList();
+            var nodes = Objects(Section("nodes")).Select(n =>
             {
                 var node = Copy(n).AsObject();
                 foreach (var (key, value) in saved[Str(n, "id")] as JsonObject ?? new JsonObject())
@@ -47,8 +53,18 @@ namespace SamServer
                     node[key] = Copy(value);
                 }
 
+                node["measures"] = Array(measures.Where(m => Str(m, "areaId") == Str(n, "id")).Select(m => (JsonNode)new JsonObject
+                {
+                    ["id"] = m["id"]?.DeepClone(), ["title"] = Str(m, "title"), ["status"] = Str(m, "status"),
+                }));
                 return node;
             }).ToList();
+            foreach (var node in nodes)
+            {
+                node["measureCountAll"] = nodes.Where(c => c == node || Str(c, "parentId") == Str(node, "id")).Sum(c => c["measures"].AsArray().Count);
+            }
+
+            return nodes;
         }
 
         /// <summary>

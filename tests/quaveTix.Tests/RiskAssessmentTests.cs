@@ -91,6 +91,38 @@ namespace quaveTix.Tests
         }
 
         [Fact]
+        public void J27_MeasureCreatedForAHazardIsListedUnderIt()
+        {
+            var title = "Install a spark guard " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");
+            _app.Run("tap Grinding metal parts");
+            _app.WaitFor("btnHazard");
+            _app.Run("tap btnHazard");
+            _app.WaitFor("Flying sparks and particles");
+            _app.Run("tap Flying sparks and particles");
+            _app.WaitFor("#actions");
+            _app.Run("tap actions");
+            _app.WaitFor("Provide safety goggles");
+            _app.Run("tap ic_add_circle_outline_black_24dp");
+            _app.WaitFor("ID: 0");
+            _app.Run("tap Title *");
+            _app.WaitFor("#editor");
+            _app.Run("type editor " + title);
+            _app.Run("tap OK");
+            _app.Run("tap ic_check_white_24dp");
+            _app.WaitFor("Upload successful.");
+            _app.Run("answer OK");
+
+            // The hazard's measures are downloaded again and list the new one.
+            var row = _app.WaitFor(title).Split('\n').First(l => l.Contains(title));
+            Assert.Contains("Status: | Open", row);
+            _app.Run("back");
+            _app.Run("back");
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
         public void J28_WorkplaceShowsTheDocumentsOfItsActivities()
         {
             // The documents are grouped by place: the Workshop's group holds two.
