@@ -137,7 +137,7 @@ namespace SamServer
             {
                 ["id"] = surveyId,
                 ["name"] = Str(survey, "name"),
-                ["type"] = Str(survey, "type"),
+                ["type"] = Str(State.Section("surveyAdhocCreated")[$"{Login(call)}/{id}"] ?? survey, "type"),
                 ["desc"] = Str(survey, "desc"),
                 ["endText"] = Str(survey, "endText"),
                 ["activateComment"] = Bool(survey, "activateComment"),
@@ -305,7 +305,10 @@ namespace SamServer
                 return (JsonNode)row;
             })));
 
-        /// <summary>A new survey of the template for this user, ids counted on from 9000.</summary>
+        /// <summary>
+        /// A new survey of the template for this user, ids counted on from 9000, of the type by
+        /// which the app finds it again to resume it.
+        /// </summary>
         private static Reply AdhocCreate(Call call)
         {
             var template = Objects(Data["surveyAdhoc"]).FirstOrDefault(a => Str(a, "id") == call["groupId"]);
@@ -320,7 +323,7 @@ namespace SamServer
             {
                 ["id"] = id,
                 ["name"] = Str(template, "name"),
-                ["type"] = "survey",
+                ["type"] = "adhocExecuted",
                 ["start"] = Date(DateTime.Today),
                 ["end"] = Date(DateTime.Today.AddDays(1).AddSeconds(-1)),
                 ["anonymous"] = Bool(template, "anonymous"),

@@ -49,21 +49,30 @@ namespace quaveTix.Tests
         }
 
         [Fact]
-        public void J18_AdhocSurveyIsCreatedAndStartedFromItsOverview()
+        public void J18_UnfinishedAdhocSurveyIsResumed()
         {
             // The bottom bar takes taps only once the dashboard has loaded.
             _app.LoginToDashboard("jdoe", "Welcome1!", "Workplace satisfaction 2025");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap userSurveyAdhocExecution");
-            _app.WaitFor("Site walk check");
+            _app.WaitFor("Site walk check | Open");
             _app.Run("tap 0");
             _app.Run("tap " + _app.WaitFor("Are the walkways free?").Split('\n').First(l => l.Contains("Are the walkways free?")).Trim());
             _app.Run("tap Yes");
+            _app.Run("tap Cancel");
+            _app.WaitFor("Do you want to save your answers");
+            _app.Run("answer Save");
+            _app.WaitFor("Site walk check | Started");
+
+            // The next tap offers the survey left open, which still holds its answer.
+            _app.Run("tap 0");
+            _app.WaitFor("You have already started this survey.");
+            _app.Run("answer Open existing");
+            _app.WaitFor("Are the walkways free?");
             _app.Run("tap round_navigate_next_24");
             _app.WaitFor("SurveyEndPage");
             _app.Run("tap Save and exit");
-            _app.WaitFor("AdhocOverviewPage");
-            Assert.Contains(DBManager.GetInstance().All<RSurveyAdhocCreated>().ToList(), c => c.adhocParentId == 401 && c.id > 9000);
+            _app.WaitFor("Site walk check | Open");
             _app.Run("back");
             _app.WaitFor("ModulePage");
             _app.Logout();
