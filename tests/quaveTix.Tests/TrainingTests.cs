@@ -80,15 +80,18 @@ namespace quaveTix.Tests
         }
 
         [Fact]
-        public void J20_OptionalTopicsAreFoundByFolderAndSearch()
+        public void J20_OptionalTopicsAreFoundByFolderAndSearchAndShowTheirType()
         {
             _app.LoginToDashboard("jdoe", "Welcome1!", "Mark the escape route in the warehouse");
-            Assert.True(InstructionManager.Instance.LoadRelevantFolders().GetAwaiter().GetResult().Success);
-            Assert.Contains(DBManager.GetInstance().All<RInstructionFolder>().ToList(), f => f.fName == "Safety basics");
-            Assert.True(InstructionManager.Instance.LoadOptionalTopicsByFolder(2).GetAwaiter().GetResult().Success);
-            Assert.Contains(DBManager.GetInstance().All<RInstructionOptional>().ToList(), t => t.utHeadline == "First aid refresher");
-            Assert.True(InstructionManager.Instance.FindOptionalTopics("emergency").GetAwaiter().GetResult().Success);
-            Assert.Contains(DBManager.GetInstance().All<RInstructionOptional>().ToList(), t => t.utHeadline == "Emergency plan");
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.Run("tap dlgTitleTopicOptional");
+            _app.WaitFor("Safety basics");
+            _app.Run("tap Safety basics");
+            Assert.Contains("First aid refresher | ID: | 21 | Type: | Training", _app.WaitFor("First aid refresher"));
+            _app.Run("type _customSearchBarEntry emergency");
+            _app.Run("enter");
+            Assert.Contains("Emergency plan | ID: | 22 | Type: | Document", _app.WaitFor("Emergency plan"));
+            _app.Run("back");
             _app.Logout();
         }
 
