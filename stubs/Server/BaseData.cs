@@ -40,26 +40,28 @@ namespace SamServer
                 return false;
             }
 
-            string FullPath(JsonObject place)
-            {
-                var names = new List<string>();
-                for (var p = place; p != null && names.Count <= places.Count; p = byId.GetValueOrDefault(Str(p, "pParentId")))
-                {
-                    names.Insert(0, Str(p, "pName"));
-                }
-
-                return string.Join("/", names);
-            }
-
             return Ok(Array(places.Where(Below).Select(p =>
             {
                 var row = Copy(p).AsObject();
                 row["ptaEffective"] = Str(p, "ptaEffective") is { Length: > 0 } date ? date : DataDate;
                 row["idHash"] = Hash($"{Str(p, "pId")}|{Str(p, "pName")}|{row["ptaEffective"]}");
                 row["HasChild"] = places.Any(c => Str(c, "pParentId") == Str(p, "pId"));
-                row["FullPath"] = FullPath(p);
+                row["FullPath"] = PlacePath(Str(p, "pId"));
                 return (JsonNode)row;
             })));
+        }
+
+        /// <summary>The names of the place and the places above it, from the top down, joined by "/".</summary>
+        internal static string PlacePath(string id)
+        {
+            var byId = Objects(Data["places"]).ToDictionary(p => Str(p, "pId"));
+            var names = new List<string>();
+            for (var p = byId.GetValueOrDefault(id); p != null && names.Count <= byId.Count; p = byId.GetValueOrDefault(Str(p, "pParentId")))
+            {
+                names.Insert(0, Str(p, "pName"));
+            }
+
+            return string.Join("/", names);
         }
 
         /// <summary>Per module the place ids it may use ({module: {id: [..]}}); [1] is the whole tree.</summary>
@@ -143,26 +145,39 @@ namespace SamServer
         public static Reply MeasureReadOnlyFields(Call call) => Ok(Copy(Data["measureReadOnlyFields"]) ?? new JsonObject());
 
         /// <summary>
-        /// The account's to-dos ("dashboard"), newest first; limit > 0 keeps that many per type.
+        /// The account's to-dos, newest first; limit > 0 keeps that many per type: the open measures
+        /// it has a role in, its surveys and trainings not done, the open inspections it is
+        /// responsible for ("responsibleId").
         /// </summary>
         public static Reply Dashboard(Call call)
         {
             var limit = int.TryParse(call["limit"], out var n) ? n : 0;
-            var entries = Objects(call.User["dashboard"]).OrderByDescending(e => Str(e, "date"));
+            var uid = Str(call.User, "id");
+            var entries = Measures.All().Where(m => Measures.RolesOf(m, call.User).Any() && Str(m, "status") is not ("DONE" or "DECLINED"))
+                .Select(m => ToDo("measure", Str(m, "id"), Str(m, "title"), Str(m, "desc"), Str(m, "dateTarget"), Copy(m)))
+                .Concat(Surveys.UserAssignments(call).Where(s => Str(s, "status") != "done")
+                    .Select(s => ToDo("survey", Str(s, "id"), Str(s, "name"), Str(s, "desc"), Str(s, "start"), s)))
+                .Concat(Trainings.InstructionRuns(call).Where(i => Str(i, "utStatus") != "done")
+                    .Select(i => ToDo("training", Str(i, "utId"), Str(i, "utHeadline"), string.Empty, Str(i, "utStart"), i)))
+                .Concat(Inspections.AllInspections().Where(i => Str(i, "responsibleId") == uid && Str(i, "result") != "y")
+                    .Select(i => ToDo("inspection", Str(i, "id"), Str(i, "inventoryName"), Str(i, "typeName"), Str(i, "plannedDate"), new JsonObject
+                    {
+                        ["serienNr"] = Str(i, "serienNr"),
+                        ["status"] = string.CompareOrdinal(Str(i, "plannedDate"), Date(DateTime.Today)) <= 0 ? 1 : 0,
+                        ["typeName"] = Str(i, "typeName"),
+                        ["result"] = Str(i, "result"),
+                        ["placeName"] = PlacePath(Str(Inspections.AllObjects().FirstOrDefault(o => Str(o, "oid") == Str(i, "inventoryId")), "placeId")),
+                    })))
+                .OrderByDescending(e => Str(e, "date"));
             var chosen = limit > 0 ? entries.GroupBy(e => Str(e, "type")).SelectMany(g => g.Take(limit)) : entries;
-            return Ok(Array(chosen.Select(e =>
-            {
-                var row = Copy(e).AsObject();
-                row["ptaEffective"] ??= DataDate;
-                // A measure shows as it is now (saved or removed by the app: Measures.cs).
-                if (Str(e, "type") == "measure" && int.TryParse(Str(e, "id"), out var measureId))
-                {
-                    row["details"] = Copy(Measures.Find(measureId));
-                }
-
-                return (JsonNode)row;
-            })));
+            return Ok(Array(chosen));
         }
+
+        private static JsonObject ToDo(string type, string id, string title, string description, string date, JsonNode details) => new()
+        {
+            ["id"] = id, ["type"] = type, ["title"] = title, ["description"] = description, ["date"] = date,
+            ["details"] = details, ["ptaEffective"] = DataDate,
+        };
 
         /// <summary>The account's open tasks ("tasks"); a task leaves the list once its answer was uploaded ("taskAnswers").</summary>
         public static Reply Tasks(Call call) => Ok(Array(OpenTasks(call).Where(t => !Bool(t, "wasAnswered")).Select(t => (JsonNode)t)));

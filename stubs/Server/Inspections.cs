@@ -383,7 +383,7 @@ namespace SamServer
         }
 
         /// <summary>Inspections with their stored results and the names of their objects.</summary>
-        private static IEnumerable<JsonObject> AllInspections()
+        internal static IEnumerable<JsonObject> AllInspections()
         {
             var saved = State.Section("inspections");
             var objects = Objects(Data["inspectionObjects"]).ToDictionary(o => Str(o, "oid"));

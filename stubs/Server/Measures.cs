@@ -35,7 +35,7 @@ namespace SamServer
             return Objects(Data["measures"]).FirstOrDefault(m => Id(m) == id);
         }
 
-        private static IEnumerable<JsonObject> All() =>
+        internal static IEnumerable<JsonObject> All() =>
             Objects(Data["measures"]).Select(m => Id(m)).Concat(State.Section("measures").Select(s => int.Parse(s.Key)))
                 .Distinct().OrderBy(id => id).Select(Find).Where(m => m != null);
 
@@ -259,7 +259,7 @@ namespace SamServer
         }
 
         /// <summary>The roles the account has in the measure (as owner, responsible, executor, controller).</summary>
-        private static IEnumerable<string> RolesOf(JsonObject measure, JsonObject user)
+        internal static IEnumerable<string> RolesOf(JsonObject measure, JsonObject user)
         {
             var uid = Str(user, "id");
             if (Str(measure, "userOwner") == uid) yield return "initiator";

@@ -45,8 +45,11 @@ namespace SamServer
         private static JsonObject Run(Call call, string id) =>
             (State.Section("surveyRuns")[$"{Login(call)}/{id}"] ??= new JsonObject { ["status"] = "open", ["answers"] = new JsonObject() }).AsObject();
 
-        private static Reply Assignments(Call call) =>
-            Ok(Array(Objects(Data["surveys"]).Where(s => Strings(s["assignees"]).Contains(Login(call))).Select(s => (JsonNode)Assignment(call, s))));
+        private static Reply Assignments(Call call) => Ok(Array(UserAssignments(call)));
+
+        /// <summary>The surveys assigned to the user, each with the status of the user's run.</summary>
+        internal static IEnumerable<JsonObject> UserAssignments(Call call) =>
+            Objects(Data["surveys"]).Where(s => Strings(s["assignees"]).Contains(Login(call))).Select(s => Assignment(call, s));
 
         private static JsonObject Assignment(Call call, JsonObject survey)
         {

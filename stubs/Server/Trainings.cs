@@ -1,9 +1,9 @@
 // Stand-in for the training module of the SAM server (Training_Configuration, Training_Instruction,
 // Training_Optional, Document, Training_TopicGroup, Message_Message) and for the training
 // execution page the app opens in its web view (/app2/TopicExecution/view/...). Topics, folders and
-// documents come from data/trainings.json, the user's instructions from the "training" entries of
-// the dashboard in data.json; executions, group confirmations and comments go to the state
-// ("trainingRuns", "groupConfirmations", "comments").
+// documents and the instructions assigned to users ("instructions", "assignees" by login) come from
+// data/trainings.json; executions, group confirmations and comments go to the state ("trainingRuns",
+// "groupConfirmations", "comments").
 using System.Text;
 using System.Text.Json.Nodes;
 using static SamServer.Sam;
@@ -35,11 +35,12 @@ namespace SamServer
         private static Reply Configuration(Call call) => Ok(Copy(Data["trainingConfiguration"]) ?? new JsonObject());
 
         /// <summary>The user's instructions with the status of their executions (started, done).</summary>
-        private static Reply Instructions(Call call) =>
-            Ok(Array(UserInstructions(call.User).Select(i => (JsonNode)WithRun(Login(call), i))));
+        private static Reply Instructions(Call call) => Ok(Array(InstructionRuns(call)));
+
+        internal static IEnumerable<JsonObject> InstructionRuns(Call call) => UserInstructions(call.User).Select(i => WithRun(Login(call), i));
 
         public static IEnumerable<JsonObject> UserInstructions(JsonObject user) =>
-            Objects(user?["dashboard"]).Where(e => Str(e, "type") == "training").Select(e => e["details"] as JsonObject).Where(d => d != null);
+            Objects(Data["instructions"]).Where(i => Strings(i["assignees"]).Contains(Str(user, "login").ToLowerInvariant()));
 
         private static JsonObject WithRun(string login, JsonObject instruction)
         {
