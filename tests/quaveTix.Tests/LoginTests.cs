@@ -27,7 +27,7 @@ namespace quaveTix.Tests
             _app.Login("jdoe", "Welcome1!");
             _app.WaitFor("ModulePage");
             var screen = _app.WaitFor("Replace the damaged ladder");
-            Assert.Contains("Workplace satisfaction 2025", screen);
+            Assert.Contains("Fire extinguisher F-12", screen);
             _app.Logout();
         }
 

@@ -11,8 +11,8 @@ using Xunit;
 namespace quaveTix.Tests
 {
     /// <summary>
-    /// Measures (J14–J16) against the server stand-in: create, record execution and control,
-    /// statistics and overview, the offline queue and the server's refusals.
+    /// Measures (J13–J16) against the server stand-in: create, the dashboards they show on, record
+    /// execution and control, statistics and overview, the offline queue and the server's refusals.
     /// </summary>
     [Collection("app")]
     public class MeasureTests
@@ -50,8 +50,8 @@ namespace quaveTix.Tests
             _app.WaitFor("ID: 0");
         }
 
-        /// <summary>From the dashboard: quick start, create measure, a title, save.</summary>
-        private void CreateMeasure(string title)
+        /// <summary>From the dashboard: quick start, create measure, a title, a responsible person ("Last, First"), save.</summary>
+        private void CreateMeasure(string title, string responsible = null)
         {
             OpenNewMeasure();
             _app.Run("tap Title *");
@@ -59,7 +59,35 @@ namespace quaveTix.Tests
             _app.Run("type editor " + title);
             _app.Run("tap OK");
             _app.WaitFor(title);
+            if (responsible != null)
+            {
+                _app.Run("tap Responsible");
+                _app.Run("type _customSearchBarEntry " + responsible.Split(',')[0]);
+                _app.Run("enter");
+                _app.WaitFor("[0] " + responsible);
+                _app.Run("tap " + responsible);
+            }
             _app.Run("tap ic_check_white_24dp");
+        }
+
+        /// <summary>On the open measure: progress 100, the comment (if any), save the execution only, confirm the upload.</summary>
+        private void RecordExecution(string comment)
+        {
+            _app.Run("tap Progress *");
+            _app.Run("tap 20");
+            _app.WaitFor("Result OK");
+            if (comment != null)
+            {
+                _app.Run("tap Comment");
+                _app.WaitFor("#editor");
+                _app.Run("type editor " + comment);
+                _app.Run("tap OK");
+            }
+            _app.Run("tap ic_check_white_24dp");
+            _app.WaitFor("Execution only");
+            _app.Run("answer Execution only");
+            _app.WaitFor("Upload successful.");
+            _app.Run("answer OK");
         }
 
         /// <summary>The server ids of the user's measures with this title (a fresh download).</summary>
@@ -67,17 +95,31 @@ namespace quaveTix.Tests
             MeasureManager.Instance.GetMeasures(0, 50, new List<ListFilterItem> { ListFilterItem.CreateFilterItem("title", "string", title) })
                 .GetAwaiter().GetResult();
 
+        /// <summary>
+        /// J14 and J13: a measure Jane Doe creates with Alex Admin responsible is on his dashboard
+        /// at his next login, and leaves it once he records it done.
+        /// </summary>
         [Fact]
-        public void J14_CreateMeasureFromQuickStartUploadsIt()
+        public void J13_MeasureCreatedForAnotherUserIsOnHisDashboardUntilDone()
         {
             var title = "Secure the loose handrail " + Guid.NewGuid().ToString("N").Substring(0, 6);
             LoginJaneDoe();
-            CreateMeasure(title);
+            CreateMeasure(title, "Admin, Alex");
             _app.WaitFor("Upload successful.");
             _app.Run("answer OK");
             _app.WaitFor("ModulePage");
+            Logout();
 
-            Assert.Single(ServerMeasureIds(title));
+            _app.LoginToDashboard("admin", "Admin#2025", title);
+            _app.Run("tap " + title);
+            _app.WaitFor("Progress *");
+            RecordExecution(null);
+            _app.WaitFor("ModulePage");
+            _app.WaitFor("Check the first-aid kits");
+            var end = DateTime.Now.AddSeconds(20);
+            while (_app.Run("show").Contains(title) && DateTime.Now < end)
+                System.Threading.Thread.Sleep(500);
+            Assert.DoesNotContain(title, _app.Run("show"));
             Logout();
         }
 
@@ -87,18 +129,7 @@ namespace quaveTix.Tests
             LoginJaneDoe();
             _app.Run("tap Mark the escape route in the warehouse");
             _app.WaitFor("ID: 502");
-            _app.Run("tap Progress *");
-            _app.Run("tap 20");
-            _app.WaitFor("Result OK");
-            _app.Run("tap Comment");
-            _app.WaitFor("#editor");
-            _app.Run("type editor Escape route marked");
-            _app.Run("tap OK");
-            _app.Run("tap ic_check_white_24dp");
-            _app.WaitFor("Execution only");
-            _app.Run("answer Execution only");
-            _app.WaitFor("Upload successful.");
-            _app.Run("answer OK");
+            RecordExecution("Escape route marked");
 
             // The dashboard is downloaded again and opens the measure as the server keeps it.
             _app.WaitFor("ModulePage");

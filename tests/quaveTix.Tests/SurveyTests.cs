@@ -52,7 +52,7 @@ namespace quaveTix.Tests
         public void J18_AdhocSurveyIsCreatedAndStartedFromItsOverview()
         {
             // The bottom bar takes taps only once the dashboard has loaded.
-            _app.LoginToDashboard("jdoe", "Welcome1!", "Workplace satisfaction 2025");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Run("tap ic_view_module_white_24dp");
             _app.Run("tap userSurveyAdhocExecution");
             _app.WaitFor("Site walk check");

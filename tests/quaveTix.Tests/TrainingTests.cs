@@ -65,7 +65,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J22_CommentWithoutTextIsNotSent()
         {
-            StartTraining("Working at heights");
+            StartTraining("Handling hazardous substances");
             _app.Run("web finish");
             _app.WaitFor("CommentPage");
             _app.Run("type EditorSubjectXaml Ladder");
