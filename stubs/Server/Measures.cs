@@ -264,7 +264,7 @@ namespace SamServer
         }
 
         /// <summary>The roles the account has in the measure (as owner, responsible, executor, controller).</summary>
-        private static IEnumerable<string> RolesOf(JsonObject measure, JsonObject user)
+        internal static IEnumerable<string> RolesOf(JsonObject measure, JsonObject user)
         {
             var uid = Str(user, "id");
             if (Str(measure, "userOwner") == uid) yield return "initiator";
