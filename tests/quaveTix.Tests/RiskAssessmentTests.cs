@@ -75,8 +75,20 @@ namespace quaveTix.Tests
         public void J27_ServerKeepsDescriptionsAndRefusesReadOnlyNodesAndCellsOutsideTheMatrix()
         {
             OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");
+            _app.Run("tap Grinding metal parts");
+            _app.WaitFor("btnHazard");
+            _app.Run("tap btnHazard");
+            _app.WaitFor("Noise");
+            _app.Run("tap Noise");
+            _app.WaitFor("ID: 120");
+            _app.Run("tap Description");
+            _app.WaitFor("#editor");
+            _app.Run("type editor Hearing protection zone");
+            _app.Run("tap OK");
+            _app.Run("tap ic_check_white_24dp");
+            _app.WaitFor("Sent successfully.");
+            _app.Run("answer OK");
             var manager = RiskAssessmentNodeManager.Instance;
-            Assert.True(manager.SaveDescription("120", "Hearing protection zone").GetAwaiter().GetResult().Success);
             Assert.False(manager.SaveDescription("140", "read only").GetAwaiter().GetResult().Success);
             Assert.False(manager.SaveRiskRating(120, 9, 1, 0).GetAwaiter().GetResult().Success);
 
@@ -86,6 +98,7 @@ namespace quaveTix.Tests
             Assert.Equal(new[] { "1 Unlikely", "2 Possible", "3 Likely" },
                 RiskAssessmentManager.Instance.GetMatrixProbabilities(RiskAssessmentManager.MATRIX_AREA_HAZARD, RiskAssessmentManager.MATRIX_TYPE_NOHL).Select(p => p.text));
             Assert.Equal("High risk", RiskAssessmentManager.Instance.GetMatrixClass("hazard", "nohl", 3, 3).text);
+            _app.Run("back");
             _app.Run("back");
             _app.Logout();
         }
