@@ -183,13 +183,17 @@ namespace SamServer
         private static IEnumerable<JsonObject> OpenTasks(Call call)
         {
             var answers = State.Section("taskAnswers")[Str(call.User, "login").ToLowerInvariant()];
-            return Objects(call.User["tasks"]).Select(t =>
+            return AllTasks(call.User).Select(t =>
             {
                 var row = Copy(t).AsObject();
                 row["wasAnswered"] = answers?[$"{Str(t, "type")}/{Str(t, "id")}"] != null;
                 return row;
             });
         }
+
+        /// <summary>The tasks of the user in data.json and those the uploaded group confirmations give.</summary>
+        public static IEnumerable<JsonObject> AllTasks(JsonObject user) =>
+            Objects(user["tasks"]).Concat(Trainings.GroupConfirmTasks(user));
 
         private static JsonObject FindOrganisation(string id) =>
             Objects(Data["organisations"]).FirstOrDefault(o => Str(o, "oId") == id);

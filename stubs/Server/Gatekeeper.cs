@@ -111,7 +111,7 @@ namespace SamServer
         /// </summary>
         private static Reply Answer(Call call, string type, JsonObject answer)
         {
-            var task = Objects(call.User["tasks"]).FirstOrDefault(t => Str(t, "type") == type && Str(t, "id") == call["id"]);
+            var task = BaseData.AllTasks(call.User).FirstOrDefault(t => Str(t, "type") == type && Str(t, "id") == call["id"]);
             if (task == null)
             {
                 return Soft("taskNotFound");

@@ -3,7 +3,8 @@
 // execution page the app opens in its web view (/app2/TopicExecution/view/...). Topics, folders and
 // documents come from data/trainings.json, the user's instructions from the "training" entries of
 // the dashboard in data.json; executions, group confirmations and comments go to the state
-// ("trainingRuns", "groupConfirmations", "comments").
+// ("trainingRuns", "groupConfirmations", "comments"). A group confirmation that asks the participants
+// to confirm gives each of them a confirm task in the communication center.
 using System.Text;
 using System.Text.Json.Nodes;
 using static SamServer.Sam;
@@ -112,6 +113,8 @@ namespace SamServer
                 ["organizer"] = call["ugOrganizer"],
                 ["last"] = call["ugLast"],
                 ["info"] = call["ugInfo1"],
+                ["headline"] = Str(topic, "headline"),
+                ["affirm"] = call["tGroupAffirm"] == "true",
                 ["userIds"] = users.DeepClone(),
                 ["by"] = Login(call),
                 ["date"] = Now(),
@@ -119,6 +122,31 @@ namespace SamServer
             State.Changed();
             return Ok();
         }
+
+        /// <summary>
+        /// The confirm tasks of the user: one per group confirmation that names the user as a
+        /// participant and asks the participants to confirm, with what the instructor sent.
+        /// </summary>
+        public static IEnumerable<JsonObject> GroupConfirmTasks(JsonObject user) =>
+            State.Section("groupConfirmations")
+                .Where(c => Bool(c.Value, "affirm") && Strings(c.Value["userIds"]).Contains(Str(user, "id")))
+                .Select(c => new JsonObject
+                {
+                    ["id"] = 1000 + int.Parse(c.Key),
+                    ["type"] = "OPEN_GROUP_TRAINING_CONFIRM",
+                    ["title"] = Str(c.Value, "headline"),
+                    ["text"] = $"Confirm that you took part in the {Str(c.Value, "headline")}.",
+                    ["description"] = string.Empty,
+                    ["assigned"] = Str(c.Value, "date"),
+                    ["start"] = Str(c.Value, "last"),
+                    ["end"] = Str(c.Value, "last"),
+                    ["mandatory"] = false,
+                    ["assignee"] = Str(c.Value, "by"),
+                    ["instructor"] = Str(c.Value, "instructor"),
+                    ["organizer"] = Str(c.Value, "organizer"),
+                    ["utInfo"] = Str(c.Value, "info"),
+                    ["checkupId"] = 0,
+                });
 
         /// <summary>Stores the comments (a JSON array, one per element); the reply lists them with their new ids.</summary>
         private static Reply Comment(Call call)

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using quaveTix.Core;
 using quaveTix.Models.Training;
 using Xunit;
@@ -106,10 +107,26 @@ namespace quaveTix.Tests
             _app.Run("tap baseline_how_to_reg_white_24");
             _app.Run("tap Doe, Jane");
             _app.Run("tap ButtonPositive");
+            _app.Run("tap Organizer");
+            _app.WaitFor("#editor");
+            _app.Run("type editor HSE team, hall 3");
+            _app.Run("tap OK");
             _app.Run("tap ic_check_white_24dp");
             _app.WaitFor("Sent successfully.");
             _app.Run("answer Ok");
             _app.WaitFor("ModulePage");
+            _app.Logout();
+
+            // The participant's newest confirm task shows the organizer the server received; she confirms it.
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
+            _app.Run("tap ic_bell");
+            var row = Regex.Matches(_app.WaitFor("Confirm your participation", 30), @"\[(\d+)\] Confirm your participation").Last().Groups[1].Value;
+            _app.Run("tap " + row);
+            _app.WaitFor("HSE team, hall 3");
+            _app.Run("back");
+            _app.Run("tap " + row + "/ic_check_black");
+            _app.WaitFor("Done");
+            _app.Run("back");
             _app.Logout();
         }
     }
