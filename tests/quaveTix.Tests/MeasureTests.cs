@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using quaveTix.AndroidHost;
 using quaveTix.Core;
 using quaveTix.Models.Measures;
@@ -122,7 +123,9 @@ namespace quaveTix.Tests
             _app.Run("tap Measure overview");
             _app.WaitFor("MeasureStatisticsPage");
             _app.WaitFor("1 Declined");
-            _app.Run("tap 1 Declined");
+            _app.Run("tap 1 Done");
+            // Opening the Declined tile closes the Done tile: one tile shows its role buttons.
+            Assert.Equal(1, Regex.Matches(_app.Run("tap 1 Declined"), "#measureStatisticResponsible").Count);
             _app.Run("tap measureStatisticResponsible");
             _app.WaitFor("MeasureOverviewPage");
             _app.WaitFor("Repair the loading ramp lighting");

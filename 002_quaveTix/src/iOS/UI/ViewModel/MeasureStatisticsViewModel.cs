@@ -243,8 +243,6 @@ namespace quaveTix.iOS.UI.ViewModel
 
             if (statistic?.types != null)
             {
-                // Unlike the other tiles, this one leaves Items unset, so it has no reference back
-                // to the full tile list.
                 var measureStatistic = new MeasureStatisticItem
                 {
                     LabelHeader = statistic.number.ToString() + " " + LabelDeclined,
@@ -256,6 +254,7 @@ namespace quaveTix.iOS.UI.ViewModel
                     HeaderImageSource = "measure_declined",
                     Status = "DECLINED",
                     StatusLabel = LabelDeclined,
+                    Items = measureStatisticItems,
                     OnTapped = onStatisticTapped
                 };
 
