@@ -51,6 +51,8 @@ namespace quaveTix.Tests
         {
             var screen = OpenTasks();
             screen = _app.WaitFor("You have been offered a check-up", 30);
+            // The offer shows the day it was assigned ("2025-05-02 08:00:00").
+            Assert.Contains("05/02/2025", screen);
             _app.Run("tap " + RowOf(screen, "You have been offered a check-up") + "/ic_check_black");
             _app.WaitFor("Please tell us whether you have taken part.");
             _app.Run("tap ic_check_black");

@@ -453,9 +453,8 @@ namespace quaveTix.Models.CommunicationCenter
                 {
                     try
                     {
-                        // Unlike StartDate, the whole value goes to the parser, so any time suffix
-                        // reaches it unchanged.
-                        var parsed = DateFormatter.ParseStringToDateTime(assigned, "yyyy-MM-dd");
+                        // As in StartDate, only the date part before the first space is parsed.
+                        var parsed = DateFormatter.ParseStringToDateTime(assigned.Split(" ")[0], "yyyy-MM-dd");
                         return parsed.ToShortDateString();
                     }
                     catch (Exception e)
