@@ -37,11 +37,13 @@ namespace quaveTix.Tests
         {
             OpenTasks();
             var screen = _app.WaitFor("Confirm your participation", 30);
+            var open = Regex.Matches(screen, "Confirm your participation").Count;
             _app.Run("tap " + RowOf(screen, "Confirm your participation") + "/ic_check_black");
             _app.WaitFor("Done");
             _app.Run("tap ic_cached_black_24dp");
             screen = _app.WaitFor("ic_cached_black_24dp");
-            Assert.DoesNotContain("Confirm your participation", screen);
+            // The confirmed task leaves the list; a group confirmation sent for Jane may have added others.
+            Assert.Equal(open - 1, Regex.Matches(screen, "Confirm your participation").Count);
             _app.Run("back");
             _app.Logout();
         }
