@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using quaveTix.AndroidHost;
 using quaveTix.Core;
 using quaveTix.Models.Measures;
@@ -152,7 +153,12 @@ namespace quaveTix.Tests
             _app.WaitFor("Measure overview");
             _app.Run("tap Measure overview");
             _app.WaitFor("MeasureStatisticsPage");
-            _app.Run("tap " + _app.WaitFor(" Overdue").Split('\n').First(l => l.Contains(" Overdue")).Trim());
+            Func<string, string> tile = name => "tap " + _app.WaitFor(name).Split('
+').First(l => l.Contains(name)).Trim();
+            _app.Run(tile(" Done"));
+            // Opening the Declined tile closes the Done tile: one tile shows its role buttons.
+            Assert.Equal(1, Regex.Matches(_app.Run(tile(" Declined")), "#measureStatisticResponsible").Count);
+            _app.Run(tile(" Overdue"));
             _app.Run("tap measureStatisticControl");
             _app.WaitFor("MeasureOverviewPage");
             // 502's data say Open, but its target date has passed.
