@@ -153,8 +153,7 @@ namespace quaveTix.Tests
             _app.WaitFor("Measure overview");
             _app.Run("tap Measure overview");
             _app.WaitFor("MeasureStatisticsPage");
-            Func<string, string> tile = name => "tap " + _app.WaitFor(name).Split('
-').First(l => l.Contains(name)).Trim();
+            Func<string, string> tile = name => "tap " + _app.WaitFor(name).Split('\n').First(l => l.Contains(name)).Trim();
             _app.Run(tile(" Done"));
             // Opening the Declined tile closes the Done tile: one tile shows its role buttons.
             Assert.Equal(1, Regex.Matches(_app.Run(tile(" Declined")), "#measureStatisticResponsible").Count);
