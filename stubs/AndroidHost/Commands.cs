@@ -188,13 +188,20 @@ namespace quaveTix.AndroidHost
                         : argument.Split(new[] { ' ' }, 2);
                     return Type(page, split[0], split.Length > 1 ? split[1] : "");
                 case "enter":
-                    // The keyboard's Enter (Done, Search) key in the field typed into last.
-                    if (!(_typed is Entry typed) || page == null || !Screen.All(page).Contains(typed))
+                    // The keyboard's Enter (Done, Search) key in the field typed into last: the
+                    // keyboard closes, which takes the focus from the field, and the field completes.
+                    if (!(_typed is InputView typed) || page == null || !Screen.All(page).Contains(typed))
                         return "no field to enter";
-                    typed.SendCompleted();
+                    ((IElementController)typed).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                    (typed as Entry)?.SendCompleted();
+                    (typed as Editor)?.SendCompleted();
                     return null;
                 case "answer":
+                    if (!Dialogs.Open.Any())
+                        return "no dialog";
                     return Dialogs.Answer(argument) ? null : "no such button";
+                case "hold":
+                    return Hold(page, argument);
                 case "input":
                     var open = Dialogs.Open.LastOrDefault();
                     if (open == null)
@@ -353,10 +360,80 @@ namespace quaveTix.AndroidHost
             return null;
         }
 
+        /// <summary>
+        /// The elements of the page that can take a touch: what an open overlay lies over takes none.
+        /// An overlay (the app's views named "...Overlay..." or "...Selection...": a selection list,
+        /// the editor, a picker, the beacon search, a loading notice) covers what its grid, or a grid
+        /// around it, shows before it in the same cells.
+        /// </summary>
+        private static List<Element> Touchable(Page page)
+        {
+            var covered = new HashSet<Element>();
+            foreach (var overlay in Screen.All(page).Where(e => e is ContentView view && !view.InputTransparent &&
+                         (view.GetType().Name.Contains("Overlay") || view.GetType().Name.Contains("Selection"))))
+            {
+                for (var current = overlay; current != null && !(current is Page); current = current.Parent)
+                {
+                    if (current.Parent is Grid grid && current is View view)
+                        covered.UnionWith(grid.Children.TakeWhile(c => c != view).Where(c => c.IsVisible && Overlaps(c, view)));
+                }
+            }
+            return Screen.All(page).Where(e =>
+            {
+                for (var current = e; current != null; current = current.Parent)
+                    if (covered.Contains(current))
+                        return false;
+                return true;
+            }).ToList();
+        }
+
+        private static bool Overlaps(View a, View b) =>
+            Grid.GetRow(a) < Grid.GetRow(b) + Grid.GetRowSpan(b) && Grid.GetRow(b) < Grid.GetRow(a) + Grid.GetRowSpan(a) &&
+            Grid.GetColumn(a) < Grid.GetColumn(b) + Grid.GetColumnSpan(b) && Grid.GetColumn(b) < Grid.GetColumn(a) + Grid.GetColumnSpan(a);
+
+        /// <summary>
+        /// The element the key names among <paramref name="elements"/>; "Comment#1" is the second
+        /// one named Comment (counting from 0, as the list rows).
+        /// </summary>
+        private static Element Find(IEnumerable<Element> elements, string key, Func<Element, bool> kind)
+        {
+            var index = 0;
+            var hash = key.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(key.Substring(hash + 1), out var number))
+            {
+                index = number;
+                key = key.Substring(0, hash);
+            }
+            return elements.Where(e => kind(e) && Screen.Matches(e, key)).ElementAtOrDefault(index);
+        }
+
+        /// <summary>
+        /// A list row among <paramref name="elements"/>: "1" is row 1 of the first list, else the
+        /// row showing the text, in any list.
+        /// </summary>
+        private static (Element List, int Index) FindRow(IEnumerable<Element> elements, string key)
+        {
+            var lists = elements.Where(e => e is ListView || e is ItemsView).ToList();
+            if (int.TryParse(key, out var row))
+                return (lists.FirstOrDefault(), row);
+            foreach (var list in lists)
+            {
+                var index = Screen.Rows(list).ToList().FindIndex(r => r != null && r.Split(new[] { " | " }, StringSplitOptions.None)
+                    .Any(t => string.Equals(t.Trim(), key, StringComparison.OrdinalIgnoreCase)));
+                if (index >= 0)
+                    return (list, index);
+            }
+            return (null, -1);
+        }
+
         private static string Tap(Page page, string key)
         {
             if (page == null)
                 return "no page";
+            // An open alert or action sheet takes the touch: only its buttons can be tapped.
+            var dialog = Dialogs.Open.LastOrDefault();
+            if (dialog != null)
+                return dialog.Buttons.Contains(key, StringComparer.OrdinalIgnoreCase) && Dialogs.Answer(key) ? null : "a dialog is open: answer it first";
             var toolbarItem = page.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, key, StringComparison.OrdinalIgnoreCase) ||
                                                                      string.Equals(t.AutomationId, key, StringComparison.OrdinalIgnoreCase) ||
                                                                      string.Equals((t.IconImageSource as FileImageSource)?.File, key, StringComparison.OrdinalIgnoreCase));
@@ -365,18 +442,30 @@ namespace quaveTix.AndroidHost
                 ((IMenuItemController)toolbarItem).Activate();
                 return null;
             }
+            var top = Touchable(page);
+            var firstList = top.FirstOrDefault(e => e is ListView || e is ItemsView);
             var slash = key.IndexOf('/');
             if (slash > 0 && int.TryParse(key.Substring(0, slash), out var rowOfControl))
-                return TapRow(page, rowOfControl, key.Substring(slash + 1));
+                return TapRow(firstList, rowOfControl, key.Substring(slash + 1));
             if (int.TryParse(key, out var row))
-                return TapRow(page, row);
-            var element = Screen.All(page).FirstOrDefault(e => Screen.Matches(e, key));
+                return TapRow(firstList, row, null);
+            var element = Find(top, key, e => true);
             if (element == null && key.StartsWith("switch ", StringComparison.OrdinalIgnoreCase))
             {
                 // "switch <text>": a switch without a name, by the text beside it in its row.
                 var text = key.Substring(7).Trim();
-                element = Screen.All(page).OfType<Switch>().FirstOrDefault(s => s.Parent is Layout<View> row &&
+                element = top.OfType<Switch>().FirstOrDefault(s => s.Parent is Layout<View> row &&
                     row.Children.Any(c => c is Label && Screen.Matches(c, text)));
+            }
+            // A segment of a segmented control, by its text.
+            var segments = element == null ? top.OfType<SegmentedControl.FormsPlugin.Abstractions.SegmentedControl>()
+                .FirstOrDefault(s => s.Children.Any(o => string.Equals(o.Text, key, StringComparison.OrdinalIgnoreCase))) : null;
+            if (segments != null)
+            {
+                if (!Screen.IsEnabled(segments))
+                    return "disabled: " + key;
+                segments.SelectedSegment = segments.Children.ToList().FindIndex(o => string.Equals(o.Text, key, StringComparison.OrdinalIgnoreCase));
+                return null;
             }
             if (element == null && key == "menu" && Application.Current?.MainPage is FlyoutPage flyout)
             {
@@ -387,16 +476,36 @@ namespace quaveTix.AndroidHost
             if (element == null)
             {
                 // A list row, by one of its texts, in any list on screen.
-                foreach (var list in Screen.All(page).Where(e => e is ListView || e is ItemsView).ToList())
-                {
-                    var index = Screen.Rows(list).ToList().FindIndex(r => r != null && r.Split(new[] { " | " }, StringSplitOptions.None)
-                        .Any(t => string.Equals(t.Trim(), key, StringComparison.OrdinalIgnoreCase)));
-                    if (index >= 0)
-                        return TapRow(list, index, key);
-                }
-                return "nothing to tap: " + key;
+                var (list, index) = FindRow(top, key);
+                return list == null ? "nothing to tap: " + key : TapRow(list, index, key);
             }
-            return TapElement(element) ? null : "not tappable: " + key;
+            return TapElement(element) ? null : (Screen.IsEnabled(element) ? "not tappable: " : "disabled: ") + key;
+        }
+
+        /// <summary>
+        /// A long press on a list row ("hold 1", "hold <text>"): its context actions open as an
+        /// action sheet, as Android shows them, and `answer` picks one.
+        /// </summary>
+        private static string Hold(Page page, string key)
+        {
+            if (page == null)
+                return "no page";
+            if (Dialogs.Open.Any())
+                return "a dialog is open: answer it first";
+            var (list, index) = FindRow(Touchable(page), key);
+            var rows = list == null ? new List<(object Item, Element Content)>() : Screen.RowViews(list).ToList();
+            if (index < 0 || index >= rows.Count)
+                return "no row: " + key;
+            var actions = (rows[index].Content as Cell)?.ContextActions.ToList() ?? new List<MenuItem>();
+            if (actions.Count == 0)
+                return "no context actions: " + key;
+            Dialogs.Show(new Dialog
+            {
+                Title = Screen.Rows(list).ElementAt(index),
+                Buttons = actions.Select(a => a.Text).Concat(new[] { "cancel" }).ToList(),
+                OnAnswer = button => (actions.FirstOrDefault(a => a.Text == button) as IMenuItemController)?.Activate()
+            });
+            return null;
         }
 
         /// <summary>
@@ -407,6 +516,10 @@ namespace quaveTix.AndroidHost
         {
             for (var current = element; current != null && current != bound; current = current.Parent)
             {
+                // A disabled control takes no tap.
+                if ((current is Button || current is Switch || current is CheckBox ||
+                     current is View catcher && catcher.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) && !Screen.IsEnabled(current))
+                    return false;
                 switch (current)
                 {
                     case Button button:
@@ -434,24 +547,17 @@ namespace quaveTix.AndroidHost
         }
 
         /// <summary>
-        /// A tap on row <paramref name="index"/> of the first list on the page ("tap 1"), or on a
-        /// control inside that row ("tap 1/ic_check").
-        /// </summary>
-        private static string TapRow(Page page, int index, string key = null)
-        {
-            var list = Screen.All(page).FirstOrDefault(e => e is ListView || e is ItemsView);
-            return list == null ? "no list" : TapRow(list, index, key);
-        }
-
-        /// <summary>
-        /// A tap on a list row, as on a device: the finger lands on the row's element the key names
-        /// (a text, name or image), else on the row's first text. The nearest element from there up
+        /// A tap on a list row ("tap 1", "tap 1/ic_check" a control in it), as on a device: the
+        /// finger lands on the row's element the key names (a text, name or image), else on the
+        /// row's first text. The nearest element from there up
         /// to the row that catches taps (its tap gesture, a button) gets the tap; when none does,
         /// the list takes it: a ListView raises ItemTapped and selects the item, a CollectionView
         /// selects it.
         /// </summary>
         private static string TapRow(Element list, int index, string key)
         {
+            if (list == null)
+                return "no list";
             var rows = Screen.RowViews(list).ToList();
             if (index < 0 || index >= rows.Count)
                 return "no row " + index;
@@ -480,10 +586,30 @@ namespace quaveTix.AndroidHost
         /// <summary>The field typed into last, which has the keyboard.</summary>
         private static Element _typed;
 
+        private static bool IsField(Element element) =>
+            element is InputView || element is SearchBar || element is DatePicker || element is TimePicker;
+
+        /// <summary>
+        /// A field by its name or placeholder, else the field beside a label (type "Target date" ...),
+        /// among what can take a touch. A date is typed as yyyy-MM-dd, a time as HH:mm.
+        /// </summary>
         private static string Type(Page page, string key, string text)
         {
-            var element = Screen.All(page).FirstOrDefault(e => (e is InputView || e is SearchBar) && Screen.Matches(e, key));
+            if (page == null)
+                return "no page";
+            if (Dialogs.Open.Any())
+                return "a dialog is open: answer it first";
+            var top = Touchable(page);
+            var element = Find(top, key, IsField) ??
+                          (Find(top, key, e => e is Label)?.Parent is Element row ? Screen.All(row).FirstOrDefault(IsField) : null);
+            if (element != null && !Screen.IsEnabled(element))
+                return "disabled: " + key;
+            if (element is InputView input && input.IsReadOnly)
+                return "read-only: " + key;
             _typed = element;
+            // The field takes the focus, as a touch on it opens the keyboard or the picker.
+            if (element != null)
+                ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             switch (element)
             {
                 case Entry entry:
@@ -495,6 +621,18 @@ namespace quaveTix.AndroidHost
                 case SearchBar search:
                     search.Text = text;
                     search.OnSearchButtonPressed();
+                    return null;
+                case DatePicker date:
+                    if (!DateTime.TryParseExact(text, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var day))
+                        return "a date is typed as yyyy-MM-dd";
+                    date.Date = day;
+                    ((IElementController)date).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                    return null;
+                case TimePicker time:
+                    if (!TimeSpan.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, out var clock))
+                        return "a time is typed as HH:mm";
+                    time.Time = clock;
+                    ((IElementController)time).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
                     return null;
                 default:
                     return "no field: " + key;

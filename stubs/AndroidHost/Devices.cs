@@ -241,11 +241,15 @@ namespace quaveTix.AndroidHost
         private static readonly List<IBeaconObserver> _observers = new List<IBeaconObserver>();
         private static readonly List<SamBeacon> _nearby = new List<SamBeacon>();
         private static bool _tracking = true;
+        private static bool _searching;
 
+        /// <summary>A beacon comes near; a search that runs reports it, as a device's ranging does.</summary>
         public static void Add(SamBeacon beacon)
         {
             lock (_nearby)
                 _nearby.Add(beacon);
+            if (_searching)
+                Report();
         }
 
         public void Attach(IBeaconObserver observer)
@@ -257,7 +261,10 @@ namespace quaveTix.AndroidHost
         public void Detach(IBeaconObserver observer)
         {
             lock (_observers)
+            {
                 _observers.Remove(observer);
+                _searching = _observers.Count > 0;
+            }
         }
 
         public void FoundBeacons(IList<SamBeacon> scannedBeacons)
@@ -280,15 +287,19 @@ namespace quaveTix.AndroidHost
 
         public void GetAvailableBeacons()
         {
+            _searching = true;
+            Report();
+        }
+
+        private static void Report()
+        {
             List<SamBeacon> found;
             lock (_nearby)
                 found = new List<SamBeacon>(_nearby);
             if (!_tracking)
                 return;
-            if (found.Count > 0)
-                FoundBeacons(found);
-            else
-                NoBeaconsFound();
+            foreach (var observer in Observers())
+                observer.UpdateBeaconScanResult(found.Count > 0, found.Count > 0 ? found : null);
         }
 
         public void ResumeTracking() => _tracking = true;

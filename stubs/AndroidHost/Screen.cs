@@ -128,7 +128,24 @@ namespace quaveTix.AndroidHost
             }
         }
 
+        /// <summary>A control takes touches and text only when it and every view around it are enabled.</summary>
+        public static bool IsEnabled(Element element)
+        {
+            for (var current = element; current != null; current = current.Parent)
+                if (current is VisualElement visual && !visual.IsEnabled)
+                    return false;
+            return true;
+        }
+
         private static string Describe(Element element)
+        {
+            var line = Control(element);
+            if (line == null || element is Label)
+                return line;
+            return line + (!IsEnabled(element) ? " (disabled)" : element is InputView input && input.IsReadOnly ? " (read-only)" : "");
+        }
+
+        private static string Control(Element element)
         {
             switch (element)
             {
@@ -151,7 +168,10 @@ namespace quaveTix.AndroidHost
                 case Picker picker:
                     return "[picker" + Name(element) + "] " + picker.SelectedItem;
                 case DatePicker date:
-                    return "[date" + Name(element) + "] " + date.Date.ToString("yyyy-MM-dd");
+                    // The app's date field without a date shows "...".
+                    return "[date" + Name(element) + "] " + (date is quaveTix.UI.Views.CustomViews.NullableDatePicker nullable && nullable.NullDate == null ? "..." : date.Date.ToString("yyyy-MM-dd"));
+                case SegmentedControl.FormsPlugin.Abstractions.SegmentedControl segments:
+                    return "[segments" + Name(element) + "] " + string.Join("  ", segments.Children.Select((o, i) => (i == segments.SelectedSegment ? "[x] " : "[ ] ") + o.Text));
                 case TimePicker time:
                     return "[time" + Name(element) + "] " + time.Time;
                 case ActivityIndicator busy:

@@ -111,13 +111,22 @@ namespace quaveTix.Tests
                 Run("answer " + Dialogs.Open.Last().Buttons.First());
         }
 
-        /// <summary>Answers every open dialog with its first button, then logs out from the menu.</summary>
+        /// <summary>
+        /// Answers every open dialog with its first button, then logs out from the menu. A dialog
+        /// that opens on the way (a late new-tasks notice) takes the taps, so it is answered too.
+        /// </summary>
         public void Logout()
         {
-            while (Dialogs.Open.Any())
-                Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
-            Run("tap menu");
-            Run("tap Log out");
+            string screen;
+            do
+            {
+                while (Dialogs.Open.Any())
+                    Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
+                if (!Host.Show().Contains("== MainMenu"))
+                    Run("tap menu");
+                screen = Run("tap Log out");
+            }
+            while (screen.Contains("a dialog is open"));
             Run("answer " + Dialogs.Open.Last().Buttons.First());
             WaitFor("LoginMethodSelectionPage");
         }

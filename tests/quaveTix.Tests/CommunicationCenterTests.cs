@@ -25,8 +25,7 @@ namespace quaveTix.Tests
         private string OpenTasks()
         {
             _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Jane Doe", 40);
-            _app.Run("wait 4");
+            _app.WaitFor("New tasks are available.", 40);
             _app.Run("answer OK");
             _app.Run("tap ic_bell");
             return _app.WaitFor("CommunicationCenterTaskOverviewPage", 30);
@@ -89,10 +88,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J31_UserWithoutGatekeeperRightHasNoVisitorEntry()
         {
-            _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Jane Doe", 40);
-            _app.Run("wait 4");
-            _app.Run("answer OK");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             var screen = _app.Run("tap ic_view_module_white_24dp");
             Assert.Contains("OverlayMenuClose", screen);
             Assert.DoesNotContain("gatekeeper_attendees", screen);

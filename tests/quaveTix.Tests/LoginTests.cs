@@ -49,8 +49,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J03_LoginByQrCodeUsesTheTokenItHolds()
         {
-            _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Jane Doe");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             var token = new UserManager().GetUser().Token;
             _app.Logout();
 

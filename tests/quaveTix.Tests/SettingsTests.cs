@@ -24,25 +24,41 @@ namespace quaveTix.Tests
             _app.Run("tap " + row);
         }
 
+        /// <summary>
+        /// J44: the date sort waits for the entry limit; with one entry per kind, latest first, the
+        /// dashboard's chronological view shows the latest of each kind, and the settings are read back.
+        /// </summary>
         [Fact]
-        public void J44_SettingsAreKeptAndReadBackWhenTheyAreOpenedAgain()
+        public void J44_EntryLimitAndDateSortShapeTheChronologicalDashboard()
         {
             OpenFromMenu("Settings");
             var screen = _app.WaitFor("Send crash reports");
             Assert.Contains("Change password", screen); // jdoe has urUsrChPass
+            Assert.Contains("disabled: ", _app.Run("tap switch By date (Descending)"));
+            _app.Run("tap switch Limit the number of entries");
+            _app.Run("type Count 1");
+            _app.Run("enter");
             _app.Run("tap switch By date (Descending)");
             _app.Run("tap switch Send crash reports");
-            Assert.True(DashboardSettingsManager.Get().DashboardDateSortDescending);
             Assert.True(DeviceInfoManager.GetDeviceInfo().azureEnabled);
             _app.Run("back");
             _app.WaitFor("ModulePage");
+            _app.Run("tap By date");
+            screen = _app.WaitFor("[x] By date");
+            var rows = screen.Split('\n').Where(l => l.Trim().StartsWith("[") && l.Contains("] ") && char.IsDigit(l.Trim()[1])).ToList();
+            Assert.Equal(3, rows.Count);
+            Assert.Contains("Workplace satisfaction 2025", rows[0]);
+            Assert.Contains("Fire safety instruction", rows[1]);
+            Assert.Contains("Mark the escape route in the warehouse", rows[2]);
             _app.Run("tap menu");
             _app.Run("tap Settings");
             screen = _app.WaitFor("Send crash reports");
             var lines = screen.Split('\n').Select(l => l.Trim()).ToList();
+            Assert.Equal("[entry] 1", lines[lines.IndexOf("Count") + 1]);
             Assert.Equal("[switch] on", lines[lines.IndexOf("By date (Descending)") + 1]);
             Assert.Equal("[switch] on", lines[lines.IndexOf("Send crash reports") + 1]);
             _app.Run("tap switch By date (Descending)");
+            _app.Run("tap switch Limit the number of entries");
             _app.Run("tap switch Send crash reports");
             Assert.False(DashboardSettingsManager.Get().DashboardDateSortDescending);
             _app.Logout();

@@ -48,8 +48,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J12_LogoutReturnsToTheLoginMethodsAndForgetsTheUser()
         {
-            _app.Login("jdoe", "Welcome1!");
-            _app.WaitFor("Jane Doe");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
             _app.Logout();
             Assert.Null(new quaveTix.Core.UserManager().GetUser());
         }

@@ -52,7 +52,10 @@ namespace quaveTix.Tests
             _app.Run("web finish");
             _app.WaitFor("CommentPage");
             _app.Run("type EditorSubjectXaml Ladder");
-            _app.Run("type EditorCommentXaml The ladder pictures are outdated.");
+            // On Android the comment is typed in its own editor, which the keyboard's Done closes.
+            _app.Run("tap Comment");
+            _app.Run("type EditorCommentOverlay The ladder pictures are outdated.");
+            _app.Run("enter");
             _app.Run("tap Submit");
             _app.WaitFor("Do you want to send your comment?");
             _app.Run("answer Send");
@@ -103,7 +106,7 @@ namespace quaveTix.Tests
             _app.Run("answer Select training");
             // The form shows the instructor's organisation as its path below the top of the tree.
             _app.WaitFor("quaveTix Demo GmbH/Administration");
-            _app.Run("tap baseline_how_to_reg_white_24");
+            // The participant picker opens with the form, over its bottom bar.
             _app.Run("tap Doe, Jane");
             _app.Run("tap ButtonPositive");
             _app.Run("tap ic_check_white_24dp");
