@@ -50,8 +50,8 @@ namespace quaveTix.Tests
             _app.WaitFor("ID: 0");
         }
 
-        /// <summary>From the dashboard: quick start, create measure, a title, save.</summary>
-        private void CreateMeasure(string title)
+        /// <summary>From the dashboard: quick start, create measure, a title (and a target date), save.</summary>
+        private void CreateMeasure(string title, string targetDate = null)
         {
             OpenNewMeasure();
             _app.Run("tap Title *");
@@ -59,6 +59,8 @@ namespace quaveTix.Tests
             _app.Run("type editor " + title);
             _app.Run("tap OK");
             _app.WaitFor(title);
+            if (targetDate != null)
+                _app.Run("type \"Target date *\" " + targetDate);
             _app.Run("tap ic_check_white_24dp");
         }
 
@@ -71,13 +73,15 @@ namespace quaveTix.Tests
         public void J14_CreateMeasureFromQuickStartUploadsIt()
         {
             var title = "Secure the loose handrail " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var target = DateTime.Today.AddDays(10).ToString("yyyy-MM-dd");
             LoginJaneDoe();
-            CreateMeasure(title);
+            CreateMeasure(title, target);
             _app.WaitFor("Upload successful.");
             _app.Run("answer OK");
             _app.WaitFor("ModulePage");
 
-            Assert.Single(ServerMeasureIds(title));
+            var id = Assert.Single(ServerMeasureIds(title));
+            Assert.StartsWith(target, MeasureManager.Instance.GetById(int.Parse(id)).GetAwaiter().GetResult().dateTarget);
             Logout();
         }
 

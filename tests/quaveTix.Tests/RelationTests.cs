@@ -82,8 +82,9 @@ namespace quaveTix.Tests
         {
             OpenSysConfig("ModuleSystemSubIBeacons");
             _app.WaitFor("[1] Id: 12 | Not linked");
-            _app.Run("beacon B9407F30-F5F8-466E-AFF9-25556B57FE6D 100 1");
             _app.Run("tap ic_search");
+            // The beacon comes near while the search runs.
+            _app.Run("beacon B9407F30-F5F8-466E-AFF9-25556B57FE6D 100 1");
             _app.WaitFor("Building A | Unknown manufacturer | 1 m | UUID | B9407F30-F5F8-466E-AFF9-25556B57FE6D | Major | 100 | Minor | 1");
             _app.Run("back");
             _app.Run("back");

@@ -65,11 +65,13 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
+        /// <summary>J22 from the dashboard: a training row's context action opens the comment page.</summary>
         [Fact]
-        public void J22_CommentWithoutTextIsNotSent()
+        public void J22_CommentFromTheDashboardWithoutTextIsNotSent()
         {
-            StartTraining("Working at heights");
-            _app.Run("web finish");
+            _app.LoginToDashboard("jdoe", "Welcome1!", "Working at heights");
+            _app.Run("hold Working at heights");
+            _app.Run("answer Comment");
             _app.WaitFor("CommentPage");
             _app.Run("type EditorSubjectXaml Ladder");
             _app.Run("tap Submit");
