@@ -243,6 +243,9 @@ namespace quaveTix.AndroidHost
                 case "link":
                     if (!Uri.TryCreate(argument, UriKind.Absolute, out var uri))
                         return "link <uri>";
+                    // The Android start hands on only a link of the logged-in user's system.
+                    if (!quaveTix.Manager.ExternalAppStartManager.IsLinkValid(uri))
+                        return "link refused: not a link of the logged-in user's system";
                     (Application.Current as SAM)?.HandleStartFromUri(uri);
                     return null;
                 default:

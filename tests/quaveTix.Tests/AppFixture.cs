@@ -85,10 +85,10 @@ namespace quaveTix.Tests
         }
 
         /// <summary>From the login method page: the manual login with URL, user and password.</summary>
-        public string Login(string user, string password)
+        public string Login(string user, string password, string url = null)
         {
             Run("tap uiTestLoginFrameManualLogin");
-            Run("type uiTestUrlEntry " + ServerUrl);
+            Run("type uiTestUrlEntry " + (url ?? ServerUrl));
             Run("tap uiTestCheckUrlBtn");
             WaitFor("uiTestUserNameEntry");
             Run("type uiTestUserNameEntry " + user);

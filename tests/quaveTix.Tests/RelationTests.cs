@@ -104,10 +104,18 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
+        /// <summary>
+        /// J42: the app accepts a link only to the logged-in user's portal host, so the user logs in
+        /// under that name (the hosts file of .ci/run points it to the server stand-in).
+        /// </summary>
         [Fact]
-        public void J42_DeepLinkOpensTheMeasure()
+        public void J42_DeepLinkToTheUsersPortalOpensTheMeasureAndAnotherHostIsRefused()
         {
-            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
+            _app.Login("jdoe", "Welcome1!", "http://demo.sam-portal.example");
+            _app.WaitFor("New tasks are available.", 40);
+            _app.Run("answer OK");
+            Assert.Contains("link refused", _app.Run("link https://other.sam-portal.example/#measure/501"));
+            Assert.Empty(Dialogs.Open);
             _app.Run("link https://demo.sam-portal.example/#measure/501");
             _app.WaitFor("Do you want to open the measure?");
             _app.Run("answer Ok");
