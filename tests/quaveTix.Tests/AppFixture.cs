@@ -85,10 +85,10 @@ namespace quaveTix.Tests
         }
 
         /// <summary>From the login method page: the manual login with URL, user and password.</summary>
-        public string Login(string user, string password)
+        public string Login(string user, string password, string url = null)
         {
             Run("tap uiTestLoginFrameManualLogin");
-            Run("type uiTestUrlEntry " + ServerUrl);
+            Run("type uiTestUrlEntry " + (url ?? ServerUrl));
             Run("tap uiTestCheckUrlBtn");
             WaitFor("uiTestUserNameEntry");
             Run("type uiTestUserNameEntry " + user);
@@ -111,13 +111,22 @@ namespace quaveTix.Tests
                 Run("answer " + Dialogs.Open.Last().Buttons.First());
         }
 
-        /// <summary>Answers every open dialog with its first button, then logs out from the menu.</summary>
+        /// <summary>
+        /// Answers every open dialog with its first button, then logs out from the menu. A dialog
+        /// that opens on the way (a late new-tasks notice) takes the taps, so it is answered too.
+        /// </summary>
         public void Logout()
         {
-            while (Dialogs.Open.Any())
-                Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
-            Run("tap menu");
-            Run("tap Log out");
+            string screen;
+            do
+            {
+                while (Dialogs.Open.Any())
+                    Run("answer " + Dialogs.Open.Last().Buttons.FirstOrDefault());
+                if (!Host.Show().Contains("== MainMenu"))
+                    Run("tap menu");
+                screen = Run("tap Log out");
+            }
+            while (screen.Contains("a dialog is open"));
             Run("answer " + Dialogs.Open.Last().Buttons.First());
             WaitFor("LoginMethodSelectionPage");
         }

@@ -51,8 +51,11 @@ namespace quaveTix.Tests
             _app.WaitFor("ID: 0");
         }
 
-        /// <summary>From the dashboard: quick start, create measure, a title, a responsible person ("Last, First"), save.</summary>
-        private void CreateMeasure(string title, string responsible = null)
+        /// <summary>
+        /// From the dashboard: quick start, create measure, a title, a responsible person ("Last, First")
+        /// and a target date, save.
+        /// </summary>
+        private void CreateMeasure(string title, string responsible = null, string targetDate = null)
         {
             OpenNewMeasure();
             _app.Run("tap Title *");
@@ -68,6 +71,8 @@ namespace quaveTix.Tests
                 _app.WaitFor("[0] " + responsible);
                 _app.Run("tap " + responsible);
             }
+            if (targetDate != null)
+                _app.Run("type \"Target date *\" " + targetDate);
             _app.Run("tap ic_check_white_24dp");
         }
 
@@ -104,11 +109,14 @@ namespace quaveTix.Tests
         public void J13_MeasureCreatedForAnotherUserIsOnHisDashboardUntilDone()
         {
             var title = "Secure the loose handrail " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var target = DateTime.Today.AddDays(10).ToString("yyyy-MM-dd");
             LoginJaneDoe();
-            CreateMeasure(title, "Admin, Alex");
+            CreateMeasure(title, "Admin, Alex", target);
             _app.WaitFor("Upload successful.");
             _app.Run("answer OK");
             _app.WaitFor("ModulePage");
+            var id = Assert.Single(ServerMeasureIds(title));
+            Assert.StartsWith(target, MeasureManager.Instance.GetById(int.Parse(id)).GetAwaiter().GetResult().dateTarget);
             Logout();
 
             _app.LoginToDashboard("admin", "Admin#2025", title);

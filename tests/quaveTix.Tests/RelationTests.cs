@@ -82,8 +82,9 @@ namespace quaveTix.Tests
         {
             OpenSysConfig("ModuleSystemSubIBeacons");
             _app.WaitFor("[1] Id: 12 | Not linked");
-            _app.Run("beacon B9407F30-F5F8-466E-AFF9-25556B57FE6D 100 1");
             _app.Run("tap ic_search");
+            // The beacon comes near while the search runs.
+            _app.Run("beacon B9407F30-F5F8-466E-AFF9-25556B57FE6D 100 1");
             _app.WaitFor("Building A | Unknown manufacturer | 1 m | UUID | B9407F30-F5F8-466E-AFF9-25556B57FE6D | Major | 100 | Minor | 1");
             _app.Run("back");
             _app.Run("back");
@@ -103,10 +104,18 @@ namespace quaveTix.Tests
             _app.Logout();
         }
 
+        /// <summary>
+        /// J42: the app accepts a link only to the logged-in user's portal host, so the user logs in
+        /// under that name (the hosts file of .ci/run points it to the server stand-in).
+        /// </summary>
         [Fact]
-        public void J42_DeepLinkOpensTheMeasure()
+        public void J42_DeepLinkToTheUsersPortalOpensTheMeasureAndAnotherHostIsRefused()
         {
-            _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
+            _app.Login("jdoe", "Welcome1!", "http://demo.sam-portal.example");
+            _app.WaitFor("New tasks are available.", 40);
+            _app.Run("answer OK");
+            Assert.Contains("link refused", _app.Run("link https://other.sam-portal.example/#measure/501"));
+            Assert.Empty(Dialogs.Open);
             _app.Run("link https://demo.sam-portal.example/#measure/501");
             _app.WaitFor("Do you want to open the measure?");
             _app.Run("answer Ok");
