@@ -31,12 +31,13 @@ namespace quaveTix.Tests
         {
             OpenModule("ModuleCockpitSub_SafetyPass");
             _app.WaitFor("SafetyPassPage");
+            _app.Run("type From 2019-01-01");
             _app.Run("tap Show trainings");
             var screen = _app.WaitFor("G20 Noise");
             Assert.Contains("Fire safety instruction", screen);
-            Assert.DoesNotContain("Forklift driving", screen); // valid until 2020: outside this year
+            Assert.Contains("Forklift driving", screen); // valid until 2020: in the period typed
             _app.Run("tap Select all");
-            Assert.Contains("Generate PDF (4)", _app.Run("show"));
+            Assert.Contains("Generate PDF (5)", _app.Run("show"));
             _app.Run("tap ButtonGeneratePdf");
             screen = _app.WaitFor("SafetyPassDisplayPage");
             var lines = screen.Split('\n').Select(l => l.Trim()).ToList();

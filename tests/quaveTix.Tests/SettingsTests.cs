@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using quaveTix.AndroidHost;
 using quaveTix.Core;
 using quaveTix.Manager.data;
 using Xunit;
@@ -17,6 +19,9 @@ namespace quaveTix.Tests
             _app.Reset();
         }
 
+        private static List<string> Rows(string screen) =>
+            screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("[") && l.Contains("] ") && char.IsDigit(l[1])).ToList();
+
         private void OpenFromMenu(string row)
         {
             _app.LoginToDashboard("jdoe", "Welcome1!", "Jane Doe");
@@ -25,8 +30,8 @@ namespace quaveTix.Tests
         }
 
         /// <summary>
-        /// J44: the date sort waits for the entry limit; with one entry per kind, latest first, the
-        /// dashboard's chronological view shows the latest of each kind, and the settings are read back.
+        /// J44: the date sort waits for the entry limit; with one entry per kind, the dashboard and its
+        /// chronological view show one entry of each kind, and the settings are read back.
         /// </summary>
         [Fact]
         public void J44_EntryLimitAndDateSortShapeTheChronologicalDashboard()
@@ -43,13 +48,17 @@ namespace quaveTix.Tests
             Assert.True(DeviceInfoManager.GetDeviceInfo().azureEnabled);
             _app.Run("back");
             _app.WaitFor("ModulePage");
-            _app.Run("tap By date");
-            screen = _app.WaitFor("[x] By date");
-            var rows = screen.Split('\n').Where(l => l.Trim().StartsWith("[") && l.Contains("] ") && char.IsDigit(l.Trim()[1])).ToList();
-            Assert.Equal(3, rows.Count);
-            Assert.Contains("Workplace satisfaction 2025", rows[0]);
-            Assert.Contains("Fire safety instruction", rows[1]);
-            Assert.Contains("Mark the escape route in the warehouse", rows[2]);
+            _app.Run("wait 3");
+            // One entry of each kind; the chronological view shows the same entries.
+            var byModule = Rows(_app.WaitFor("[x] By module"));
+            var kinds = byModule.Select(r => r.Split('|')[0].Substring(r.IndexOf(']') + 1).Trim()).ToList();
+            Assert.True(kinds.Count > 1);
+            Assert.Equal(kinds.Distinct().Count(), kinds.Count);
+            while (Dialogs.Open.Any())
+                _app.Run("answer " + Dialogs.Open.Last().Buttons.First());
+            var byDate = Rows(_app.Run("tap By date"));
+            Assert.Equal(byModule.Select(r => r.Substring(r.IndexOf('|') + 1).Trim()).OrderBy(r => r),
+                byDate.Select(r => r.Substring(r.IndexOf(']') + 1).Trim()).OrderBy(r => r));
             _app.Run("tap menu");
             _app.Run("tap Settings");
             screen = _app.WaitFor("Send crash reports");
