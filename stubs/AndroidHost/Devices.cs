@@ -241,15 +241,15 @@ namespace quaveTix.AndroidHost
         private static readonly List<IBeaconObserver> _observers = new List<IBeaconObserver>();
         private static readonly List<SamBeacon> _nearby = new List<SamBeacon>();
         private static bool _tracking = true;
-        private static bool _searching;
+        /// <summary>The locator whose search runs, until its last observer leaves.</summary>
+        private static HostBeaconLocator _searching;
 
         /// <summary>A beacon comes near; a search that runs reports it, as a device's ranging does.</summary>
         public static void Add(SamBeacon beacon)
         {
             lock (_nearby)
                 _nearby.Add(beacon);
-            if (_searching)
-                Report();
+            _searching?.Report();
         }
 
         public void Attach(IBeaconObserver observer)
@@ -263,7 +263,8 @@ namespace quaveTix.AndroidHost
             lock (_observers)
             {
                 _observers.Remove(observer);
-                _searching = _observers.Count > 0;
+                if (_observers.Count == 0)
+                    _searching = null;
             }
         }
 
@@ -287,19 +288,21 @@ namespace quaveTix.AndroidHost
 
         public void GetAvailableBeacons()
         {
-            _searching = true;
+            _searching = this;
             Report();
         }
 
-        private static void Report()
+        private void Report()
         {
             List<SamBeacon> found;
             lock (_nearby)
                 found = new List<SamBeacon>(_nearby);
             if (!_tracking)
                 return;
-            foreach (var observer in Observers())
-                observer.UpdateBeaconScanResult(found.Count > 0, found.Count > 0 ? found : null);
+            if (found.Count > 0)
+                FoundBeacons(found);
+            else
+                NoBeaconsFound();
         }
 
         public void ResumeTracking() => _tracking = true;
