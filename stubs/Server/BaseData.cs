@@ -46,15 +46,14 @@ namespace SamServer
                 row["ptaEffective"] = Str(p, "ptaEffective") is { Length: > 0 } date ? date : DataDate;
                 row["idHash"] = Hash($"{Str(p, "pId")}|{Str(p, "pName")}|{row["ptaEffective"]}");
                 row["HasChild"] = places.Any(c => Str(c, "pParentId") == Str(p, "pId"));
-                row["FullPath"] = PlacePath(Str(p, "pId"));
+                row["FullPath"] = PlacePath(byId, Str(p, "pId"));
                 return (JsonNode)row;
             })));
         }
 
         /// <summary>The names of the place and the places above it, from the top down, joined by "/".</summary>
-        internal static string PlacePath(string id)
+        private static string PlacePath(Dictionary<string, JsonObject> byId, string id)
         {
-            var byId = Objects(Data["places"]).ToDictionary(p => Str(p, "pId"));
             var names = new List<string>();
             for (var p = byId.GetValueOrDefault(id); p != null && names.Count <= byId.Count; p = byId.GetValueOrDefault(Str(p, "pParentId")))
             {
@@ -153,6 +152,8 @@ namespace SamServer
         {
             var limit = int.TryParse(call["limit"], out var n) ? n : 0;
             var uid = Str(call.User, "id");
+            var places = Objects(Data["places"]).ToDictionary(p => Str(p, "pId"));
+            var objects = Inspections.AllObjects().ToDictionary(o => Str(o, "oid"));
             var entries = Measures.All().Where(m => Measures.RolesOf(m, call.User).Any() && Str(m, "status") is not ("DONE" or "DECLINED"))
                 .Select(m => ToDo("measure", Str(m, "id"), Str(m, "title"), Str(m, "desc"), Str(m, "dateTarget"), Copy(m)))
                 .Concat(Surveys.UserAssignments(call).Where(s => Str(s, "status") != "done")
@@ -166,7 +167,7 @@ namespace SamServer
                         ["status"] = string.CompareOrdinal(Str(i, "plannedDate"), Date(DateTime.Today)) <= 0 ? 1 : 0,
                         ["typeName"] = Str(i, "typeName"),
                         ["result"] = Str(i, "result"),
-                        ["placeName"] = PlacePath(Str(Inspections.AllObjects().FirstOrDefault(o => Str(o, "oid") == Str(i, "inventoryId")), "placeId")),
+                        ["placeName"] = PlacePath(places, Str(objects.GetValueOrDefault(Str(i, "inventoryId")), "placeId")),
                     })))
                 .OrderByDescending(e => Str(e, "date"));
             var chosen = limit > 0 ? entries.GroupBy(e => Str(e, "type")).SelectMany(g => g.Take(limit)) : entries;
