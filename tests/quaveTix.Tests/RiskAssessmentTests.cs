@@ -37,6 +37,17 @@ namespace quaveTix.Tests
             return _app.WaitFor(shown);
         }
 
+        /// <summary>As admin, at the Workshop: the activity Grinding metal parts, its hazards, the hazard named.</summary>
+        private void OpenHazard(string hazard)
+        {
+            OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");
+            _app.Run("tap Grinding metal parts");
+            _app.WaitFor("btnHazard");
+            _app.Run("tap btnHazard");
+            _app.WaitFor(hazard);
+            _app.Run("tap " + hazard);
+        }
+
         private static RRiskAssessmentNode Node(string id) =>
             DBManager.GetInstance().All<RRiskAssessmentNode>().AsEnumerable().First(n => n.id == id);
 
@@ -74,12 +85,7 @@ namespace quaveTix.Tests
         [Fact]
         public void J27_ServerKeepsDescriptionsAndRefusesReadOnlyNodesAndCellsOutsideTheMatrix()
         {
-            OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");
-            _app.Run("tap Grinding metal parts");
-            _app.WaitFor("btnHazard");
-            _app.Run("tap btnHazard");
-            _app.WaitFor("Noise");
-            _app.Run("tap Noise");
+            OpenHazard("Noise");
             _app.WaitFor("ID: 120");
             _app.Run("tap Description");
             _app.WaitFor("#editor");
@@ -107,12 +113,7 @@ namespace quaveTix.Tests
         public void J27_MeasureCreatedForAHazardIsListedUnderIt()
         {
             var title = "Install a spark guard " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
-            OpenAtWorkshop("risk_assessment_edit_risk_assessment", "Grinding metal parts");
-            _app.Run("tap Grinding metal parts");
-            _app.WaitFor("btnHazard");
-            _app.Run("tap btnHazard");
-            _app.WaitFor("Flying sparks and particles");
-            _app.Run("tap Flying sparks and particles");
+            OpenHazard("Flying sparks and particles");
             _app.WaitFor("#actions");
             _app.Run("tap actions");
             _app.WaitFor("Provide safety goggles");
