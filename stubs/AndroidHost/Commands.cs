@@ -555,7 +555,7 @@ namespace quaveTix.AndroidHost
         /// row's first text. The nearest element from there up
         /// to the row that catches taps (its tap gesture, a button) gets the tap; when none does,
         /// the list takes it: a ListView raises ItemTapped and selects the item, a CollectionView
-        /// selects it.
+        /// selects it. A disabled row takes no tap.
         /// </summary>
         private static string TapRow(Element list, int index, string key)
         {
@@ -573,6 +573,8 @@ namespace quaveTix.AndroidHost
                 return "nothing to tap: " + key;
             if (TapElement(touched, list))
                 return null;
+            if (!Screen.IsEnabled(touched ?? list))
+                return "disabled: " + (key ?? index.ToString());
             switch (list)
             {
                 case ListView listView:

@@ -50,6 +50,8 @@ namespace quaveTix.AndroidHost
         {
             Register();
             Dialogs.SubscribePageDialogs();
+            // A page shown while the user waits appears then, as the Android platform sends it.
+            HostPlatform.MainLoop.Idle = Commands.UpdateLifecycle;
             HostPlatform.MainLoop.InvokeAsync(() =>
             {
                 App = new SAM();

@@ -35,6 +35,12 @@ namespace quaveTix.AndroidHost
 
         public bool IsMainThread => Thread.CurrentThread == _thread;
 
+        /// <summary>
+        /// Runs on the main thread each time its queue runs empty, as the platform's own work does
+        /// between the app's (the pages shown meanwhile appear then, whatever the user is doing).
+        /// </summary>
+        public Action Idle { get; set; }
+
         public void Post(Action action)
         {
             Interlocked.Increment(ref _busy);
@@ -87,6 +93,8 @@ namespace quaveTix.AndroidHost
                 try
                 {
                     action();
+                    if (_queue.Count == 0)
+                        Idle?.Invoke();
                 }
                 catch (Exception e)
                 {

@@ -128,11 +128,14 @@ namespace quaveTix.AndroidHost
             }
         }
 
-        /// <summary>A control takes touches and text only when it and every view around it are enabled.</summary>
+        /// <summary>
+        /// A control takes touches and text only when it and every view around it are enabled. A
+        /// disabled RefreshView only turns pull-to-refresh off; what it holds still takes touches.
+        /// </summary>
         public static bool IsEnabled(Element element)
         {
             for (var current = element; current != null; current = current.Parent)
-                if (current is VisualElement visual && !visual.IsEnabled)
+                if (current is VisualElement visual && !visual.IsEnabled && !(current is RefreshView))
                     return false;
             return true;
         }

@@ -17,6 +17,13 @@ namespace quaveTix.Tests
     {
         public static string ServerUrl => Environment.GetEnvironmentVariable("QUAVETIX_SERVER") ?? "http://127.0.0.1";
 
+        /// <summary>
+        /// What the server stand-in stored: state.json in its QUAVETIX_SERVER_DATA (.ci/run exports
+        /// it), else in stubs/Server/.state.
+        /// </summary>
+        public static Newtonsoft.Json.Linq.JObject ServerState() => Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(
+            Environment.GetEnvironmentVariable("QUAVETIX_SERVER_DATA") ?? Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Server/.state"), "state.json")));
+
         public AppFixture()
         {
             var data = Path.Combine(Path.GetTempPath(), "quaveTix-tests-" + Guid.NewGuid().ToString("N"));

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using quaveTix.Manager.data.SafetyPass;
 using Xunit;
@@ -36,16 +39,49 @@ namespace quaveTix.Tests
             var screen = _app.WaitFor("G20 Noise");
             Assert.Contains("Fire safety instruction", screen);
             Assert.Contains("Forklift driving", screen); // valid until 2020: in the period typed
-            _app.Run("tap Select all");
-            Assert.Contains("Generate PDF (5)", _app.Run("show"));
+            _app.Run("tap Fire safety instruction");
+            _app.Run("tap G20 Noise");
+            Assert.Contains("Generate PDF (2)", _app.Run("show"));
             _app.Run("tap ButtonGeneratePdf");
             screen = _app.WaitFor("SafetyPassDisplayPage");
             var lines = screen.Split('\n').Select(l => l.Trim()).ToList();
             var file = lines[lines.IndexOf("File") + 1];
             Assert.Equal("Doe, Jane", lines[lines.IndexOf("Name") + 1]);
             Assert.Equal("1", lines[lines.IndexOf("Pages") + 1]);
-            Assert.StartsWith("%PDF", File.ReadAllText(file));
+            var text = PdfText(file);
+            Assert.Contains("Fire safety instruction", text);
+            Assert.Contains("G20 Noise", text);
+            Assert.DoesNotContain("Working at heights", text);
+            Assert.DoesNotContain("Forklift driving", text);
             _app.Logout();
+        }
+
+        /// <summary>
+        /// The texts a PDF shows: its compressed streams opened, and the glyphs of each shown text
+        /// turned into characters through the font's ToUnicode map (single glyphs and ranges).
+        /// </summary>
+        private static string PdfText(string file)
+        {
+            var pdf = File.ReadAllBytes(file);
+            var latin = System.Text.Encoding.Latin1.GetString(pdf);
+            var streams = Regex.Matches(latin, @"/Length (\d+)[^>]*>>\s*stream\r?\n").Select(m =>
+            {
+                using var zlib = new ZLibStream(new MemoryStream(pdf, m.Index + m.Length, int.Parse(m.Groups[1].Value)), CompressionMode.Decompress);
+                using var reader = new StreamReader(zlib, System.Text.Encoding.Latin1);
+                try { return reader.ReadToEnd(); } catch (InvalidDataException) { return ""; }
+            }).ToList();
+            int Hex(string value) => Convert.ToInt32(value, 16);
+            var glyphs = new Dictionary<int, char>();
+            foreach (var map in streams.Where(s => s.Contains("begincmap")))
+            {
+                foreach (Match single in Regex.Matches(map, @"^<(\w+)> <(\w+)>$", RegexOptions.Multiline))
+                    glyphs[Hex(single.Groups[1].Value)] = (char)Hex(single.Groups[2].Value);
+                foreach (Match range in Regex.Matches(map, @"^<(\w+)> <(\w+)> <(\w+)>$", RegexOptions.Multiline))
+                    for (var glyph = Hex(range.Groups[1].Value); glyph <= Hex(range.Groups[2].Value); glyph++)
+                        glyphs[glyph] = (char)(Hex(range.Groups[3].Value) + glyph - Hex(range.Groups[1].Value));
+            }
+            return string.Join("\n", streams.SelectMany(s => Regex.Matches(s, @"<(\w+)> Tj").Select(m => m.Groups[1].Value))
+                .Select(hex => new string(Enumerable.Range(0, hex.Length / 4).Select(i => glyphs.GetValueOrDefault(Hex(hex.Substring(i * 4, 4)), '?')).ToArray())));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using quaveTix.Core;
@@ -86,7 +87,7 @@ namespace quaveTix.Tests
         }
 
         [Fact]
-        public void J20_OptionalTopicsAreFoundByFolderAndSearchAndShowTheirType()
+        public void J20_OptionalTopicsAreFoundByFolderAndSearchAndStartedFromTheirRow()
         {
             _app.LoginToDashboard("jdoe", "Welcome1!", "Mark the escape route in the warehouse");
             _app.Run("tap ic_view_module_white_24dp");
@@ -94,9 +95,29 @@ namespace quaveTix.Tests
             _app.WaitFor("Safety basics");
             _app.Run("tap Safety basics");
             Assert.Contains("First aid refresher | ID: | 21 | Type: | Training", _app.WaitFor("First aid refresher"));
+            var started = DateTime.Now.AddSeconds(-1);
+            _app.Run("tap First aid refresher");
+            _app.WaitFor("Do you want to start the training?");
+            _app.Run("answer Ok");
+            _app.WaitFor("InstructionExecutionPageV2");
+            _app.Run("web load");
+            _app.Run("web finish");
+            _app.WaitFor("CommentPage");
+            _app.Run("tap Don't submit");
+            _app.WaitFor("Your comment will be discarded.");
+            _app.Run("answer Ok");
+            _app.WaitFor("OptionalTrainingOverviewPage");
+            var run = AppFixture.ServerState()["trainingRuns"]["jdoe/t21"];
+            Assert.Equal("done", (string)run["status"]);
+            Assert.True(DateTime.Parse((string)run["date"]) >= started); // this run, not one before
+
             _app.Run("type _customSearchBarEntry emergency");
             _app.Run("enter");
             Assert.Contains("Emergency plan | ID: | 22 | Type: | Document", _app.WaitFor("Emergency plan"));
+            _app.Run("tap Emergency plan");
+            _app.WaitFor("Do you want to open the document?");
+            _app.Run("answer Ok");
+            _app.WaitFor("InstructionOpenDocument");
             _app.Run("back");
             _app.Logout();
         }
