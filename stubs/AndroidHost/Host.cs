@@ -57,7 +57,6 @@ namespace quaveTix.AndroidHost
                 App = new SAM();
                 HostNavigation.Attach(App);
                 App.SendStart();
-                Commands.UpdateLifecycle();
                 return Task.CompletedTask;
             }).Wait();
             HostPlatform.MainLoop.WaitIdle();
@@ -78,7 +77,6 @@ namespace quaveTix.AndroidHost
                 App = new SAM();
                 HostNavigation.Attach(App);
                 App.SendStart();
-                Commands.UpdateLifecycle();
                 return Task.CompletedTask;
             }).Wait();
             HostPlatform.MainLoop.WaitIdle();
@@ -93,12 +91,6 @@ namespace quaveTix.AndroidHost
         {
             string message = null;
             HostPlatform.MainLoop.InvokeAsync(async () => message = await Commands.Run(line)).Wait();
-            HostPlatform.MainLoop.WaitIdle();
-            HostPlatform.MainLoop.InvokeAsync(() =>
-            {
-                Commands.UpdateLifecycle();
-                return Task.CompletedTask;
-            }).Wait();
             HostPlatform.MainLoop.WaitIdle();
             return (message == null ? "" : "! " + message + "\n") + Show();
         }
