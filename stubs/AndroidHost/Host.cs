@@ -57,6 +57,7 @@ namespace quaveTix.AndroidHost
                 App = new SAM();
                 HostNavigation.Attach(App);
                 App.SendStart();
+                Commands.UpdateLifecycle();
                 return Task.CompletedTask;
             }).Wait();
             HostPlatform.MainLoop.WaitIdle();
@@ -77,6 +78,7 @@ namespace quaveTix.AndroidHost
                 App = new SAM();
                 HostNavigation.Attach(App);
                 App.SendStart();
+                Commands.UpdateLifecycle();
                 return Task.CompletedTask;
             }).Wait();
             HostPlatform.MainLoop.WaitIdle();
@@ -91,6 +93,12 @@ namespace quaveTix.AndroidHost
         {
             string message = null;
             HostPlatform.MainLoop.InvokeAsync(async () => message = await Commands.Run(line)).Wait();
+            HostPlatform.MainLoop.WaitIdle();
+            HostPlatform.MainLoop.InvokeAsync(() =>
+            {
+                Commands.UpdateLifecycle();
+                return Task.CompletedTask;
+            }).Wait();
             HostPlatform.MainLoop.WaitIdle();
             return (message == null ? "" : "! " + message + "\n") + Show();
         }
