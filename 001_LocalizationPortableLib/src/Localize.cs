@@ -36,7 +36,7 @@ namespace LocalizationPortableLib
         {
             var resourceManager = new ResourceManager("LocalizationPortableLib.Properties.AppResources", typeof(Localize).GetTypeInfo().Assembly);
 
-            if(DependencyService.Get<ILocalize>().ShouldCheckLanguageChanged())
+            if(DependencyService.Get<ILocalize>()?.ShouldCheckLanguageChanged() == true)
             {
                 var newCulture = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
 
