@@ -102,7 +102,15 @@ namespace quaveTix.Core
 
             Thread thread = new Thread(delegate ()
             {
-                var deviceInfo = DBManager.GetInstance().All<RDeviceInfo>().LastOrDefault();
+                RDeviceInfo deviceInfo = null;
+                try
+                {
+                    deviceInfo = DBManager.GetInstance()?.All<RDeviceInfo>().LastOrDefault();
+                }
+                catch (Exception e)
+                {
+                    Logger.WriteLine(e.Message);
+                }
                 if (deviceInfo != null)
                 {
                     // Keys and values are parallel lists: the trust flag for a host sits at the
@@ -139,6 +147,10 @@ namespace quaveTix.Core
             Thread thread = new Thread(delegate ()
             {
                 Realms.Realm realm = DBManager.GetInstance();
+                if (realm == null)
+                {
+                    return;
+                }
                 RDeviceInfo deviceInfo = realm.All<RDeviceInfo>().LastOrDefault();
                 if (deviceInfo == null)
                 {
@@ -184,6 +196,10 @@ namespace quaveTix.Core
             Thread thread = new Thread(delegate ()
             {
                 Realms.Realm realm = DBManager.GetInstance();
+                if (realm == null)
+                {
+                    return;
+                }
                 RDeviceInfo deviceInfo = realm.All<RDeviceInfo>().LastOrDefault();
                 if (deviceInfo != null)
                 { 
@@ -219,6 +235,10 @@ namespace quaveTix.Core
             Thread thread = new Thread(delegate ()
             {
                 Realms.Realm realm = DBManager.GetInstance();
+                if (realm == null)
+                {
+                    return;
+                }
                 RDeviceInfo deviceInfo = realm.All<RDeviceInfo>().LastOrDefault();
                 bool isNotInitialized;
                 if (deviceInfo == null)
