@@ -478,7 +478,7 @@ namespace quaveTix.Core
                     if (valid)
                     {
                         await navigation.PushModalAsync(
-                            new InstructionExecutionPageV2(url, instruction.tType.Equals("document"),
+                            new InstructionExecutionPageV2(url, instruction.tType == "document",
                                 false, instruction.utTid, instruction.utRevisiondate));
                     }
                     else
