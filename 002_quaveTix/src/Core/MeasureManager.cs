@@ -366,7 +366,8 @@ namespace quaveTix.Core
                 {
                     // Convert.ToInt32 throws on non-numeric text; that case is treated as not
                     // found.
-                    measure = realm.All<RMeasureDetail>().FirstOrDefault(arg => arg.id == Convert.ToInt32(measureObjectId));
+                    var measureId = Convert.ToInt32(measureObjectId);
+                    measure = realm.All<RMeasureDetail>().FirstOrDefault(arg => arg.id == measureId);
                 }
                 catch (Exception e)
                 {

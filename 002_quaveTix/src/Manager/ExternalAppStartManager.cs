@@ -232,9 +232,10 @@ namespace quaveTix.Manager {
 			await NavigationManager.PopAllPagesFromStack(navigationPage);
 			try {
 				//get optional instruction from DB and create an RInstruction
+				var utTid = Convert.ToInt32(optionalInstructionId);
 				var optionalInstruction = DBManager.GetInstance()
 						.All<RInstructionOptional>()
-						.FirstOrDefault(i => i.utTid == Convert.ToInt32(optionalInstructionId));
+						.FirstOrDefault(i => i.utTid == utTid);
 				if(optionalInstruction != null) {
 					var previewInstr = optionalInstruction.ToInstruction();
 					InstructionManager.Instance.HandleOptionalTrainingStart(navigationPage.Navigation, previewInstr);
