@@ -80,7 +80,8 @@ namespace quaveTix.Core
                 modelCode = modelCode,
                 pxWidth = pxWidth,
                 pxHeight = pxHeight,
-                azureEnabled = azureEnabled
+                azureEnabled = azureEnabled,
+                CurrentLng = CurrentLng
             };
 
             // Getter-only lists cannot be assigned, so items are appended one by one. Both lists
