@@ -196,8 +196,8 @@ namespace quaveTix.Core
                 double result = 0.0;
                 // A comma is turned into a dot, so "3,5" reads as 3.5. "1,000.5" becomes "1.000.5"
                 // and throws. Blank or null input also throws, since the empty string does not
-                // parse. Either way the catch is reached, and ResultValue, the validity flag and
-                // the error message keep their earlier values.
+                // parse. Either way the catch is reached. ResultValue keeps its earlier value,
+                // and the result is marked invalid.
                 result = Convert.ToDouble(ResultMinMax?.Replace(",", ".") ?? string.Empty,
                     CultureInfo.CreateSpecificCulture("en-US"));
 
@@ -230,6 +230,9 @@ namespace quaveTix.Core
             catch(Exception ex)
 			{
                 Logger.WriteLine(ex.Message);
+                IsMinMaxResultValid = false;
+                ResultErrorMessage = string.IsNullOrWhiteSpace(ResultMinMax) ? null : LabelValueOutOfRange;
+                OnResultChanged?.Invoke(false);
 			}
         }
 
@@ -266,6 +269,11 @@ namespace quaveTix.Core
             if (!string.IsNullOrWhiteSpace(ResultValue))
                 return;
 
+            var realm = DBManager.GetInstance();
+            Transaction transaction = null;
+            if (!realm.IsInTransaction)
+                transaction = realm.BeginWrite();
+
             if (IsMinMaxType)
             {
                 ResultMinMax = "0";
@@ -273,6 +281,12 @@ namespace quaveTix.Core
             else if (IsYesNoType)
             {
                 ResultYesNo = false;
+            }
+
+            if (transaction != null)
+            {
+                transaction.Commit();
+                transaction.Dispose();
             }
         }
 
