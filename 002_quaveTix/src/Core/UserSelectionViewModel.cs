@@ -402,7 +402,7 @@ namespace quaveTix.Core
 
         public string LabelInternalEmployees => Localize.GetString("common_label_internal_employees");
         public string LabelRoles => Localize.GetString("common_label_roles");
-        public string LabelExternalEmployees => Localize.GetString("common_label_internal_employees");
+        public string LabelExternalEmployees => Localize.GetString("common_label_external_employees");
         public string LabelType => Localize.GetString("common_label_type");
     }
 }
