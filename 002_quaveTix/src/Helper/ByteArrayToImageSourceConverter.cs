@@ -24,9 +24,9 @@ namespace quaveTix.Helper
                     var ms = new MemoryStream(imageAsBytes);
                     if (ms != null)
                     {
-                        // The stream factory hands back this one MemoryStream and does not create
-                        // a new stream for each call.
-                        imgSource = ImageSource.FromStream(() => ms);
+                        // The stream factory creates a new MemoryStream over the bytes for each
+                        // call.
+                        imgSource = ImageSource.FromStream(() => new MemoryStream(imageAsBytes));
                     }
                 }
                 catch (InvalidCastException)
