@@ -99,7 +99,7 @@ namespace quaveTix.Helper
             {
                 return DateTime.ParseExact(date, pattern, Locale.CurrentCulture);
             }
-            catch (FormatException ex)
+            catch (FormatException ex) when (!pattern.Equals(PATTERN_PTA_EFFECTIVE))
             {
                 Logger.WriteLine(ex.Message);
                 return new DateTime();
@@ -110,15 +110,22 @@ namespace quaveTix.Helper
                 Console.WriteLine("DateFormatter " + string.Format("could not parse {0} with pattern {1}", date, pattern));
                 if (date.Length == pattern.Length && pattern.Equals(PATTERN_PTA_EFFECTIVE))
                 {
-                    // manual parse
-                    int year = Convert.ToInt32(date.Substring(0, 4));
-                    int month = Convert.ToInt32(date.Substring(5, 2));
-                    int day = Convert.ToInt32(date.Substring(8, 2));
-                    int hour = Convert.ToInt32(date.Substring(11, 2));
-                    int minute = Convert.ToInt32(date.Substring(14, 2));
-                    int second = Convert.ToInt32(date.Substring(17, 2));
+                    try
+                    {
+                        // manual parse
+                        int year = Convert.ToInt32(date.Substring(0, 4));
+                        int month = Convert.ToInt32(date.Substring(5, 2));
+                        int day = Convert.ToInt32(date.Substring(8, 2));
+                        int hour = Convert.ToInt32(date.Substring(11, 2));
+                        int minute = Convert.ToInt32(date.Substring(14, 2));
+                        int second = Convert.ToInt32(date.Substring(17, 2));
 
-                    return new DateTime(year, month, day, hour, minute, second, DateTimeKind.Utc);
+                        return new DateTime(year, month, day, hour, minute, second, DateTimeKind.Utc);
+                    }
+                    catch (Exception manualEx)
+                    {
+                        Console.WriteLine("DateFormatter " + manualEx);
+                    }
                 }
                 return new DateTime();
             }
