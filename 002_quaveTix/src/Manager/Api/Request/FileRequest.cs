@@ -78,18 +78,18 @@ namespace quaveTix.Manager.Api.Request
                     var samResponse = JsonConvert.DeserializeObject<SamResponse>(response.Content,
                         new JsonSerializerSettings
                         {
-                            Error = delegate
+                            Error = (sender, args) =>
                             {
                                 SentryService.Log(new Exception("no file received"), Sentry.SentryLevel.Error,
                                     apiIdent);
-                                // SetResult throws if the source is already completed; this relies
-                                // on the handler completing it only once.
-                                tcs.SetResult("No file received");
+                                args.ErrorContext.Handled = true;
+                                // The handler may run more than once, so only the first call sets the result.
+                                tcs.TrySetResult("No file received");
                             }
                         });
                     if (samResponse != null)
                     {
-                        tcs.SetResult(samResponse.Message);
+                        tcs.TrySetResult(samResponse.Message);
                     }
                     else
                     {
