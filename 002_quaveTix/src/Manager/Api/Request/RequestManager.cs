@@ -423,7 +423,10 @@ namespace quaveTix.Manager.Api.Request
 
             if (restResponse != null)
             {
-                restResponse.ResponseStatus = ResponseStatus.Error;
+                if (restResponse.ResponseStatus == ResponseStatus.Completed)
+                {
+                    restResponse.ResponseStatus = ResponseStatus.Error;
+                }
 
                 switch (restResponse.ResponseStatus)
                 {
@@ -666,12 +669,12 @@ namespace quaveTix.Manager.Api.Request
                         }
                     });
 
-                    // A null result, for example from an empty body, or an unsuccessful result
-                    // returns res. That holds the parser error, or the defaults if there was no
-                    // error.
+                    // A null result, for example from an empty body, returns res, which holds the
+                    // parser error or the defaults. An unsuccessful parsed result is returned as is
+                    // unless a parser error was recorded on res.
                     if (samResponse == null || !samResponse.Success)
                     {
-                        return res;
+                        return samResponse != null && string.IsNullOrEmpty(res.Message) ? samResponse : res;
                     }
                 }
                 catch (ArgumentNullException e)
@@ -848,12 +851,13 @@ namespace quaveTix.Manager.Api.Request
 
             if (response.IsSuccessful)
             {
-                // Query and port are left out, so only scheme, host and path are compared. A
+                // Query is left out, so only scheme, host, port and path are compared. A
                 // redirect to another host or path ends in an exception below.
                 var responseUriBuilder = new UriBuilder
                 {
                     Scheme = response.ResponseUri.Scheme,
                     Host = response.ResponseUri.Host,
+                    Port = response.ResponseUri.Port,
                     Path = response.ResponseUri.AbsolutePath
                 };
 
@@ -879,12 +883,13 @@ namespace quaveTix.Manager.Api.Request
                         throw new Exception(result.Message);
                     }
 
-                    // Only scheme and host of the final response URI are passed on as the server
-                    // address.
+                    // Only scheme, host and port of the final response URI are passed on as the
+                    // server address.
                     var noPathUriBuilder = new UriBuilder
                     {
                         Scheme = responseUriBuilder.Scheme,
-                        Host = responseUriBuilder.Host
+                        Host = responseUriBuilder.Host,
+                        Port = responseUriBuilder.Port
                     };
 
                     handled = result != null && result.HandleLogin(noPathUriBuilder.Uri);
