@@ -60,7 +60,7 @@ namespace quaveTix.Manager.Api.Response.DownloadStrategy
 						data.IsLinked = !string.IsNullOrWhiteSpace(data.HasActiveRelation) && data.HasActiveRelation.Equals("1");
                         // Update mode lets a beacon with an existing primary key overwrite the
                         // stored one.
-                        realm.Add(data, true);
+                        tempRealm.Add(data, true);
                     }
                 });
                 WriteFinished?.Invoke(new SamResponse
