@@ -38,6 +38,7 @@ namespace quaveTix.Manager.Api.Response.DownloadStrategy
         public override async Task SaveRealmData<TX>()
         {
             var realm = DBManager.GetInstance();
+            var saved = false;
             
             await realm.WriteAsync(tempRealm =>
             {
@@ -103,7 +104,7 @@ namespace quaveTix.Manager.Api.Response.DownloadStrategy
                                 {
                                     AttachmentManager.Instance.UpdateRelatedObjectIds(detailsObject.attachments, detailsObject.ObjectId, nameof(RMeasureDetail), true);
                                 }
-                                realm.Add(detailsObject);
+                                tempRealm.Add(detailsObject);
                                 break;
                             }
                             case "survey":
@@ -115,7 +116,7 @@ namespace quaveTix.Manager.Api.Response.DownloadStrategy
                                     break;
                                 }
                                 detailsObjectIdFromData = detailsObject.ObjectId;
-                                realm.Add(detailsObject);
+                                tempRealm.Add(detailsObject);
                                 break;
                             }
                         }
@@ -133,11 +134,8 @@ namespace quaveTix.Manager.Api.Response.DownloadStrategy
                             tempRealm.Add(data, true);
                         }
                     }
-                    // Raised inside the write callback, before the transaction is committed.
-                    WriteFinished?.Invoke(new SamResponse
-                    {
-                        Success = true,
-                    });
+                    // Success is raised only after the transaction has committed.
+                    saved = true;
                 }
                 catch (RealmInvalidTransactionException ex)
                 {
@@ -164,6 +162,13 @@ namespace quaveTix.Manager.Api.Response.DownloadStrategy
                     });
                 }
             });
+            if (saved)
+            {
+                WriteFinished?.Invoke(new SamResponse
+                {
+                    Success = true,
+                });
+            }
         }
     }
 }
