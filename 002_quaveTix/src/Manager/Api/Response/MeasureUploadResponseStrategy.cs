@@ -65,7 +65,7 @@ namespace quaveTix.Manager.Api.Response
                             }
                         }
                     }
-                    realm.Add(measure);
+                    tempRealm.Add(measure);
                 });
                 // The caller receives the new measure's ObjectId so it can follow the record that
                 // replaced the draft.
