@@ -49,7 +49,7 @@ namespace quaveTix.Manager.Api.Response
                 {
                     foreach (RSurveyAdhocRoot entry in dataList)
                     {
-                        realm.Add(entry);
+                        tempRealm.Add(entry);
                     }
                 });
                 WriteFinished?.Invoke(new SamResponse { Success = true });
