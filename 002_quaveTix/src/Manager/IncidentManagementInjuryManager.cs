@@ -53,9 +53,8 @@ namespace quaveTix.Manager
             InjuryTypeGroup injuryTypeGroup = this.injuries.FirstOrDefault(g => g.BodyPart.id == bodyPart.id);
             if (injuryTypeGroup == null)
             {
-                // No group is created for an empty list. The group is created when the list is
-                // non-empty, even if no items in it are selected.
-                if (!injuries.Any())
+                // No group is created when no item in the list is selected.
+                if (!injuries.Any(i => i.IsSelected))
                 {
                     return;
                 }
@@ -75,12 +74,15 @@ namespace quaveTix.Manager
                 return;
             }
 
-            // The group is replaced with clones of all the passed items, whether selected or not.
+            // The group is replaced with clones of the selected passed items.
             // The source items are then deselected so the picker starts empty next time.
             injuryTypeGroup.Clear();
             foreach (InjuryTypeItem injuryType in injuries)
             {
-                injuryTypeGroup.Add((InjuryTypeItem)injuryType.Clone());
+                if (injuryType.IsSelected)
+                {
+                    injuryTypeGroup.Add((InjuryTypeItem)injuryType.Clone());
+                }
                 injuryType.IsSelected = false;
             }
         }
