@@ -509,7 +509,8 @@ namespace quaveTix
                     // dropped.
                     var cancellationTokenSource = new CancellationTokenSource(30000);
                     var cancellationToken = cancellationTokenSource.Token;
-                    cancellationToken.Register(() => ModulePage.PageLoadedTaskCompletionSource?.TrySetCanceled());
+                    var pageLoadedTaskCompletionSource = ModulePage.PageLoadedTaskCompletionSource;
+                    cancellationToken.Register(() => pageLoadedTaskCompletionSource.TrySetCanceled());
                     await ModulePage.PageLoadedTaskCompletionSource.Task;
                 }
 

@@ -47,7 +47,8 @@ namespace quaveTix.Manager.UI
                     var ct = cts.Token;
 
                     // cancel the task if the token is canceled
-                    ct.Register(() => ModulePage.PageLoadedTaskCompletionSource?.TrySetCanceled());
+                    var pageLoadedTaskCompletionSource = ModulePage.PageLoadedTaskCompletionSource;
+                    ct.Register(() => pageLoadedTaskCompletionSource.TrySetCanceled());
 
                     // wait for result
                     await ModulePage.PageLoadedTaskCompletionSource.Task;
