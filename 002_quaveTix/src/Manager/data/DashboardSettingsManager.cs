@@ -29,20 +29,24 @@ namespace quaveTix.Manager.data
                 DefaultDashboardView = DEFAULT_DISPLAY_MODE_MODULE_SORT,
                 DashboardItemCount = MAX_DASHBOARD_ITEM_COUNT,
             };
-            // The insert runs on a new thread with its own Realm, so the caller gets an object
-            // that is not yet managed and the record may not be stored right away.
-            new Thread(() => {
+            // The insert runs on a new thread with its own Realm; the caller waits for it and
+            // gets the stored record from its own Realm.
+            var thread = new Thread(() => {
                 Realm realm = DBManager.GetInstance();
                 realm.Write(() => {
                     realm.Add(settings, update: false);
                 });
-            }).Start();
-            return settings;
+            });
+            thread.Start();
+            thread.Join();
+            var callerRealm = DBManager.GetInstance();
+            callerRealm.Refresh();
+            return callerRealm.All<RDashboardSettings>().First();
         }
 
         /// <summary>
-        /// Calls made before the background insert commits each create another settings record with
-        /// a new id.
+        /// First calls made at the same time from different threads may each create a settings record
+        /// with a new id.
         /// </summary>
         public static RDashboardSettings Get()
         {
@@ -58,7 +62,7 @@ namespace quaveTix.Manager.data
         {
             var settings = Get();
             // Writes on the calling thread's Realm, so settings must be an object managed by that
-            // Realm; a freshly created one is not yet.
+            // Realm, as Get returns.
             DBManager.GetInstance().Write(() => {
                 settings.LongDashboardDescriptionText = longText;
             });
