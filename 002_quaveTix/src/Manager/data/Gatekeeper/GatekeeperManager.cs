@@ -70,7 +70,7 @@ namespace quaveTix.Manager.data.Gatekeeper
                         new KeyValuePair<string, string>("action", REQUEST_GET_ORGANISATIONS)
                     };
 
-                    // An exception is only logged and the response keeps its prior success state.
+                    // An exception is logged and reported as a failed response.
                     response = await RequestFactory
                         .Create(RequestType.Default)
                         .Download<RGatekeeperOrganisation>(API_CONFIGURATION_IDENTIFIER, parameters);
@@ -78,6 +78,8 @@ namespace quaveTix.Manager.data.Gatekeeper
                 catch (Exception ex)
                 {
                     Logger.WriteLine(ex.Message);
+                    response.Success = false;
+                    response.Message = ex.Message;
                 }
             }
 
