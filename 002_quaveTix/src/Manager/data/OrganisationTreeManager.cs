@@ -120,9 +120,8 @@ namespace quaveTix.Manager.data
                 var parent = GetOrganisation(organisation.oParentId);
                 if (parent != null)
                 {
-                    // The loop assumes every chain reaches ROOT_ID; an ancestor missing from the
-                    // cache makes parent null and this throws.
-                    while (!parent.oId.Equals(ROOT_ID))
+                    // The loop stops at ROOT_ID or at the first ancestor missing from the cache.
+                    while (parent != null && !parent.oId.Equals(ROOT_ID))
                     {
                         fullPath = parent.oName + "/" + fullPath;
                         parent = GetOrganisation(parent.oParentId);
@@ -213,10 +212,12 @@ namespace quaveTix.Manager.data
                 && organisation.path[0] != rootElementId)
                     orgsAtRoot.Add(organisation);
             }
-            // Min throws when no descendant has a path of two or more entries.
+            // With no descendant having a path of two or more entries, the default value is used
+            // and the list below stays empty.
             var lowestIdAtSecondPath
                 = orgsAtRoot.Where(subElement => subElement.path != null && subElement.path.Count >= 2)
                 .Select(subElement => subElement.path[1])
+                .DefaultIfEmpty()
                 .Min();
             var returnList
                 = orgsAtRoot.Where(element => element.path != null && element.path.Count >= 2 && element.path[1] == lowestIdAtSecondPath)
@@ -242,7 +243,7 @@ namespace quaveTix.Manager.data
                     {
                         // A non-numeric id becomes -1, which is never in a path, so the icon is
                         // hidden.
-                        var subOrgsVisible = organisation.path
+                        var subOrgsVisible = organisation.path != null && organisation.path
                             .Contains(Int32.TryParse(rootOrg.oId, out int tempOrgId) ? tempOrgId : -1);
                         realm.Write(() =>
                         {
