@@ -284,8 +284,8 @@ namespace quaveTix.Manager.data.RiskAssessment
                 return await SaveDescription(nodeId, description, false);
             }
             SamResponse response = new SamResponse();
-            // Checks download permission, not IsUploadPermitted as the single saves do.
-            if (await IsDownloadPermitted())
+            // Checks upload permission, as the single saves do.
+            if (await IsUploadPermitted(false))
             {
                 List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>()
                 {
@@ -306,10 +306,11 @@ namespace quaveTix.Manager.data.RiskAssessment
                     var node = DBManager.GetInstance()
                                         .All<RRiskAssessmentNode>()
                                         .FirstOrDefault(n => n.id == nodeId.ToString());
-                    // Reports "added_to_queue" and success, but no queue item is created in this
-                    // branch.
+                    // Queues the rating and the description as two single-field saves.
                     if (node != null)
                     {
+                        QueueManager.AddItem(node, REQUEST_SAVE_RISK_RATING, API_IDENTIFIER);
+                        QueueManager.AddItem(node, REQUEST_SAVE_DESCRIPTION, API_IDENTIFIER);
                         response.Message = Localize.GetString("added_to_queue");
                         response.Success = true;
                     }
