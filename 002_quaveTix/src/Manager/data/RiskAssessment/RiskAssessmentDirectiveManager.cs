@@ -234,7 +234,7 @@ namespace quaveTix.Manager.data.RiskAssessment
 
     private void ShowDirective(RRiskAssessmentNode node, Page page)
     {
-      var path = Instance.GetDirectivePath(node);
+      var path = node.directive.isLink ? null : Instance.GetDirectivePath(node);
       var mimeType = node.directive.isLink ? "link" : MimeTypeHelper.GetMimeType(node.directive.fileExtension);
       // Links with no linkType default to the https scheme; the title is used as the rest of the
       // address.

@@ -253,7 +253,7 @@ namespace quaveTix.Manager.data.RiskAssessment
 
         private void ShowSafetyDataSheet(RRiskAssessmentSafetyDataSheet safetyDataSheet, Page page)
         {
-            var path = Instance.GetSafetyDataSheetPath(safetyDataSheet.hashFilename, safetyDataSheet.fileExtension);
+            var path = safetyDataSheet.type == "link" ? null : Instance.GetSafetyDataSheetPath(safetyDataSheet.hashFilename, safetyDataSheet.fileExtension);
             var mimeType = safetyDataSheet.type == "link" ? "link" : MimeTypeHelper.GetMimeType(safetyDataSheet.fileExtension);
             var linkPrefix = string.IsNullOrWhiteSpace(safetyDataSheet.linkType) ? "https" : safetyDataSheet.linkType;
             var filePath = mimeType == "link" ? $"{linkPrefix}://{safetyDataSheet.filename}" : path;
