@@ -79,6 +79,7 @@ namespace quaveTix.Manager.data {
                 }
                 catch (Exception e) {
                     Logger.WriteLine(e.Message);
+                    samResponse.Success = false;
                     samResponse.Message = e.Message;
                 }
             }
