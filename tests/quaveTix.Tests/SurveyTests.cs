@@ -87,7 +87,13 @@ namespace quaveTix.Tests
             var (page, message) = SurveyManagementManager.Instance.InitSurveyStart<RSurveyAssignment>(expired.id, expired.ObjectId).GetAwaiter().GetResult();
             Assert.Null(page);
             Assert.Equal(LocalizationPortableLib.Localize.GetString("survey_overview_date_not_valid"), message);
-            realm.Write(() => realm.Remove(expired));
+
+            // A survey that began earlier today is in its period: the check goes on to whose it is.
+            var today = new RSurveyAssignment { id = 302, name = "today", status = "done", start = DateTime.Today.AddSeconds(1).ToString("yyyy-MM-dd HH:mm:ss"), end = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss") };
+            realm.Write(() => realm.Add(today));
+            (page, message) = SurveyManagementManager.Instance.InitSurveyStart<RSurveyAssignment>(today.id, today.ObjectId).GetAwaiter().GetResult();
+            Assert.Equal("Cannot start..", message);
+            realm.Write(() => { realm.Remove(expired); realm.Remove(today); });
         }
     }
 }

@@ -204,13 +204,14 @@ namespace quaveTix.Manager.data.survey
         }
 
         /// <summary>
-        /// Both bounds are compared against today's midnight. Any end time later on the current day
+        /// The start is compared against the current time and the end against today's midnight. Any end time later on the current day
         /// is not before midnight, so the survey stays valid through that day. Types other than the
         /// two survey kinds are always invalid.
         /// </summary>
         private bool CheckSurveyDateValid<T>(T survey) where T : RealmObject
         {
             var today = DateTime.Today;
+            var now = DateTime.Now;
 
             var result = true;
 
@@ -223,7 +224,7 @@ namespace quaveTix.Manager.data.survey
                 var endDate = DateFormatter.ParseStringToDateTime((survey as RSurveyAssignment)?.end,
                     "yyyy-MM-dd HH:mm:ss");
 
-                if (startDate > today || endDate < today)
+                if (startDate > now || endDate < today)
                 {
                     result = false;
                 }
@@ -235,7 +236,7 @@ namespace quaveTix.Manager.data.survey
                 var endDate = DateFormatter.ParseStringToDateTime((survey as RSurveyAdhocCreated)?.end,
                     "yyyy-MM-dd HH:mm:ss");
 
-                if (startDate > today || endDate < today)
+                if (startDate > now || endDate < today)
                 {
                     result = false;
                 }
