@@ -199,7 +199,7 @@ namespace quaveTix.Models.Gatekeeper
                 imageMimeType = attendeeDetails.imageMimeType;
                 // Removing each old training from the realm deletes the stored objects. Clear
                 // alone would only unlink them and leave them in the database.
-                foreach (var trainigItem in neededTrainings)
+                foreach (var trainigItem in new List<RGatekeeperAttendeeTopicState>(neededTrainings))
                 {
                     realm.Remove(trainigItem);
                 }
