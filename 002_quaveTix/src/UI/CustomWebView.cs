@@ -8,7 +8,8 @@ namespace quaveTix.UI
 		public System.Action<string> ErrorOccured;
 		public System.Action StartedLoading;
 		public System.Action FinishedLoading;
-		private readonly BindableProperty uriProperty = BindableProperty.Create("Uri", typeof(string), typeof(CustomWebView), default(string), BindingMode.OneWay);
+		public static readonly BindableProperty UriProperty = BindableProperty.Create("Uri", typeof(string), typeof(CustomWebView), default(string), BindingMode.OneWay);
+		private readonly BindableProperty uriProperty = UriProperty;
 		public string Uri
 		{
 			get { return (string)GetValue(uriProperty); }
