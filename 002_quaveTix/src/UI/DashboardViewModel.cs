@@ -826,7 +826,7 @@ namespace quaveTix.UI
                                     RDashboardDetailsInspection inspection = db.Find<RDashboardDetailsInspection>(item.DetailsObjectId);
 
                                     // Inspections with Result "y" are never listed.
-                                    bool addItem = inspection.Result != "y";
+                                    bool addItem = inspection?.Result != "y";
                                     // Place filtering only applies when a place is selected. With
                                     // no place, every inspection whose Result is not "y" is shown.
                                     if (addItem && !string.IsNullOrWhiteSpace(placeId))
