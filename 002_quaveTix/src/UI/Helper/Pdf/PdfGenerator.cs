@@ -286,9 +286,17 @@ namespace quaveTix.UI.Helper.Pdf
                 if (instructionsDone && !arbMedDone)
                 {
                     // The checkup table follows directly under the last instruction row on the
-                    // same page. When there are no instructions, newYPos still holds the initial
-                    // 1100.
+                    // same page if its header and first row still fit, else on a new page. When
+                    // there are no instructions, newYPos still holds the initial 1100.
                     y = newYPos;
+                    if (y + 500 > PDF_HEIGHT_A4)
+                    {
+                        DrawPdfFooter(pdfCanvas, page);
+                        page++;
+                        document.EndPage();
+                        newYPos = 200;
+                        continue;
+                    }
                     newYPos = DrawPdfArbMedHeader(y, pdfCanvas);
                     newYPos += 100;
                     for (int i = arbMedIter; i < checkups.Count; i++)
