@@ -671,6 +671,12 @@ namespace quaveTix.UI
                     return;
                 }
             }
+
+            // No visible tab follows, so the active tab is the last one shown
+            MainThread.InvokeOnMainThreadAsync(async () =>
+            {
+                await OnSubmit();
+            });
         }
 
         #endregion
