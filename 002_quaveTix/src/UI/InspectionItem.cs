@@ -149,7 +149,7 @@ namespace quaveTix.UI
                 {
                     // there are still days left to do the check
 
-                    while (tomorrow != date && daysLeft < 365)
+                    while (tomorrow != date.Date && daysLeft < 365)
                     {
                         tomorrow = tomorrow.Add(TimeSpan.FromDays(1));
                         daysLeft++;
@@ -157,7 +157,7 @@ namespace quaveTix.UI
                 }
                 else
                 {
-                    while (tomorrow != date && daysLeft > -365)
+                    while (tomorrow != date.Date && daysLeft > -365)
                     {
                         tomorrow = tomorrow.AddDays(-1);
                         daysLeft--;
