@@ -25,6 +25,15 @@ namespace quaveTix.UI.Models
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            PropertyChanged?.Invoke(this, e);
+            if (e.PropertyName == nameof(Count))
+            {
+                OnPropertyChanged(nameof(GroupNameAndCount));
+            }
+        }
         /// <summary>
         /// For example, three items show the localized label followed by " (3)".
         /// </summary>
