@@ -373,7 +373,7 @@ namespace quaveTix.UI
             // Make sure that the MainPage is not in loading state when we leave this page!
             MainThread.InvokeOnMainThreadAsync(async () => 
             {
-                await EnableLoadingState(true);
+                await EnableLoadingState(false);
                 MainMenu.Enable(true);
             });
         }
