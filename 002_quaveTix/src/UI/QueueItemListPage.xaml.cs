@@ -88,6 +88,9 @@ namespace quaveTix.UI
         {
             base.OnAppearing();
             CheckModalPagePadding();
+            // Removed first so the handler from the constructor is not added twice.
+            QueueManager.OnError -= HandleError;
+            QueueManager.OnError += HandleError;
 
             // The list is rebuilt on each appearance, so items already removed from the queue no
             // longer show up after returning to the page.
@@ -138,7 +141,7 @@ namespace quaveTix.UI
         {
             QueueManager.DeleteItems(!deleteAllOnDisappear);
             MainMenu.UpdateQueueItemCount();
-            // Unsubscribes the handler added in the constructor. A page reached through the public
+            // Unsubscribes the handler added in the constructor and in OnAppearing. A page reached through the public
             // constructor would otherwise stay referenced by QueueManager and show error dialogs
             // after it is gone.
             QueueManager.OnError -= HandleError;
