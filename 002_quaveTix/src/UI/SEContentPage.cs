@@ -20,6 +20,7 @@ namespace quaveTix.UI
     {
 
         private readonly ToolbarItem toolbarItemConnectivityStatus;
+        private readonly EventHandler<ConnectivityChangedEventArgs> connectivityChangedHandler;
         private readonly bool handleMandatoryFields;
         private List<EntryContentView> mandatoryFields;
         /// <summary>
@@ -123,10 +124,10 @@ namespace quaveTix.UI
             if (addConnectivityStatus && !hideConnectivity)
             {
 
-                // This handler is added to a static event for every page built with default
-                // toolbar items. It does nothing while forced offline mode is on, so the lock icon
+                // This handler is attached to a static event while a page built with default
+                // toolbar items is shown. It does nothing while forced offline mode is on, so the lock icon
                 // and the offline state are not overwritten by network changes.
-                Connectivity.ConnectivityChanged += (s, e) =>
+                connectivityChangedHandler = (s, e) =>
                 {
                     if (e != null && !QueueManager.IsForcedOfflineModeOn())
                     {
@@ -384,6 +385,22 @@ namespace quaveTix.UI
             HandleToolbarIcon(Connectivity.NetworkAccess == NetworkAccess.Internet);
 
             UpdateToolbarQueueItemCount();
+
+            if (connectivityChangedHandler != null)
+            {
+                Connectivity.ConnectivityChanged -= connectivityChangedHandler;
+                Connectivity.ConnectivityChanged += connectivityChangedHandler;
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            if (connectivityChangedHandler != null)
+            {
+                Connectivity.ConnectivityChanged -= connectivityChangedHandler;
+            }
+
+            base.OnDisappearing();
         }
 
         private void UpdateToolbarQueueItemCount()
