@@ -409,6 +409,11 @@ namespace quaveTix.UI.SysConfig
             {
                 dialogIsAlreadyVisible = false;
 
+                if (string.IsNullOrWhiteSpace(selectedOption))
+                {
+                    return;
+                }
+
                 // Choosing the filter that is already active does nothing.
                 if (currentFilter.Equals(selectedOption))
                 {
