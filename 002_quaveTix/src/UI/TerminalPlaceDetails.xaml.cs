@@ -75,6 +75,8 @@ namespace quaveTix.UI
 				return;
 
 			var place = DBManager.GetInstance().Find<RPlace>(placeObjectId);
+			if(place == null)
+				return;
 			await AttachmentManager.Instance.Load(place.objectId, place.pId, "place_attachment", true);
 
 			viewModel.AttachmentCount = AttachmentManager.Instance.GetAttachmentsFromRelatedObjectId(placeObjectId).Count();
