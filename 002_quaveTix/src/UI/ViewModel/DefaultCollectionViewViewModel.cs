@@ -89,6 +89,7 @@ namespace quaveTix.UI.ViewModel
             {
                 isRefreshEnabled = value;
                 RaisePropertyChanged(nameof(IsRefreshEnabled));
+                refreshCommand?.ChangeCanExecute();
             }
         }
 
@@ -108,6 +109,7 @@ namespace quaveTix.UI.ViewModel
             {
                 isRefreshing = value;
                 RaisePropertyChanged(nameof(IsRefreshing));
+                refreshCommand?.ChangeCanExecute();
             }
         }
 
