@@ -404,6 +404,8 @@ namespace quaveTix.UI.ViewModel.Inspection
                     // A parent missing from allCategories ends the walk through ParentId 0.
                     parentCategoryId = parentCategory?.ParentId ?? 0;
                 }
+                // Reverse so the direct parent is on top, as with normal navigation.
+                categoryStack = new Stack<RInspectionCategory>(categoryStack);
 
                 LoadCategories(category);
             }
