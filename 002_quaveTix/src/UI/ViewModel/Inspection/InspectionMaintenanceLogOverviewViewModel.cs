@@ -163,7 +163,7 @@ namespace quaveTix.UI.ViewModel.Inspection
 
                         IsSearchModeEnabled = false;
                     }
-                    else
+                    else if (refresh)
                         AllMaintenanceLogItems = new List<RInspectionMaintenanceLogDetails>();
                 }
             }
