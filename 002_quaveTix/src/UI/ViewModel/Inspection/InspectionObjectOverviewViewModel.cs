@@ -174,17 +174,23 @@ namespace quaveTix.UI.ViewModel.Inspection
                     (lastSelectedCategoryId != 0 || !String.IsNullOrWhiteSpace(lastSelectedPlaceObjectId)))
                     this.OnRefreshObjects?.Execute(null);
                 else
-                    ListObjects = Objects;
+                {
+                    FilterObjects(Objects);
+                    IsBusy = false;
+                }
 
-                // This early return skips resetting IsBusy and IsObjectListVisible. The refresh
-                // command is expected to handle them.
+                // This early return skips resetting IsObjectListVisible, and on the refresh path
+                // also IsBusy. The refresh command is expected to handle them.
                 return;
             }
             else
             {
-                // Searches under 3 characters do nothing and leave IsBusy set.
+                // Searches under 3 characters do nothing.
                 if (text.Length < 3)
+                {
+                    IsBusy = false;
                     return;
+                }
 
                 searchText = text.ToLower();
 
