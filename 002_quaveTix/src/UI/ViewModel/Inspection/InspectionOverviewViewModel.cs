@@ -483,17 +483,19 @@ namespace quaveTix.UI.ViewModel.Inspection
                 }
                 else
                 {
-                    ListInspections = Inspections;
+                    FilterInspections(Inspections);
                 }
 
+                IsBusy = false;
                 return;
             }
             else
             {
                 if (text.Length < 3)
                 {
-                    // IsBusy stays true on this early return and on the one above; only a full
-                    // search reaches the reset below.
+                    // IsBusy is reset on this early return and on the one above, as well as
+                    // after a full search below.
+                    IsBusy = false;
                     return;
                 }
 
