@@ -405,6 +405,7 @@ namespace quaveTix.UI.ViewModel
                 Place = new RPlace()
                 {
                     pId = measure.placeId.ToString(),
+                    pName = measure.placeName,
                     FullPath = measure.placeName
                 };
             }
