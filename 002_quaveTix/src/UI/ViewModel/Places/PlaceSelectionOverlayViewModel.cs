@@ -416,6 +416,7 @@ namespace quaveTix.UI.ViewModel.Places
             {
                 placeStack.Clear();
                 var parentId = target.pParentId;
+                var ancestors = new List<RPlace>();
 
                 // Ancestors are collected up to the root marker "1". An id not found among the
                 // module's places ends the walk.
@@ -424,9 +425,14 @@ namespace quaveTix.UI.ViewModel.Places
                     var stackItem = allModulePlaces.FirstOrDefault(p => p.pId == parentId);
                     if (stackItem != null)
                     {
-                        placeStack.Push(stackItem);
+                        ancestors.Add(stackItem);
                     }
                     parentId = stackItem?.pParentId;
+                }
+
+                for (var i = ancestors.Count - 1; i >= 0; i--)
+                {
+                    placeStack.Push(ancestors[i]);
                 }
 
                 LoadPlaces(target);
