@@ -163,9 +163,9 @@ namespace quaveTix.UI.ViewModel.Survey {
                     // Pre-questions apply only to an executed ad hoc survey whose root asks for
                     // place, organisation or date.
                     IsAdhocExecutionAndHasPreQuestions = surveyDetailRoot.type == RSurveyAdhocRoot.TYPE_ADHOC_EXECUTED && (adhocRoot.promtPlace || adhocRoot.promtOrganisation || adhocRoot.promtDate);
-                    // This reads its own value, which is still false here in the constructor, so
-                    // the result is always false.
-                    IsAdhocAndHasPlacePacketRelations = IsAdhocAndHasPlacePacketRelations && adhocRoot.usePlacePacketRelation && adhocRoot.placePacketRelation.Any();
+                    // Place packet relations apply to an ad hoc survey with pre-questions whose root
+                    // uses them and has at least one; the pre-questions then set the packet up.
+                    IsAdhocAndHasPlacePacketRelations = IsAdhocExecutionAndHasPreQuestions && adhocRoot.usePlacePacketRelation && adhocRoot.placePacketRelation.Any();
                 }
             }
             IsReadonly = isThreesixtyReadonly;
