@@ -211,7 +211,11 @@ namespace quaveTix.UI
             DependencyService.Get<IMessageHelper>().AlertDialogOptionSelected -= OnDialogSelection;
             // The positive button ("suggestion_save") stores the suggestion as INWORK (draft); the
             // negative one ("suggestion_submit") stores it as OPEN.
-            viewModel.SaveSuggestionToDatabase(positiveActionSelected ? "INWORK" : "OPEN");
+            if (!viewModel.SaveSuggestionToDatabase(positiveActionSelected ? "INWORK" : "OPEN"))
+            {
+                DependencyService.Get<IMessageHelper>().DisplayToast(Localize.GetString("common_message_database_error"));
+                return;
+            }
             UploadSuggestion();
         }
 

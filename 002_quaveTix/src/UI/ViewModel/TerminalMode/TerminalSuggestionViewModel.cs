@@ -228,10 +228,11 @@ namespace quaveTix.UI.ViewModel.TerminalMode {
 
         /// <summary>
         /// Copies the form into Suggestion inside one Realm write and adds it with update, so an
-        /// existing record with the same key is overwritten. Errors are logged, not rethrown.
+        /// existing record with the same key is overwritten. Errors are logged and reported by
+        /// returning false.
         /// SetSuggestion must have run first so Suggestion is set.
         /// </summary>
-        public void SaveSuggestionToDatabase(string state) {
+        public bool SaveSuggestionToDatabase(string state) {
             try {
                 var realm = DBManager.GetInstance();
                 realm.Write(() => {
@@ -256,8 +257,10 @@ namespace quaveTix.UI.ViewModel.TerminalMode {
                     Suggestion.usCategorie = categoryOwnerId;
                     realm.Add(Suggestion, true);
                 });
+                return true;
             } catch (Exception e) {
                 Logger.WriteLine(e.Message);
+                return false;
             }
         }
 
