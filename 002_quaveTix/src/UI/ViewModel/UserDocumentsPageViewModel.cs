@@ -14,16 +14,20 @@ namespace quaveTix.UI.ViewModel
         private List<RAttachment> userAttachments;
 
         /// <summary>
-        /// IsBusy is not reset if the load throws.
+        /// IsBusy is reset even if the load throws.
         /// </summary>
         public async Task LoadUserAttachments()
         {
             IsBusy = true;
-
-            var userAttachmentList = await AttachmentManager.Instance.LoadUserAttachments();
-            UserAttachments = userAttachmentList.OrderBy(a => a.Title).ToList();
-
-            IsBusy = false;
+            try
+            {
+                var userAttachmentList = await AttachmentManager.Instance.LoadUserAttachments();
+                UserAttachments = userAttachmentList.OrderBy(a => a.Title).ToList();
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         public List<RAttachment> UserAttachments 
