@@ -61,6 +61,7 @@ namespace quaveTix.UI.Views.Attachments.AttachmentsOverviewList
             set => isReadOnlyModeEnabled = value;
         }
         private bool wasPhotoAccepted;
+        private int pageMode;
 
         private int fileSelectionBottomBarIndex;
         private int doPhotoBottomBarIndex;
@@ -190,6 +191,7 @@ namespace quaveTix.UI.Views.Attachments.AttachmentsOverviewList
             // Set last, after the page is built. It overwrites the shared static mode for every
             // open instance.
             _currentMode = mode;
+            pageMode = mode;
         }
 
         /// <summary>
@@ -330,6 +332,7 @@ namespace quaveTix.UI.Views.Attachments.AttachmentsOverviewList
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _currentMode = pageMode;
 
             // This provides a public file directory, where all the pictures are saved publicly
             string destinationPath = CameraHelper.GetPictureFolderPath();
@@ -638,9 +641,10 @@ namespace quaveTix.UI.Views.Attachments.AttachmentsOverviewList
 
         private void OnPhotoAccepted()
         {
-            // Takes the first record with this related type and object id. If an earlier photo for
-            // the same id remains, it may be returned instead of the newest one.
-            var photoAttachment = DBManager.GetInstance().All<RAttachment>().FirstOrDefault(a => a.RelatedType == relatedType && a.RelatedObjectId == viewModel.RelatedObjectId);
+            // Takes the record of the photo currently held in specificAttachments, which in photo
+            // mode is the most recently taken one.
+            var photoId = specificAttachments.Keys.FirstOrDefault();
+            var photoAttachment = photoId == null ? null : DBManager.GetInstance().Find<RAttachment>(photoId);
             if (photoAttachment != null)
             {
                 string directory = AttachmentManager.Instance.GetAttachmentFilePath(photoAttachment);
@@ -1020,6 +1024,7 @@ namespace quaveTix.UI.Views.Attachments.AttachmentsOverviewList
                                 listview_attachments.BeginRefresh();
                                 viewModel.AttachmentListItems.Remove(item);
                                 listview_attachments.EndRefresh();
+                                AttachmentChangedCallback?.Invoke(false, item.ObjectId);
                             }
 
                             // The server deletes run only after every item is gone locally, one
