@@ -284,8 +284,9 @@ namespace quaveTix.UI.Views.Comment
 
             viewModel.IsBusy = true;
             // Making the overlay hit-testable blocks taps on the page while the upload runs.
-            GetGridOverlay().InputTransparent = false;
-            GetGridOverlay().Children.Add(infoOverlayView);
+            var gridOverlay = GetGridOverlay();
+            gridOverlay.InputTransparent = false;
+            gridOverlay.Children.Add(infoOverlayView);
 
             try
             {
@@ -329,14 +330,14 @@ namespace quaveTix.UI.Views.Comment
             // failure.
             viewModel.IsBusy = false;
 
-            // Turning the device while the upload runs swaps Content, so GetGridOverlay may return
-            // another layout's grid. The Contains check keeps Remove from acting on a grid that
-            // never got the view.
-            if (GetGridOverlay().Children.Contains(infoOverlayView))
+            // Turning the device while the upload runs swaps Content, so the grid that got the
+            // view is kept from the start rather than looked up again. The Contains check keeps
+            // Remove from acting on a view that is already gone.
+            if (gridOverlay.Children.Contains(infoOverlayView))
             {
-                GetGridOverlay().Children.Remove(infoOverlayView);
+                gridOverlay.Children.Remove(infoOverlayView);
             }
-            GetGridOverlay().InputTransparent = true;
+            gridOverlay.InputTransparent = true;
         }
 
         private bool CheckTextInput()
