@@ -57,13 +57,18 @@ namespace quaveTix.UI.Views.CustomViews.CollectionViews
         /// <summary>
         /// This returns the same collection only when the source's runtime type is exactly
         /// ObservableCollection&lt;RealmObject&gt;. A collection of a derived type, as set by
-        /// SetItemSource&lt;T&gt;, fails the check and yields a new empty collection.
+        /// SetItemSource&lt;T&gt;, is returned as a new collection holding the same items.
         /// </summary>
         public ObservableCollection<RealmObject> GetItemSource()
         {
             if (CollectionViewRoot.ItemsSource is ObservableCollection<RealmObject> items)
             {
                 return items;
+            }
+
+            if (CollectionViewRoot.ItemsSource is System.Collections.Generic.IEnumerable<RealmObject> derivedItems)
+            {
+                return new ObservableCollection<RealmObject>(derivedItems);
             }
 
             return new ObservableCollection<RealmObject>();
@@ -172,8 +177,7 @@ namespace quaveTix.UI.Views.CustomViews.CollectionViews
 
         /// <summary>
         /// The work is posted to the main thread, so calls from background tasks are safe, but it
-        /// runs after this method returns. Calling with true twice in a row would add the same grid
-        /// to the root a second time.
+        /// runs after this method returns. Calling with true twice in a row adds the grid only once.
         /// </summary>
         public void SetLoadingView(bool show)
         {
@@ -188,8 +192,11 @@ namespace quaveTix.UI.Views.CustomViews.CollectionViews
                     // loading.
                     gridContainerLoadingView.InputTransparent = false;
                     // The grid is added as the last child, so it is drawn above the RefreshView.
-                    DefaultCollectionViewContainerRoot.Children.Add(gridContainerLoadingView);
-                    gridContainerLoadingView.Children.Add(infoOverlayView);
+                    if (!DefaultCollectionViewContainerRoot.Children.Contains(gridContainerLoadingView))
+                    {
+                        DefaultCollectionViewContainerRoot.Children.Add(gridContainerLoadingView);
+                        gridContainerLoadingView.Children.Add(infoOverlayView);
+                    }
                 }
                 else
                 {
