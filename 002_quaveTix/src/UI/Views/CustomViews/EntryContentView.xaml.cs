@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
@@ -949,7 +950,7 @@ namespace quaveTix.UI.Views.CustomViews
             entryContentView.imgLabel.IsVisible = showLabelRow;
             // The label and the glyph are shown only when they also have text, so an empty label
             // leaves no blank line.
-            entryContentView.lblLabel.IsVisible = showLabelRow && !string.IsNullOrWhiteSpace(entryContentView.lblLabel.Text);
+            entryContentView.lblLabel.IsVisible = showLabelRow && !string.IsNullOrWhiteSpace(entryContentView.Label);
             entryContentView.imgEntry.IsVisible = entryContentView.isReadOnly;
 
             entryContentView.lblUnicode.IsVisible = showLabelRow && !string.IsNullOrWhiteSpace(entryContentView.lblUnicode.Text);
@@ -1420,12 +1421,11 @@ namespace quaveTix.UI.Views.CustomViews
                 case float _:
                     try
                     {
-                        // Dots are turned into commas before Convert.ToSingle, which parses with
-                        // the current culture. For example, "2.5" becomes "2,5". That reads as 2.5
-                        // under a comma-decimal culture; under a dot-decimal culture the comma is
-                        // taken as a group separator instead.
-                        var text = entryNumeric.Text.Replace(".", ",");
-                        Entry = Convert.ToSingle(text);
+                        // Commas are turned into dots before Convert.ToSingle, which parses with
+                        // the invariant culture. For example, "2,5" becomes "2.5", which reads as
+                        // 2.5 whatever the device culture is.
+                        var text = entryNumeric.Text.Replace(",", ".");
+                        Entry = Convert.ToSingle(text, CultureInfo.InvariantCulture);
                     }
                     catch (FormatException)
                     {
