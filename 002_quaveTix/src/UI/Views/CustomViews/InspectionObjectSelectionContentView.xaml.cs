@@ -230,10 +230,11 @@ namespace quaveTix.UI.Views.CustomViews
                         // seconds.
                         int repeat = 0;
                         int duration = 100;
-                        // Elapsed fires on a thread-pool thread, so ViewCellOpacity is changed off
-                        // the UI thread; the timer is never disposed, only disabled.
+                        // Elapsed fires on a thread-pool thread, so each tick is passed to the UI
+                        // thread before ViewCellOpacity is changed; the timer is never disposed,
+                        // only disabled.
                         var blinkTimer = new Timer();
-                        blinkTimer.Elapsed += (sender, e) =>
+                        blinkTimer.Elapsed += (sender, e) => Device.BeginInvokeOnMainThread(() =>
                         {
                             duration--;
                             if (repeat == 0)
@@ -260,7 +261,7 @@ namespace quaveTix.UI.Views.CustomViews
                             }
 
                             if (duration <= 0 && sender is Timer timer) timer.Enabled = false;
-                        };
+                        });
                         blinkTimer.Interval = 100;
                         blinkTimer.Enabled = true;
                     }
