@@ -136,11 +136,11 @@ namespace quaveTix.UI.Views.CustomViews
 
         private void OnOk(object sender, EventArgs eventArgs)
         {
-            // Hiding first clears the search text; ListItems is still read below, so only the
-            // entries left by the last filter are collected.
+            // Hiding first clears the search text; the full set in Items is read below, so
+            // selected entries hidden by the last filter are collected too.
             Hide();
             IEnumerable<object> selectedItems = Enumerable.Empty<object>();
-            foreach (object viewModelItem in viewModel.ListItems)
+            foreach (object viewModelItem in viewModel.Items)
             {
                 PropertyInfo selectionProperty = viewModelItem.GetType().GetProperties()
                     .FirstOrDefault(p => p.Name == "IsSelected");
