@@ -114,7 +114,10 @@ namespace quaveTix.UI.Views.CustomViews
             // The search text is cleared so the next Show starts unfiltered.
             customSearchBar.ClearEntryText();
             customSearchBar.Unfocus();
-            RemoveToolbarItems();
+            if (!this.alwaysShowFilterToolbarItems)
+            {
+                RemoveToolbarItems();
+            }
             this.viewModel.IsDeselectionButtonVisible = false;
             this.viewModel.ListItems = new ObservableCollection<object>();
             this.viewModel.Title = String.Empty;
