@@ -66,12 +66,13 @@ namespace quaveTix.UI.Views.CustomViews.Lists
                     // The index is -1 because the place comes from the most-searched list, not
                     // from a row of LvSelectionList.
                     var eventArgs = new SelectedItemChangedEventArgs(place, -1);
-                    viewModel.ItemSelectedEvent?.Invoke(this, eventArgs);
+                    viewModel.ItemSelectedEvent?.Invoke(viewModel.Sender ?? this, eventArgs);
                     if (viewModel.AutoHide)
                     {
                         // Resetting the icon means the tree list is the active view again the next
                         // time the overlay opens.
                         viewModel.ButtonIconTreeViewMostSearched = "outline_history_white_24";
+                        viewModel.IsTreeListVisible = true;
                         MostSearchedCategoriesView.Hide();
                         viewModel.OnHide?.Invoke();
                     }
