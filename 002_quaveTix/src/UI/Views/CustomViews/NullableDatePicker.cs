@@ -11,7 +11,8 @@ namespace quaveTix.UI.Views.CustomViews
                 typeof(DateTime?),
                 typeof(EntryContentView),
                 default(DateTime?),
-                BindingMode.TwoWay);
+                BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((NullableDatePicker)bindable).UpdateDate());
 
         public DateTime? NullDate
         {
