@@ -62,11 +62,11 @@ namespace quaveTix.UI.Views.CustomViews
         {
             // The view model may call this from a background thread, so the update is posted to
             // the UI thread. It runs after this method returns, not during the call.
-            new Thread(() => Device.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 ActivityIndicator.IsVisible = isLoading;
                 ActivityIndicator.IsRunning = isLoading;
-            })).Start();
+            });
         }
 
         private void SetupTapGestureRecognizers()
