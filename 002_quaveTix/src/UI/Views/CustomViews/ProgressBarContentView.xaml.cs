@@ -192,7 +192,10 @@ namespace quaveTix.UI.Views.CustomViews
                 progressBarContentView.imgProgressGradient.Animate("imgProgressGradient", progressBarContentView.OnProgressGradientAnimation,
                             length: PROGRESS_GRADIENT_ANIMATION_LENGTH, easing: Easing.SinInOut, finished: (d, b) =>
                             {
-                                progressBarContentView.OnProgressGradientAnimationFinished();
+                                if (!b)
+                                {
+                                    progressBarContentView.OnProgressGradientAnimationFinished();
+                                }
                             });
             }
             else
@@ -218,7 +221,10 @@ namespace quaveTix.UI.Views.CustomViews
             imgProgressGradient.Animate("imgProgressGradient", OnProgressGradientAnimation,
                         length: PROGRESS_GRADIENT_ANIMATION_LENGTH, easing: Easing.SinInOut, finished: (d, b) =>
                         {
-                            OnProgressGradientAnimationFinished();
+                            if (!b)
+                            {
+                                OnProgressGradientAnimationFinished();
+                            }
                         });
         }
 
