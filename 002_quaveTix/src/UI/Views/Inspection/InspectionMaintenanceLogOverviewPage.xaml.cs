@@ -93,6 +93,7 @@ namespace quaveTix.UI.Views.Inspection
                     {
                         UpdateList();
                         wasPageInitialized = true;
+                        viewModel.IsBusy = false;
                     }
                     else
                     {
