@@ -38,7 +38,7 @@ namespace quaveTix.UI.Views.Survey.Overview
 
         private bool shouldReload = true;
 
-        private ObservableCollection<RSurveyAssignment> completeList;
+        private ObservableCollection<RSurveyAssignment> completeList = new ObservableCollection<RSurveyAssignment>();
 
         private Grid infoContainer;
 
@@ -372,13 +372,13 @@ namespace quaveTix.UI.Views.Survey.Overview
                 DateTime today = DateTime.Today;
                 try
                 {
-                    // The try covers the whole lazy query, but Where runs only when the
-                    // ObservableCollection is built inside it, so a parse failure of any end date
-                    // empties the whole "open" view instead of dropping one item.
+                    // The try covers the whole lazy query; Where runs only when the
+                    // ObservableCollection is built inside it, and a parse failure of an end date
+                    // drops only that item.
                     var filteredCollection = completeList.Where((arg) =>
                             (arg.status == "open" || arg.status == "started" ||
                              (arg.status == "done" && arg.type == "threesixty" && arg.confirmState == "open")) &&
-                    DateFormatter.ParseStringToDateTime(arg.end, "yyyy-MM-dd HH:mm:ss") >= today);
+                    EndNotBefore(arg.end, today));
                     DefaultCollectionViewContainer.SetItemSource(
                         new ObservableCollection<RealmObject>(filteredCollection));
                 }
@@ -401,6 +401,18 @@ namespace quaveTix.UI.Views.Survey.Overview
                 return;
             }
             Device.BeginInvokeOnMainThread(() => { DefaultCollectionViewContainer.SetLoadingView(false); });
+        }
+
+        private static bool EndNotBefore(string end, DateTime today)
+        {
+            try
+            {
+                return DateFormatter.ParseStringToDateTime(end, "yyyy-MM-dd HH:mm:ss") >= today;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
