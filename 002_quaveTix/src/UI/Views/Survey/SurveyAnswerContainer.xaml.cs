@@ -304,7 +304,8 @@ namespace quaveTix.UI.Views.Survey
 							}
 						})
 					};
-					SaveAnswerResult(answerId, DateFormatter.GetPtaEffectiveTime());
+					if (!isReadonly && string.IsNullOrWhiteSpace(currentResult))
+						SaveAnswerResult(answerId, DateFormatter.GetPtaEffectiveTime());
 					answerView = SurveyViewHelper.GetGridWithEntryContentView(dateView);
 					break;
 				case "tfield":
