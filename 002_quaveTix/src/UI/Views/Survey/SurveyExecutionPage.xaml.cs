@@ -288,6 +288,7 @@ namespace quaveTix.UI.Views.Survey
                 
                 if (!DetailsRootObjectValid())
                 {
+                    ok = false;
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
                         DependencyService.Get<IMessageHelper>().DisplayAlert(Localize.GetString("survey_execution_init_load_survey_root_object_failed"), "",
@@ -313,8 +314,8 @@ namespace quaveTix.UI.Views.Survey
                     Helper.Logger.WriteLine("Finished pre questions. next is welcome description");
                 }
 
-                // ok is false only when the adhoc pre questions failed. In that case nothing is
-                // drawn, because the page is being closed.
+                // ok is false when the survey root is invalid or the adhoc pre questions failed.
+                // In that case nothing is drawn, because the page is being closed.
                 if (this.viewModel.HasWelcomeWebView && ok)
                 {
                     if (!this.viewModel.IsReadonly)
@@ -557,7 +558,7 @@ namespace quaveTix.UI.Views.Survey
             this.SetLoadingStatusText(Localize.GetString("survey_info_text_saving_answers"));
             // HandleSurveyAttachments reports its result through a callback, so the
             // TaskCompletionSource turns that into an awaitable bool. If the callback gets false,
-            // the result is never set and the await does not return.
+            // the result is false.
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
             await SurveyManagementManager.Instance.HandleSurveyAttachments(viewModel.RSurveyDetailRoot.id, currentPacketTreeId, gridOverlayAttachmentUpload, this.surveyViewHelper,
                 async handledSuccessfully =>
@@ -582,6 +583,10 @@ namespace quaveTix.UI.Views.Survey
                         }
 
                         this.SetLoadingStatusText(string.Empty);
+                    }
+                    else
+                    {
+                        tcs.SetResult(false);
                     }
                 });
             
@@ -1303,17 +1308,17 @@ namespace quaveTix.UI.Views.Survey
                         // picker confirms whatever date is shown.
                         datePicker.Unfocused += new EventHandler<FocusEventArgs>((sender, args) =>
                         {
-                            if (this.gridOverlayAnswerSelection.Children.Contains(sender as View))
+                            if (this.gridOverlayAdhocDateSelection.Children.Contains(sender as View))
                             {
                                 if (sender is DatePicker databasePicker)
                                 {
-                                    this.gridOverlayAnswerSelection.Children.Remove(databasePicker);
+                                    this.gridOverlayAdhocDateSelection.Children.Remove(databasePicker);
                                 }
                             }
 
                             var time = ((DatePicker) sender).Date;
 
-                            tcsDateSelection.SetResult(DateFormatter.ParseDateTimeToPTAEffectiveFormatString(time));
+                            tcsDateSelection.TrySetResult(DateFormatter.ParseDateTimeToPTAEffectiveFormatString(time));
                         });
 
                         Device.BeginInvokeOnMainThread(() =>
