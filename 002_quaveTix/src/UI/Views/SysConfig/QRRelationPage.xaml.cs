@@ -127,10 +127,12 @@ namespace quaveTix.UI.Views.SysConfig {
                 // IsBusy drives IsNotBusy, which hides the list while the overlay is shown.
                 viewModel.IsBusy = true;
                 gridContainerLoadingView.InputTransparent = false;
-                // Adding the grid again without removing it first would throw, so every call with
-                // true needs a matching call with false.
-                GridRoot.Children.Add(gridContainerLoadingView);
-                gridContainerLoadingView.Children.Add(infoOverlayView);
+                // The grid is only added when it is not already shown, so overlapping loads share
+                // one overlay.
+                if (!GridRoot.Children.Contains(gridContainerLoadingView)) {
+                    GridRoot.Children.Add(gridContainerLoadingView);
+                    gridContainerLoadingView.Children.Add(infoOverlayView);
+                }
             } else {
                 viewModel.IsBusy = false;
                 gridContainerLoadingView.InputTransparent = true;
