@@ -114,12 +114,21 @@ public partial class ApiTestPage : ContentPage
             viewModel.IsBusy = true;
             viewModel.TestDidRun = false;
             viewModel.ResponseResult = string.Empty;
-            // The flags and busy state are only restored if this call completes. An exception here
-            // leaves IsTestCase true and the spinner running.
-            await selectedTest();
-            viewModel.TestDidRun = true;
-            viewModel.IsBusy = false;
-            SamRequest.IsTestCase = false;
+            // The flags and busy state are restored even if this call throws.
+            try
+            {
+                await selectedTest();
+            }
+            catch (Exception e)
+            {
+                viewModel.ResponseResult = e.Message;
+            }
+            finally
+            {
+                viewModel.TestDidRun = true;
+                viewModel.IsBusy = false;
+                SamRequest.IsTestCase = false;
+            }
         }
     }
 
