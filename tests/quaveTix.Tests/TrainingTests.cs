@@ -140,6 +140,8 @@ namespace quaveTix.Tests
             _app.WaitFor("#editor");
             _app.Run("type editor HSE team, hall 3");
             _app.Run("tap OK");
+            _app.Run("type Minutes 45");
+            _app.Run("enter");
             _app.Run("tap ic_check_white_24dp");
             _app.WaitFor("Sent successfully.");
             _app.Run("answer Ok");

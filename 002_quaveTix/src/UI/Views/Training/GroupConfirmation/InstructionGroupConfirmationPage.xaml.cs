@@ -86,6 +86,7 @@ namespace quaveTix.UI.Views.Training.GroupConfirmation
                     // Realm object and not the manager's copy. If it is invalid, there is no
                     // instructor.
                     selectedInstructor = um.GetUser() is {IsValid: true} user ? um.GetUserById(user.Id) : null;
+                    viewModel.Instructor = selectedInstructor?.FullName ?? um.GetUsername();
                 }
 
                 // The organisation field is always overwritten from the instructor's organisation,
@@ -191,6 +192,12 @@ namespace quaveTix.UI.Views.Training.GroupConfirmation
                 return;
             }
 
+            viewModel.UpdateDurationInMinutes();
+            if (!await ValidateDurationField())
+            {
+                return;
+            }
+
             LoadingOverlay.IsVisible = true;
             LoadingOverlay.InputTransparent = false;
 
@@ -280,12 +287,13 @@ namespace quaveTix.UI.Views.Training.GroupConfirmation
 
         private void OnInstructorSelectionTapped(object sender, EventArgs args)
         {
-            // Tapping the instructor field again while the picker is open only hides it. The saved
-            // participant ids are not restored on this path.
+            // Tapping the instructor field again while the picker is open hides it and restores
+            // the saved participant ids.
             if (InstructorSelectionContentView.IsVisible)
             {
                 InstructorSelectionContentView.IsVisible = false;
                 InstructorSelectionContentView.InputTransparent = true;
+                RestoreUserSelection();
 
                 return;
             }
