@@ -997,6 +997,7 @@ namespace quaveTix.UI.Views.Training.v2
                                                     // gives up.
                                                     if (selection)
                                                     {
+                                                        CleanupBeforePagePop();
                                                         await Navigation.PopModalAsync();
 
                                                         Device.BeginInvokeOnMainThread(async () =>
