@@ -76,6 +76,11 @@ namespace quaveTix.UI.Views.Voting
             VotingManager.Instance.PerformLogin(loginToken, showErrorDialog, () =>
             {
                 var redirectUri = VotingManager.Instance.GetManualUri(loginToken);
+                if (redirectUri == null)
+                {
+                    showErrorDialog?.Invoke(LocalizationPortableLib.Localize.GetString("voting_login_not_valid"));
+                    return;
+                }
                 qrLoginFinishedCallback?.Invoke(redirectUri.ToString());
             });
         }
