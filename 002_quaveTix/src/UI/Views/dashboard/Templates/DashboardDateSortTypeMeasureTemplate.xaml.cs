@@ -35,14 +35,15 @@ namespace quaveTix.UI.Views.dashboard.Templates
                 return;
             }
 
+            // Cells are reused for other items, so old menu entries are removed before adding
+            // this item's actions, else they would pile up.
+            if(ContextActions != null && ContextActions.Any())
+            {
+                ContextActions.Clear();
+            }
+
             if (dashboardItem.HasContextActions)
             {
-                // Cells are reused for other items, so old menu entries are removed before adding
-                // this item's actions, else they would pile up.
-                if(ContextActions != null && ContextActions.Any())
-                {
-                    ContextActions.Clear();
-                }
 
                 foreach (var item in dashboardItem.ContextActions)
                 {
@@ -107,6 +108,10 @@ namespace quaveTix.UI.Views.dashboard.Templates
                         label_date.Text = "";
                     }
                 }
+                else
+                {
+                    label_date.Text = "";
+                }
                 
                 // Any status not listed here leaves the status image unchanged.
                 if (measureDetail.status.Equals("DONE"))
@@ -135,6 +140,10 @@ namespace quaveTix.UI.Views.dashboard.Templates
                 if ((measureDetail?.execution?.control != null && measureDetail.execution.control.status == "DONE"))
                 {
                     CheckForQueuedAndCompletedMeasure(measureDetail.ObjectId);
+                }
+                else
+                {
+                    gridRoot.Opacity = 1;
                 }
             }
         }
