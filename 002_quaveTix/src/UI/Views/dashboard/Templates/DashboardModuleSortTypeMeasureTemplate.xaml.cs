@@ -39,6 +39,8 @@ namespace quaveTix.UI.Views.dashboard.Templates
             var viewModel = bindingContext as DashboardViewModel.DashboardItem;
             if (viewModel != null)
             {
+                // Cells are reused across items, so actions from the earlier item are removed first.
+                ContextActions?.Clear();
                 if (viewModel.HasContextActions)
                 {
                     // If we have context actions that need to be created,
@@ -120,6 +122,10 @@ namespace quaveTix.UI.Views.dashboard.Templates
                             label_date.Text = ""; 
                         }
                     }
+                    else
+                    {
+                        label_date.Text = "";
+                    }
                     // For any status not listed here the icon is left unchanged.
                     if (rMeasure.status.Equals("DONE"))
                     {
@@ -142,11 +148,15 @@ namespace quaveTix.UI.Views.dashboard.Templates
                         image_status.Source = "ic_declined";
                     }
 
-                    // The row is dimmed only while the control check is DONE. Otherwise the
-                    // opacity is left as the previous binding set it.
+                    // The row is dimmed only while the control check is DONE and the measure is
+                    // queued; otherwise it is shown in full.
                     if ((rMeasure.execution != null && rMeasure.execution.control != null) && rMeasure.execution.control.status == "DONE")
                     {
                         CheckForQueuedAndCompletedMeasure(rMeasure.ObjectId);
+                    }
+                    else
+                    {
+                        gridRoot.Opacity = 1;
                     }
                 }
             }
