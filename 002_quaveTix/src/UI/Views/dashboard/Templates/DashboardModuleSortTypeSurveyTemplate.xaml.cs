@@ -73,7 +73,7 @@ namespace quaveTix.UI.Views.dashboard.Templates
 				}
 			}
 
-            if (dashboardItem.rDashboard == null) return;
+            if (dashboardItem.rDashboard == null || !dashboardItem.rDashboard.IsValid) return;
 			RSurveyAssignment surveyAssignment = realm?.Find<RSurveyAssignment>(dashboardItem.rDashboard.DetailsObjectId);
 
             if (surveyAssignment == null) return;
