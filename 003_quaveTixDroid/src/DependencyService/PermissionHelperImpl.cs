@@ -103,23 +103,23 @@ namespace quaveTix.Droid.DependencyService
                     if (await taskCompletionSourceTryAgainDialog.Task)
                     {
                         (bool permissionGiven, string permissionResult) = await PerformRequestPermission(permission, PermissionCameraCode);
-                        callback?.Invoke(permissionGiven, permissionResult);
+                        if (callback != null) await callback(permissionGiven, permissionResult);
                     }
                     else
                     {
-                        callback?.Invoke(false, "denied");
+                        if (callback != null) await callback(false, "denied");
                     }
                 }
                 else
                 {
                     // request now
                     (bool permissionGiven, string permissionResult) = await PerformRequestPermission(permission, PermissionCameraCode);
-                    callback?.Invoke(permissionGiven, permissionResult);
+                    if (callback != null) await callback(permissionGiven, permissionResult);
                 }
             }
             else
             {
-                callback?.Invoke(true, string.Empty);
+                if (callback != null) await callback(true, string.Empty);
             }
         }
 
