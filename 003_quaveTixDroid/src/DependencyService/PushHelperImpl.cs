@@ -155,7 +155,7 @@ public class PushHelperImpl : IPushHelper
 
             // Deleting the instance id makes the old token invalid; a later Init has to obtain a
             // new one.
-            FirebaseInstanceId.Instance.DeleteInstanceId(); //remove instance id from device
+            await Task.Run(() => FirebaseInstanceId.Instance.DeleteInstanceId()); //remove instance id from device
 
             //success hint
             ShowRevokeRequestSuccessDialog(finishedCallback);
