@@ -24,6 +24,9 @@ namespace quaveTix.Droid.Helper
             ContentView = popupView;
             parentView = activity.FindViewById(Android.Resource.Id.Content);
 
+            SoftInputMode = SoftInput.AdjustResize;
+            InputMethodMode = InputMethod.Needed;
+
             Width = 0;
             Height = WindowManagerLayoutParams.MatchParent;
 
