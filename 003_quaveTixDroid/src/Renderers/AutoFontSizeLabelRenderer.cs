@@ -81,12 +81,13 @@ namespace quaveTix.Droid.Renderers
         }
 
         /// <summary>
-        /// Measures with a fresh TextView's default paint, not the label's own font size.
+        /// Measures with a fresh TextView's paint set to the label's own font size.
         /// </summary>
         private void CalculateTextSize(string text, out double width, out double height)
         {
             var textBounds = new Rect();
             var textView = new Android.Widget.TextView(Context);
+            textView.SetTextSize(ComplexUnitType.Px, Control.TextSize);
             var metrics = new DisplayMetrics();
             var manager = Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
             manager.DefaultDisplay.GetRealMetrics(metrics);
