@@ -51,7 +51,7 @@ namespace quaveTix.Droid.Renderers.Effects
                     margin,
                     view.Width - margin,
                     view.Height - margin,
-                    20f
+                    radius
                 );
             }
         }
