@@ -46,7 +46,7 @@ namespace quaveTix.Droid.Renderers
                     lg = new LinearGradient(0, 0, Width, 0, colors, null, Shader.TileMode.Mirror);
                     break;
                 case UI.Views.CustomViews.GradientStackLayout.GradientColorStackMode.VerticalOpposite:
-                    lg = new LinearGradient(Width, 0, 0, 0, colors, null, Shader.TileMode.Mirror);
+                    lg = new LinearGradient(0, Height, 0, 0, colors, null, Shader.TileMode.Mirror);
                     break;
                 case UI.Views.CustomViews.GradientStackLayout.GradientColorStackMode.VerticalWaveAligned:
                     lg = new LinearGradient(0, Height, 0, 0, colors, null, Shader.TileMode.Mirror);
