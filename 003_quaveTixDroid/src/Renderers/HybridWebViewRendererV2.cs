@@ -124,7 +124,7 @@ namespace quaveTix.Droid.Renderers
                 {
                     ToggledFullscreenCallback = toggledFullscreen =>
                     {
-                        e.NewElement?.ReceivedVideoFullScreenState(toggledFullscreen);
+                        Element?.ReceivedVideoFullScreenState(toggledFullscreen);
                     }
                 };
                 nativeWebView.SetWebChromeClient(customWebChromeClient);
