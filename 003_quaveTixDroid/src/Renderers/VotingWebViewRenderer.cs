@@ -111,7 +111,7 @@ namespace quaveTix.Droid.Renderers
 
                 if (hybridWebView.TryGetTarget(out var target))
                 {
-                    string host = VotingManager.Instance.GetHostFromUrl(target.Element?.Url);
+                    string host = VotingManager.Instance.GetHostFromUrl(error.Url);
                     if (Core.DeviceInfoManager.GetCustomSSLTrustStatus(host))
                     {
                         handler.Proceed();
