@@ -91,7 +91,7 @@ namespace quaveTix.Droid.Services
             var requestCode = new Random().Next();
             var pendingIntent = PendingIntent.GetActivity(this,
                 requestCode,
-                notificationIntent, PendingIntentFlags.OneShot);
+                notificationIntent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
             var notificationBuilder = new NotificationCompat.Builder(this, NOTIFICATION_CHANNEL_ID)
                 .SetSmallIcon(Resource.Drawable.ic_launcher_notificationbar)
