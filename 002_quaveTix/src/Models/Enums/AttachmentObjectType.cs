@@ -2,7 +2,7 @@ namespace quaveTix.Models.Enums
 {
     /// <summary>
     /// The kind of object attachments belong to, as the repository-based piece
-    /// RiskAssessmentPage.4 counts them.
+    /// RiskAssessmentPage.NodeSelection counts them.
     /// </summary>
     public enum AttachmentObjectType
     {
