@@ -1,4 +1,4 @@
-// Stand-in for the company's SAM server: inspections (issue 11). Object categories, inspection
+// Stand-in for the company's SAM server: inspections. Object categories, inspection
 // objects with their photo, planned inspections with their checklist tasks, the maintenance log
 // and the inspection settings, from data/inspections.json; what the app saves (objects,
 // inspections, checklist results, photos, maintenance entries) is kept in the state and
