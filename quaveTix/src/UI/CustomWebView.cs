@@ -9,13 +9,12 @@ namespace quaveTix.UI
 		public System.Action StartedLoading;
 		public System.Action FinishedLoading;
 		public static readonly BindableProperty UriProperty = BindableProperty.Create("Uri", typeof(string), typeof(CustomWebView), default(string), BindingMode.OneWay);
-		private readonly BindableProperty uriProperty = UriProperty;
 		public string Uri
 		{
-			get { return (string)GetValue(uriProperty); }
+			get { return (string)GetValue(UriProperty); }
 			set
 			{
-				SetValue(uriProperty, value);
+				SetValue(UriProperty, value);
 				// Passes the value read back through the getter, so subscribers see what the
 				// property actually holds after SetValue.
 				UpdateUri?.Invoke(Uri);
