@@ -9,8 +9,8 @@ using System.Text.Json.Nodes;
 using SamServer;
 
 var builder = WebApplication.CreateBuilder(args);
-// The app drops the port from the server address after login, so the default is port 80;
-// --urls or ASPNETCORE_URLS choose another address.
+// The system URL the user types is http://127.0.0.1, so the default is port 80; --urls or
+// ASPNETCORE_URLS choose another address, which the app keeps, port and all, after login.
 if (string.IsNullOrEmpty(builder.Configuration["urls"]))
 {
     builder.WebHost.UseUrls("http://127.0.0.1:80");
