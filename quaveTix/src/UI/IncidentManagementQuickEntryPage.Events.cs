@@ -647,17 +647,7 @@ namespace quaveTix.UI
                 return;
             }
 
-            // Submit when the last tab item is active
-            if (currentTabItem.NextTabItem == null)
-            {
-                MainThread.InvokeOnMainThreadAsync(async () =>
-                {
-                    await OnSubmit();
-                });
-                return;
-            }
-
-            // Otherwise move on to next tab
+            // Move on to the next visible tab
             for (IncidentManagementQuickEntryViewModel.TabItem itemToGo = currentTabItem.NextTabItem; itemToGo != null; itemToGo = itemToGo.NextTabItem)
             {
                 if (itemToGo.IsVisible)
@@ -672,7 +662,8 @@ namespace quaveTix.UI
                 }
             }
 
-            // No visible tab follows, so the active tab is the last one shown
+            // Submit when no visible tab follows, that is when the active tab is the last one
+            // shown
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 await OnSubmit();
