@@ -39,19 +39,17 @@ namespace quaveTix.UI.Views.dashboard.Templates
             var viewModel = bindingContext as DashboardViewModel.DashboardItem;
             if (viewModel != null)
             {
-                // Cells are reused across items, so actions from the earlier item are removed first.
-                ContextActions?.Clear();
+                // Cells are reused across items. Without clearing, actions from the earlier item
+                // would pile up next to the new ones, or stay on an item that has none.
+                if (ContextActions != null && ContextActions.Any())
+                {
+                    ContextActions.Clear();
+                }
+
                 if (viewModel.HasContextActions)
                 {
                     // If we have context actions that need to be created,
-                    // we will remove any old actions and create new ones.
-                    if (ContextActions != null && ContextActions.Any())
-                    {
-                        // Cells are reused across items. Without clearing, actions from the
-                        // earlier item would pile up next to the new ones.
-                        ContextActions.Clear();
-                    }
-
+                    // we create new ones.
                     foreach (var contextActionItem in viewModel.ContextActions)
                     {
                         var mi = new MenuItem
