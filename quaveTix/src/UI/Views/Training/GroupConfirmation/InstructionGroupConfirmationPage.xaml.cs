@@ -192,6 +192,9 @@ namespace quaveTix.UI.Views.Training.GroupConfirmation
                 return;
             }
 
+            // The days, hours and minutes fields are combined before the duration is checked and
+            // the record is built, so UgTargetTime holds minutes. For example, 1 d 2 h 30 min gives
+            // 1590, with unit "i".
             viewModel.UpdateDurationInMinutes();
             if (!await ValidateDurationField())
             {
@@ -200,10 +203,6 @@ namespace quaveTix.UI.Views.Training.GroupConfirmation
 
             LoadingOverlay.IsVisible = true;
             LoadingOverlay.InputTransparent = false;
-
-            // The days, hours and minutes fields are combined before the record is built, so
-            // UgTargetTime holds minutes. For example, 1 d 2 h 30 min gives 1590, with unit "i".
-            viewModel.UpdateDurationInMinutes();
 
             var confirmationData = new RGroupConfirmationTmp
             {
