@@ -373,12 +373,12 @@ namespace quaveTix.UI.Views.Survey.Overview
                 try
                 {
                     // The try covers the whole lazy query; Where runs only when the
-                    // ObservableCollection is built inside it, and a parse failure of an end date
-                    // drops only that item.
+                    // ObservableCollection is built inside it. An end date that does not parse
+                    // reads as 0001-01-01, so only that item is dropped.
                     var filteredCollection = completeList.Where((arg) =>
                             (arg.status == "open" || arg.status == "started" ||
                              (arg.status == "done" && arg.type == "threesixty" && arg.confirmState == "open")) &&
-                    EndNotBefore(arg.end, today));
+                    DateFormatter.ParseStringToDateTime(arg.end, "yyyy-MM-dd HH:mm:ss") >= today);
                     DefaultCollectionViewContainer.SetItemSource(
                         new ObservableCollection<RealmObject>(filteredCollection));
                 }
@@ -401,18 +401,6 @@ namespace quaveTix.UI.Views.Survey.Overview
                 return;
             }
             Device.BeginInvokeOnMainThread(() => { DefaultCollectionViewContainer.SetLoadingView(false); });
-        }
-
-        private static bool EndNotBefore(string end, DateTime today)
-        {
-            try
-            {
-                return DateFormatter.ParseStringToDateTime(end, "yyyy-MM-dd HH:mm:ss") >= today;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
         }
     }
 }
