@@ -382,15 +382,16 @@ namespace quaveTix
                             if (navigationPage.Navigation?.ModalStack != null)
                             {
                                 var stackCount = navigationPage.Navigation.ModalStack.Count;
-                                // Always inspects the first entry and removes it unless it is the
-                                // current page, so the count taken up front bounds the number of
-                                // passes while the stack shrinks.
+                                // A modal page is no child of the navigation page, so RemovePage
+                                // would throw for it; each pass pops the top one instead, and the
+                                // count taken up front bounds the number of passes while the stack
+                                // shrinks.
                                 for (var i = 0; i < stackCount; i++)
                                 {
                                     var page = navigationPage.Navigation.ModalStack.FirstOrDefault() as Page;
                                     if (page != null && page != navigationPage.CurrentPage)
                                     {
-                                        navigationPage.Navigation.RemovePage(page);
+                                        await navigationPage.Navigation.PopModalAsync();
                                     }
                                 }
                             }

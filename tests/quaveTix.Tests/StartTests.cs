@@ -94,6 +94,10 @@ namespace quaveTix.Tests
             try
             {
                 _app.LoginToDashboard("jdoe", "Welcome1!", "Mark the escape route in the warehouse");
+                // The timeout comes while a page is open modally.
+                _app.Run("hold Fire safety instruction");
+                _app.Run("answer Comment");
+                _app.WaitFor("CommentPage");
                 // A minute without activity.
                 properties.SetPropertyValue("AP_TimeoutDateTime", DateTime.Now.AddSeconds(-1));
                 _app.WaitFor("You will be logged out automatically in", 30);
