@@ -112,6 +112,15 @@ namespace quaveTix.Tests
             screen = _app.WaitFor("ArbMedCheckupDetailsPage");
             Assert.Contains("Offered check-up", screen);
             Assert.Contains("Offered check-up for work in noise.", screen);
+
+            // Opened once more, only the overview on screen hears the manager's messages.
+            _app.Run("back");
+            _app.Run("back");
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.Run("tap ModuleCockpitSub_Checkup");
+            _app.WaitFor("G37 Screen work");
+            var errorOccured = typeof(quaveTix.Core.RealmDataManager).GetField("ErrorOccured", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.Single(((Delegate)errorOccured.GetValue(quaveTix.Core.ArbMedCheckupManager.Instance)).GetInvocationList());
             _app.Logout();
         }
 

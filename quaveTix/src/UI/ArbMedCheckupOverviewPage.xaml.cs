@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using quaveTix.Core;
 using quaveTix.Helper;
@@ -19,17 +20,6 @@ namespace quaveTix.UI
 
 			viewModel = new ArbMedCheckupOverviewViewModel(OnRefresh);
 			BindingContext = viewModel;
-
-			// The list is filled from the manager's event, not from the result of LoadForUI.
-			ArbMedCheckupManager.Instance.ObjectIdsLoaded += (sender, objectIds) =>
-			{
-				viewModel.InitList(objectIds);
-			};
-
-			ArbMedCheckupManager.Instance.ErrorOccured += (sender, errorMsg) =>
-			{
-				DependencyService.Get<IMessageHelper>().DisplayToast(errorMsg);
-			};
 
 
 			var filterButton = new ToolbarItem
@@ -79,13 +69,35 @@ namespace quaveTix.UI
 			await Load(loadRemote: true);
 		}
 
+		// The list is filled from the manager's event, not from the result of LoadForUI.
+		void OnObjectIdsLoaded(object sender, List<string> objectIds)
+		{
+			viewModel.InitList(objectIds);
+		}
+
+		void OnErrorOccured(object sender, string errorMsg)
+		{
+			DependencyService.Get<IMessageHelper>().DisplayToast(errorMsg);
+		}
+
 		protected override async void OnAppearing()
 		{
 			base.OnAppearing();
+			// The manager is a singleton: only the page on screen listens, so an earlier overview
+			// neither fills its list nor shows the toast again.
+			ArbMedCheckupManager.Instance.ObjectIdsLoaded += OnObjectIdsLoaded;
+			ArbMedCheckupManager.Instance.ErrorOccured += OnErrorOccured;
 
 			// Only the first appearance, or a return from a page other than the details page,
 			// reloads from the server; returning from details reuses the local data.
 			await Load(loadRemote: !alreadyAppeared);
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			ArbMedCheckupManager.Instance.ObjectIdsLoaded -= OnObjectIdsLoaded;
+			ArbMedCheckupManager.Instance.ErrorOccured -= OnErrorOccured;
 		}
 
 		async Task Load(bool loadRemote = false)
