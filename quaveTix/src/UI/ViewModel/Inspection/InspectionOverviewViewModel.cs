@@ -341,13 +341,13 @@ namespace quaveTix.UI.ViewModel.Inspection
                     return;
                 }
 
-                var convertedInspectionCount = convertedObject.TotalCount;
+                // The step is the count the user set on the page; text that does not parse gives 0.
+                int.TryParse(InspectionCount, out int convertedInspectionCount);
                 var newLoadedInspectionCount = LoadedInspectionCount + convertedInspectionCount;
 
                 var taskCompletionSource = new TaskCompletionSource<bool>();
-                // Asks before loading when the next step would go past TotalCount. Because the
-                // step is TotalCount itself, this fires whenever any page is already loaded; the
-                // message reports TotalCount minus LoadedInspectionCount.
+                // Asks before loading when the next step would go past TotalCount; the message
+                // reports TotalCount minus LoadedInspectionCount.
                 if (!refresh && LoadedInspectionCount > 0 && newLoadedInspectionCount > convertedObject.TotalCount)
                 {
                     var messageTooManyEntries = LabelTooManyEntries ?? "";
