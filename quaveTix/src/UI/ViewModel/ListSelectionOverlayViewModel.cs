@@ -104,14 +104,14 @@ namespace quaveTix.UI.ViewModel
                 return;
             }
 
-            // The IsBusy guard above is checked on the calling thread, but IsBusy is only set once
-            // this queued action runs on the main thread.
+            // IsBusy is set before the action is queued, so a second call made before it runs is
+            // turned away by the guard above.
+            IsBusy = true;
             Device.BeginInvokeOnMainThread(async () =>
             {
                 // Set to true before loading so the no-entries hint stays hidden while results are
                 // fetched. The real value is only known after the callback returns.
                 AreEntriesAvailable = true;
-                IsBusy = true;
                 // This awaited pause happens after IsBusy is raised and before the filter list is
                 // built and the callback is called.
                 await Task.Delay(100);
