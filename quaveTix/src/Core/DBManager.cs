@@ -144,6 +144,10 @@ namespace quaveTix.Core
             try
             {
                 var realm = GetInstance();
+                if (realm == null)
+                {
+                    return;
+                }
                 // Push id and flag are read before the wipe because RemoveAll deletes the objects
                 // they come from.
                 string pushObjectId = PushManager.Instance.GetObjectId();
@@ -385,8 +389,8 @@ namespace quaveTix.Core
             PropertyInfo property = realmObject.GetType().GetProperty("objectId");
             string guid = System.Guid.NewGuid().ToString();
 
-            // An existing objectId is kept, but the returned value is always the new GUID, so it
-            // can differ from the stored id.
+            // An existing objectId is kept and returned; the new GUID is returned only when the
+            // object has no string objectId afterwards.
             if (property != null && property.GetValue(realmObject, null) == null)
             {
                 try
@@ -400,7 +404,7 @@ namespace quaveTix.Core
                 }
             }
 
-            return guid;
+            return property?.GetValue(realmObject, null) as string ?? guid;
         }
 
 
