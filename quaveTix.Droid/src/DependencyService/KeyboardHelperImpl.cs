@@ -55,27 +55,27 @@ namespace quaveTix.Droid.DependencyService
         /// </summary>
         public void SetInputMethodManagerMethod(int type)
         {
-            // The soft input mode is only applied when the manager is first fetched or its Java
-            // handle is gone; later calls with another type change nothing.
+            // The manager is only fetched when it is missing or its Java handle is gone; the soft
+            // input mode is applied on every call.
             if (inputMethodManager == null || inputMethodManager.Handle == System.IntPtr.Zero)
             {
                 Context context = CrossCurrentActivity.Current.Activity.ApplicationContext;
                 inputMethodManager = InputMethodManager.FromContext(context);
                 Logger.WriteLine("GetInputMngr called");
+            }
 
-                switch (type)
-                {
-                    case 0:
-                    default:
-                        CrossCurrentActivity.Current.Activity.Window.SetSoftInputMode(SoftInput.AdjustNothing);
-                        break;
-                    case 1:
-                        CrossCurrentActivity.Current.Activity.Window.SetSoftInputMode(SoftInput.AdjustResize);
-                        break;
-                    case 2:
-                        CrossCurrentActivity.Current.Activity.Window.SetSoftInputMode(SoftInput.AdjustPan);
-                        break;
-                }
+            switch (type)
+            {
+                case 0:
+                default:
+                    CrossCurrentActivity.Current.Activity.Window.SetSoftInputMode(SoftInput.AdjustNothing);
+                    break;
+                case 1:
+                    CrossCurrentActivity.Current.Activity.Window.SetSoftInputMode(SoftInput.AdjustResize);
+                    break;
+                case 2:
+                    CrossCurrentActivity.Current.Activity.Window.SetSoftInputMode(SoftInput.AdjustPan);
+                    break;
             }
         }
 
