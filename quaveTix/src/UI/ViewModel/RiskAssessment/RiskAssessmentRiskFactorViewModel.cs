@@ -75,6 +75,8 @@ namespace quaveTix.UI.ViewModel.RiskAssessment
                 // because the auto method takes its prefixes from them.
                 impacts2F = RiskAssessmentManager.Instance.GetMatrixImpacts(matrixArea, RiskAssessmentManager.MATRIX_TYPE_NOHL);
                 Frequencies = RiskAssessmentManager.Instance.GetMatrixFrequencies(matrixArea, matrixType);
+                // Set for every node, also one without a stored rating.
+                isAutoMethod = Frequencies.FirstOrDefault(f => f.no == 0) != null;
                 classes = RiskAssessmentManager.Instance.GetMatrixClasses(matrixArea, matrixType);
 
                 if (Node.AreRiskFactorInformationAvailable)
@@ -95,11 +97,6 @@ namespace quaveTix.UI.ViewModel.RiskAssessment
 
                     if (itemFreq != null)
                         Frequency = itemFreq;
-
-                    // isAutoMethod is only set here, so for a node without stored rating
-                    // information it keeps its earlier value. On a new instance that value is
-                    // false.
-                    isAutoMethod = Frequencies.FirstOrDefault(f => f.no == 0) != null;
 
                     RiskFactorColor = Node.Color;
                     RiskFactorText = Node.riskRating.ratingText;
