@@ -41,13 +41,14 @@ namespace quaveTix.UI.Views.dashboard.Templates {
 			// previous content in place.
 			if (dashboardItem == null) { return; }
 
+			// Remove old context actions if necessary
+			if (ContextActions != null && ContextActions.Any()) {
+				// Clear first so a recycled cell does not collect menu items from earlier
+				// items.
+				ContextActions.Clear();
+			}
+
 			if (dashboardItem.HasContextActions) {
-				// Remove old context actions if necessary
-				if (ContextActions != null && ContextActions.Any()) {
-					// Clear first so a recycled cell does not collect menu items from earlier
-					// items.
-					ContextActions.Clear();
-				}
 				foreach (KeyValuePair<string, bool> c in dashboardItem.ContextActions) {
 					MenuItem menuItem = new MenuItem {
 						Text = c.Key,

@@ -31,15 +31,15 @@ namespace quaveTix.UI.Views.dashboard.Templates
             var dashboardItem = BindingContext as DashboardViewModel.DashboardItem;
             if (dashboardItem == null) return;
 
+            if (ContextActions != null && ContextActions.Any())
+            {
+                // Cells are recycled, so menu items from the previously bound item are removed
+                // before adding this item's actions.
+                ContextActions.Clear();
+            }
+
             if (dashboardItem.HasContextActions)
             {
-                if (ContextActions != null && ContextActions.Any())
-                {
-                    // Cells are recycled, so menu items from the previously bound item are removed
-                    // before adding this item's actions.
-                    ContextActions.Clear();
-                }
-
                 foreach (var actionItem in dashboardItem.ContextActions)
                 {
                     var menuItem = new MenuItem

@@ -39,12 +39,13 @@ namespace quaveTix.UI.Views.dashboard.Templates
             {
                 // Cells are recycled, so existing menu items are cleared before the new entry's
                 // actions are added; otherwise actions from a previously bound entry would remain.
+                if (ContextActions != null && ContextActions.Any())
+                {
+                    ContextActions.Clear();
+                }
+
                 if (item.HasContextActions)
                 {
-                    if (ContextActions != null && ContextActions.Any())
-                    {
-                        ContextActions.Clear();
-                    }
                     foreach (var kvp in item.ContextActions)
                     {
                         var menuItem = new MenuItem

@@ -15,11 +15,10 @@ namespace quaveTix.UI.Views.dashboard.Templates
             base.OnBindingContextChanged();
             var viewModel = BindingContext;
             if (!(viewModel is DashboardViewModel.DashboardItem dashboardItem)) return;
-            if (!dashboardItem.HasContextActions) return;
-            
             // Cells are recycled, so the previous item's actions are removed before adding new
-            // ones; otherwise they would accumulate.
+            // ones; otherwise they would accumulate, or stay on an item that has none.
             if (ContextActions != null && ContextActions.Any()) ContextActions.Clear();
+            if (!dashboardItem.HasContextActions) return;
             
 
             foreach (var title in dashboardItem.ContextActions)

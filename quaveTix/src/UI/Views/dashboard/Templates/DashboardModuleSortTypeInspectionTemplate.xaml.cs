@@ -43,13 +43,13 @@ namespace quaveTix.UI.Views.dashboard.Templates
 			var bc = BindingContext;
 
 			if (bc is DashboardViewModel.DashboardItem) {
-				if (((DashboardViewModel.DashboardItem)BindingContext).HasContextActions) {
-					// Cells are reused, so old menu entries are cleared before rebuilding;
-					// otherwise entries would pile up across bindings.
-					if (ContextActions != null && ContextActions.Any ()){
-						ContextActions?.Clear ();
-					}
+				// Cells are reused, so old menu entries are cleared before rebuilding;
+				// otherwise entries would pile up across bindings.
+				if (ContextActions != null && ContextActions.Any ()){
+					ContextActions?.Clear ();
+				}
 
+				if (((DashboardViewModel.DashboardItem)BindingContext).HasContextActions) {
 					foreach (var item in ((DashboardViewModel.DashboardItem)BindingContext).ContextActions) {
 						var menuItem = new MenuItem { 
 							Text = item.Key , 

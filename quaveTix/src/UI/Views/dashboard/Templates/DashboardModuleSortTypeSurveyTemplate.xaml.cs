@@ -31,15 +31,15 @@ namespace quaveTix.UI.Views.dashboard.Templates
 			DashboardViewModel.DashboardItem dashboardItem = bc as DashboardViewModel.DashboardItem;
 			if (dashboardItem == null) return;
 
+			if (ContextActions != null && ContextActions.Any())
+			{
+				// Cells are reused for other items, so the previous item's menu entries are
+				// removed first; otherwise they would pile up on every rebind.
+				ContextActions.Clear();
+			}
+
 			if (dashboardItem.HasContextActions)
 			{
-				if (ContextActions != null && ContextActions.Any())
-				{
-					// Cells are reused for other items, so the previous item's menu entries are
-					// removed first; otherwise they would pile up on every rebind.
-					ContextActions.Clear();
-				}
-
 				foreach (var entry in dashboardItem.ContextActions)
 				{
 					MenuItem mi = new MenuItem()

@@ -35,13 +35,13 @@ namespace quaveTix.UI.Views.dashboard.Templates
 			if (item is DashboardViewModel.DashboardItem theItem)
 			{
 				// context menu
+				// Clearing first keeps a recycled cell from keeping the previous item's menu
+				// entries next to the new ones.
+				if (ContextActions != null && ContextActions.Any())
+					this.ContextActions.Clear();
+
 				if (theItem.HasContextActions)
 				{
-					// Clearing first keeps a recycled cell from keeping the previous item's menu
-					// entries next to the new ones.
-					if (ContextActions != null && ContextActions.Any())
-						this.ContextActions.Clear();
-
 					foreach (var ctMenuItem in theItem.ContextActions)
 					{
 						MenuItem menuItem = new MenuItem()

@@ -28,15 +28,15 @@ namespace quaveTix.UI.Views.dashboard.Templates
 
             var item = BindingContext as DashboardViewModel.DashboardItem;
 
+            // Clear first so a reused cell does not keep menu items from the entry it showed
+            // before.
+            if (ContextActions != null && ContextActions.Any())
+            {
+                ContextActions.Clear();
+            }
+
             if (item != null && item.HasContextActions)
             {
-                // Clear first so a reused cell does not keep menu items from the entry it showed
-                // before.
-                if (ContextActions != null && ContextActions.Any())
-                {
-                    ContextActions.Clear();
-                }
-
                 foreach (var contextAction in item.ContextActions)
                 {
                     var action = new MenuItem
