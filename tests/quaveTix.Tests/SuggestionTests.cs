@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using quaveTix.AndroidHost;
+using quaveTix.Core;
 using quaveTix.Manager.data;
 using Xunit;
 
@@ -28,10 +29,14 @@ namespace quaveTix.Tests
             _app.Run("tap " + entry);
         }
 
-        /// <summary>Fills the new-suggestion form and answers the save dialog with the button.</summary>
-        private void SendSuggestion(string title, string button)
+        /// <summary>
+        /// Fills the new-suggestion form and answers the save dialog with the button; offline, the
+        /// suggestion goes to the queue.
+        /// </summary>
+        private void SendSuggestion(string title, string button, bool offline = false)
         {
             OpenModule("New suggestion");
+            QueueManager.SetForcedOfflineMode(offline);
             _app.WaitFor("TerminalSuggestionPage", 30);
             foreach (var (field, text) in new[] { ("Short description *", title), ("Current state *", "No rail."), ("Proposed solution *", "Fit a rail.") })
             {
@@ -48,8 +53,9 @@ namespace quaveTix.Tests
             _app.Run("tap ic_check_white_24dp");
             _app.WaitFor("Save");
             _app.Run("answer " + button);
-            _app.WaitFor("Upload successful.", 30);
+            _app.WaitFor(offline ? "Added to the queue." : "Upload successful.", 30);
             _app.Run("answer Ok");
+            QueueManager.SetForcedOfflineMode(false);
             _app.WaitFor("ModulePage", 30);
             // The dashboard loads again after an upload.
             _app.Run("wait 4");
@@ -63,6 +69,26 @@ namespace quaveTix.Tests
             _app.Run("tap My suggestions");
             var screen = _app.WaitFor("Guard rail at the ramp", 30);
             Assert.Contains("Warehouse | Category: | Occupational safety", screen);
+            _app.Run("back");
+            _app.Logout();
+        }
+
+        [Fact]
+        public void J29_SuggestionSavedOfflineOutlastsMySuggestionsAndIsUploadedFromTheQueue()
+        {
+            SendSuggestion("Rail for the mezzanine stairs", "Save", offline: true);
+            _app.Run("tap ic_view_module_white_24dp");
+            _app.Run("tap My suggestions");
+            _app.WaitFor("Rail for the mezzanine stairs", 30);
+            _app.Run("back");
+            _app.Run("tap menu");
+            _app.Run("tap Queue");
+            _app.WaitFor("Do you want to upload them now");
+            _app.Run("answer Upload");
+            var end = System.DateTime.Now.AddSeconds(20);
+            while (QueueManager.GetNotUploadedQueueItems().Any() && System.DateTime.Now < end)
+                System.Threading.Thread.Sleep(200);
+            Assert.Empty(QueueManager.GetNotUploadedQueueItems());
             _app.Run("back");
             _app.Logout();
         }

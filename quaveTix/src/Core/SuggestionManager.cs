@@ -283,9 +283,10 @@ namespace quaveTix.Core
         {
             var samResponse = new SamResponse();
 
-            // With loadRemote false, or when download is not permitted, an empty response is
-            // returned and nothing is changed locally.
-            if (loadRemote && await IsDownloadPermitted())
+            // With loadRemote false, when download is not permitted, or while a suggestion waits
+            // in the queue (the download replaces every stored suggestion, the queued one too), an
+            // empty response is returned and nothing is changed locally.
+            if (loadRemote && !QueueManager.GetQueuedObjectIds(nameof(RSuggestion)).Any() && await IsDownloadPermitted())
             {
                 try
                 {
