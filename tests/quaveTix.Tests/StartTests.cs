@@ -93,9 +93,9 @@ namespace quaveTix.Tests
             Assert.Equal(1.0, properties.GetPropertyValue("AP_Timeout"));
             try
             {
-                _app.LoginToDashboard("jdoe", "Welcome1!", "Mark the escape route in the warehouse");
+                _app.LoginToDashboard("jdoe", "Welcome1!", "Handling hazardous substances");
                 // The timeout comes while a page is open modally.
-                _app.Run("hold Fire safety instruction");
+                _app.Run("hold Handling hazardous substances");
                 _app.Run("answer Comment");
                 _app.WaitFor("CommentPage");
                 // A minute without activity.
