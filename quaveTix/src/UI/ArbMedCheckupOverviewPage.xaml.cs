@@ -21,7 +21,6 @@ namespace quaveTix.UI
 			viewModel = new ArbMedCheckupOverviewViewModel(OnRefresh);
 			BindingContext = viewModel;
 
-
 			var filterButton = new ToolbarItem
 			{
 				Priority = 0,
