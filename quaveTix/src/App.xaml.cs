@@ -388,11 +388,7 @@ namespace quaveTix
                                 // shrinks.
                                 for (var i = 0; i < stackCount; i++)
                                 {
-                                    var page = navigationPage.Navigation.ModalStack.FirstOrDefault() as Page;
-                                    if (page != null && page != navigationPage.CurrentPage)
-                                    {
-                                        await navigationPage.Navigation.PopModalAsync();
-                                    }
+                                    await navigationPage.Navigation.PopModalAsync();
                                 }
                             }
                             if (navigationPage.Navigation?.NavigationStack != null)
